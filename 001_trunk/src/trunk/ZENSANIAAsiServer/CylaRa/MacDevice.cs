@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using ElteBex;
+
+namespace QuabeNex
+{
+    public class MacDevice : CommunicationDecoderInterface
+    {
+        private byte adapterId;
+        private UInt32 macId;
+        private DeviceController deviceController;
+
+        private Dictionary<String, MuxDevice> devices = new Dictionary<string, MuxDevice>();
+        private Object devLock = new Object();
+        private DateTime lastHearbeatTime = DateTime.MinValue;
+
+        private bool registeredMaster;
+        private bool slaveAnswered;
+
+        private DateTime[] lastStateOutput = new DateTime[]{DateTime.MinValue, 
+        DateTime.MinValue, DateTime.MinValue};
+
+        private bool controlled = true;
+
+        public MacDevice(byte adapterId, UInt32 macId, DeviceController deviceController)
+        {
+            this.adapterId = adapterId;
+            this.macId = macId;
+            this.deviceController = deviceController;
+        }
+
+        public byte getAdapterId()
+        {
+            return adapterId;
+        }
+
+        public UInt32 getMacId()
+        {
+            return macId;
+        }
+
+        public void setControlled(bool controlled)
+        {
+            this.controlled = controlled;
+        }
+
+        public bool getControlled()
+        {
+            return controlled;
+        }
+
+        /**
+	 * get the mac device. ignore the device id
+	 * @param devAddr
+	 * @return
+	 */
+        public MuxDevice getMuxDevice(DeviceAddress devAddr)
+        {
+            MuxDevice muxDeice = null;
+            String logicalAddress = DeviceAddress.buildLogicalAddress(devAddr);
+            if (!devices.TryGetValue(logicalAddress, out muxDeice))
+            {
+                muxDeice = null;
+            }
+            return muxDeice;
+        }
+
+        /**
+         * get the mac device. search for virtual address if it is an integrated AWG
+         * @param devAddr
+         * @return
+         */
+        public MuxDevice getLocationDevice(DeviceAddress devAddr) 
+        {
+            MuxDevice muxDeice = getMuxDevice(devAddr);
+            if (muxDeice == null) 
+            {
+                DeviceAddress da = new DeviceAddress(devAddr);
+                // try the other device
+                if (da.devId == CommunicationHandler.MuxDevId.DEV_ID_VIRT_AWG_FILTER) 
+                {
+                    da.devId = CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER;
+                    muxDeice = getMuxDevice(da);
+                } else if (da.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER) {
+                    da.devId = CommunicationHandler.MuxDevId.DEV_ID_VIRT_AWG_FILTER;
+                    muxDeice = getMuxDevice(da);
+                }
+            }
+            return muxDeice;
+        }
+
+        public int getDevicesCount() 
+        {
+            lock (devLock)
+            {
+                return devices.Count;
+            }
+        }
+
+        public bool decodeMessage(DeviceAddress devAddr, CommunicationHandler.MuxPdoFrame muxId, CanMsg canMsg, ComErrCodes rc)
+        {
+            lock (devLock)
+            {
+                if (!controlled)
+                {
+                    return controlled;
+                }
+                MuxDevice device = getMuxDevice(devAddr);
+                if (device == null)
+                {
+                    device = new MuxDevice(devAddr);
+                    devices.Add(DeviceAddress.buildLogicalAddress(devAddr), device);
+                    Console.Out.WriteLine(DateTime.Now + " new Device " + devAddr.ToString());
+                    // set virtDev in all other devices
+                    if (devAddr.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                    {
+                        foreach (KeyValuePair<String, MuxDevice> entry in devices)
+                        {
+                            if (entry.Value.getDeviceAddress().devId != CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                            {
+                                entry.Value.setVirtDev(device);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        foreach (KeyValuePair<String, MuxDevice> entry in devices)
+                        {
+                            if (entry.Value.getDeviceAddress().devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                            {
+                                device.setVirtDev(entry.Value);
+                            }
+                        }
+                    }
+
+                }
+
+                device.receivedMuxId(muxId);
+                switch (muxId)
+                {
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_1:
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_2:
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_3:
+                        device.setLocation(canMsg, muxId, devAddr);
+                        device.setLocationTime(DateTime.Now);
+                         if (devAddr.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER
+                            && muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_3) {
+	                                String locationString = device.getLocationString();
+	                                if (locationString != null) {
+		                                deviceController.getServerMaster().checkLocationString(devAddr, locationString);
+	                                }
+                                }
+                        break;
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_ONE:
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_TWO:
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_THREE:
+                        device.setStateOutputTime(DateTime.Now, muxId);
+                        if (muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_THREE
+                            && devAddr.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+ {
+	                                if (registeredMaster) {
+		                                slaveAnswered = true;
+	                                }
+	                                deviceController.acknowledgeStateOutput(devAddr);
+	
+                                }
+                        break;
+                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_HEARTBEAT:
+                        lastHearbeatTime = DateTime.Now;
+                        break;
+                    default:
+                        switch (devAddr.devId)
+                        {
+                            case CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER:
+                                switch (muxId)
+                                {
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_PLC_CAN_PROXY2:
+                                        deviceController.requestValues(devAddr, CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_MEAS_VALUES);
+                                        break;
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_REGISTER_PROXY:
+                                        virtualMasterRequest(devAddr, canMsg);
+                                        break;
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_VERSION:
+                                        device.setVersion(canMsg);
+                                        break;
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_TARGET_FLAGS_1:
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_TARGET_FLAGS_2:
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_TARGET_FLAGS_3:
+                                        device.setHasSlaves();
+                                        device.setLastMasterMalfunctionReceived(muxId);
+                                        break;
+                                    default:
+                                        device.setLastMasterMalfunctionReceived(muxId);
+                                        break;
+                                }
+                                break;
+                            case CommunicationHandler.MuxDevId.DEV_ID_USER_RSS:
+                                switch (muxId)
+                                {
+                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_USER_RSS:
+                                        device.setLastRssReceived();
+                                        break;
+                                }
+                                break;
+                        }
+                        break;
+                }
+
+                return true;
+            }
+        }
+
+        public void decodeHistoryMsg(CanMsg canMsg)
+        {
+        }
+
+        public void decodeCurveMsg(CanMsg canMsg)
+        {
+        }
+
+        public void decodeCmdMsg(CanMsg canMsg, CommunicationInterface ci)
+        {
+        }
+
+        public void decodeClassMsg(CanMsg canMsg)
+        {
+        }
+
+        private void virtualMasterRequest(DeviceAddress devAddr, CanMsg canMsg)
+        {
+            if (deviceController.getSuppressAWGRegister() == true)
+            {
+                return;
+            }
+            for (int i = 0; i < 6; i++)
+            {
+                if (CommunicationUtil.getCanByte(canMsg, i + 2) == deviceController.getSrcMacId())
+                {
+                    return;
+                }
+            }
+            registerServerAsMaster(devAddr);
+            deviceController.requestValues(devAddr, CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_MEAS_VALUES);
+        }
+
+        private void registerServerAsMaster(DeviceAddress devAddr)
+        {
+            registeredMaster = true;
+            slaveAnswered = false;
+            deviceController.registerServerAsMaster(devAddr);
+        }
+
+        // if all devices were received return true
+        // if anyone is missing request location and return false
+        public bool checkAllLocationsReceived()
+        {
+            bool result = true;
+            if (controlled == true)
+            {
+                foreach (KeyValuePair<String, MuxDevice> entry in devices)
+                {
+                    MuxDevice device = entry.Value;
+                    if (device.wasLocationReceived() == false
+                        || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER
+                        && device.wasTargetFlagsReceived() == false)
+                        || (device.getHasSlaves() && device.getLastMasterMalfunctionReceived() == false)
+                        || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.DEV_ID_USER_RSS
+                        && device.getVirtDev() != null && device.getVirtDev().isVersionGreaterEqual((byte)2, (byte)1)
+                        && device.getLastRssReceived() == false))
+                    {
+                        result = false;
+                        DateTime locTime = device.getLocationTime();
+                        if (locTime.Equals(DateTime.MinValue))
+                        {
+                            device.setLocationTime(DateTime.Now);
+                        }
+                        if ((DateTime.Now - locTime).TotalSeconds > deviceController.getLocationTimeout())
+                        {
+                            deviceController.requestValues(device.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_1);
+                            device.setLocationTime(DateTime.Now);
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+
+        public void checkCompleteStateOutputsReceived()
+        {
+            foreach (KeyValuePair<String, MuxDevice> entry in devices)
+            {
+                MuxDevice device = entry.Value;
+                DateTime currTime = DateTime.Now;
+                if (device.getStateOutputTimeChecked() == false)
+                {
+                    DateTime[] stateTimes = device.getStateOutputTime();
+                    DateTime maxTime = DateTime.MinValue;
+                    for (int i = 0; i < stateTimes.Length; i++)
+                    {
+                        if (stateTimes[i] == DateTime.MinValue)
+                        {
+                            stateTimes[i] = currTime;
+                        }
+                        if (stateTimes[i] > maxTime)
+                        {
+                            maxTime = stateTimes[i];
+                        }
+                    }
+                    TimeSpan diff = currTime - maxTime;
+                    if (diff.TotalSeconds > deviceController.getStateOutputTimeout())
+                    {
+                        bool complete = true;
+                        for (int i = 0; i < stateTimes.Length; i++)
+                        {
+                            diff = maxTime - stateTimes[i];
+                            if (diff.TotalSeconds > deviceController.getStateOutputTimeout())
+                            {
+                                Console.Out.WriteLine(DateTime.Now + " request state outputs for device " + DeviceAddress.buildLogicalAddress(device.getDeviceAddress()));
+                                deviceController.requestValues(device.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_TWO);
+                                complete = false;
+                                break;
+                            }
+                        }
+                        device.setStateOutputTimeChecked(complete);
+                    }
+                }
+            }
+        }
+
+        public bool isHeartbeatOk() {
+            lock(devLock) {
+                DateTime currTime = DateTime.Now;
+                if(lastHearbeatTime == DateTime.MinValue) 
+                {
+                    lastHearbeatTime = currTime;
+                }
+                if((currTime - lastHearbeatTime).TotalSeconds > deviceController.getHeartBeatTimeout()) {
+                    return false;
+                }
+                return true;
+            }
+        }
+
+        public void checkMasterRegistered(DeviceAddress slaveAddr) {
+            lock(devLock) {
+		        if(slaveAnswered == false) {
+			        registerServerAsMaster(slaveAddr);
+		        }
+            }
+        }
+    }
+
+}

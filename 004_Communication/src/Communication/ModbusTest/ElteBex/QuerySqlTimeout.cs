@@ -1,0 +1,10 @@
+using System.Data.SqlClient;
+
+namespace ElteBex
+{
+  public interface SqlConnectionInterface
+  {
+    void sqlServerError(bool isError);
+    void sqlTimeoutError(bool active);
+  }
+}
