@@ -226,7 +226,7 @@ namespace QuabeNex
             {
                 switch (canMsg.comType)
                 {
-                    case ComType.COM_CLASS:
+                    case ComType.ComClassMsg:
                         CanClassMsg ccm = (CanClassMsg)canMsg;
                         Object obj = null;
                         ccm.buildObjectFromClassMsg(ref obj);
@@ -449,7 +449,7 @@ namespace QuabeNex
                         else
                             throw new InvalidOperationException(" invalid class to decode " + obj + " from gui");
                         break;
-                    case ComType.COM_USER_MANAGEMENT:
+                    case ComType.ComCmdMsg:
                         muxSrv.getUserManagement().decodeCmdMsg(canMsg, null);
                         break;
                     default:
@@ -1089,7 +1089,7 @@ namespace QuabeNex
             {
                 switch (canMsg.comType)
                 {
-                    case ComType.COM_CAN:
+                    case ComType.ComCanMsg:
                         {
                             for (int i = 0; i < ac.Length; i++)
                             {
@@ -1107,7 +1107,7 @@ namespace QuabeNex
                             }
                         }
                         break;
-                    case ComType.COM_CLASS:
+                    case ComType.ComClassMsg:
                         CanClassMsg ccm = (CanClassMsg)canMsg;
                         Object obj = null;
                         ccm.buildObjectFromClassMsg(ref obj);

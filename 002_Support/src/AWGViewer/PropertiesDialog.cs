@@ -280,7 +280,7 @@ namespace AWGViewer
 
             ElteBex.CommunicationSocket commSocket = new ElteBex.CommunicationSocket(0xFF, this.ipTextBox1.Text, 8327, 200);
             ElteBex.ComErrCodes errCode = commSocket.Open();
-            if (errCode != ElteBex.ComErrCodes.ERR_NONE)
+            if (errCode != ElteBex.ComErrCodes.ComOk)
             {
                 MessageBox.Show(this, "Kann Verbindung zu " + this.ipTextBox1.Text + " nicht herstellen", "Verbindungstest", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 commSocket.Close();
@@ -294,14 +294,14 @@ namespace AWGViewer
             while (true)
             {
                 errCode = commSocket.Read(ref msg);
-                if (errCode != ElteBex.ComErrCodes.ERR_NONE)
+                if (errCode != ElteBex.ComErrCodes.ComOk)
                 {
                     MessageBox.Show(this, "Verbindungsproblem mit " + this.ipTextBox1.Text + " !!", "Verbindungstest", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     commSocket.Close();
                     return;
                 }
 
-                if (msg.comType == ElteBex.ComType.CLASS_MSG)
+                if (msg.comType == ElteBex.ComType.ComClassMsg)
                 {
                     ElteBex.CanClassMsg classMsg = (ElteBex.CanClassMsg)msg;
                     Object obj = null;

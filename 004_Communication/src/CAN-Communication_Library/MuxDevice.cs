@@ -458,7 +458,7 @@ namespace ElteBex
             }
             switch (historyEntry.getCode())
             {
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryLogin:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryLogin:
                     {
                         code = "Login ";
                         byte level = historyEntry.getPara1();
@@ -470,8 +470,8 @@ namespace ElteBex
                         }
                     }
                     break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryLogout: code = "Logout"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryMode:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryLogout: code = "Logout"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryMode:
                     {
                         code = "Modus ";
                         byte para1 = historyEntry.getPara1();
@@ -485,12 +485,12 @@ namespace ElteBex
                         }
                     }
                     break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryPassword: code = "Passwort"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryParameter:
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryParameterM0:
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryParameterM1:
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryParameterM2:
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryParameterM3:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryPassword: code = "Passwort"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryParameter:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryParameterM0:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryParameterM1:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryParameterM2:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryParameterM3:
                     {
                         code = "Schwellwert ";
                         byte paraCode = historyEntry.getPara1();
@@ -533,14 +533,14 @@ namespace ElteBex
                         }
                     }
                     break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryBootup: code = "Bootup"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryDate: code = "Datum"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryTime: code = "Uhrzeit"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryDeviceActivation: code = "Aktivierung"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryDeviceDeactivation: code = "Deaktivierung"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryHistoryDeleted: code = "Historie geloescht"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryBootup: code = "Bootup"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryDate: code = "Datum"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryTime: code = "Uhrzeit"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryDeviceActivation: code = "Aktivierung"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryDeviceDeactivation: code = "Deaktivierung"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryHistoryDeleted: code = "Historie geloescht"; break;
 
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryConfigurationEvent:
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryConfigurationEvent:
                     {
                         code = "Konfiguration geändert";
                         byte paraCode = historyEntry.getPara1();
@@ -554,13 +554,13 @@ namespace ElteBex
                         }
                     }
                     break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryHistoryInvalid: code = "Eintrag ungueltig"; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryBootupServer: code = "Bootup Server"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryHistoryInvalid: code = "Eintrag ungueltig"; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryBootupServer: code = "Bootup Server"; break;
 
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryEventAppeared: code = "Aufgetreten: "; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryEventSuppressed: code = "Unterdrueckt: "; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryEventAcknowledged: code = "Bestaetigt: "; break;
-                case HistoryEntry.ZENSANIAHistoryEntryCodes.HistoryEntryEventDisappeared: code = "Verschwunden: "; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventAppeared: code = "Aufgetreten: "; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventSuppressed: code = "Unterdrueckt: "; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventAcknowledged: code = "Bestaetigt: "; break;
+                case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventDisappeared: code = "Verschwunden: "; break;
             }
             return code;
         }

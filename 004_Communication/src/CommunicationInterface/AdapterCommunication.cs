@@ -283,7 +283,7 @@ namespace ElteBex
         public ComErrCodes Write(CanMsg canMsg, CommunicationInterface sender)
         {
 
-            if (canMsg.comType == ComType.ComPdoMsg)
+            if (canMsg.comType == ComType.ComCanMsg)
             {
                 ComErrCodes rc = ci.Write(canMsg);
                 return rc;

@@ -304,7 +304,7 @@ namespace ElteBex
                 case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventSuppressed:
                 case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventAcknowledged:
                 case HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventDisappeared:
-                    CommunicationHandler.eEASEvents eventNr = (CommunicationHandler.eEASEvents)CommunicationUtil.getCanByte(canMsg, 3);
+                    CommunicationHandler.eZENSANIAEvents eventNr = (CommunicationHandler.eZENSANIAEvents)CommunicationUtil.getCanByte(canMsg, 3);
                     byte devNr = 0;
                     if (CommunicationHandler.isLocalManagedRemoteEvent(eventNr))
                         devNr = CommunicationUtil.getCanByte(canMsg, 4);
@@ -374,7 +374,7 @@ namespace ElteBex
             {
                 CanMsg historyCanMsg = local[entryNr].toCanMsg();
                 ComErrCodes rc = ci.Write(historyCanMsg);
-                if (rc != ComErrCodes.C_OK)
+                if (rc != ComErrCodes.ComOk)
                     break;
                 entryNr = incEntry(entryNr);
             }
@@ -500,7 +500,7 @@ namespace ElteBex
         
         public bool decodeMessage(DeviceAddress devAddr, CommunicationHandler.MuxPdoFrame muxId, CanMsg canMsg, ComErrCodes rc)
         {
-            if (rc != ComErrCodes.C_OK)
+            if (rc != ComErrCodes.ComOk)
                 return true;
 
             switch (muxId)

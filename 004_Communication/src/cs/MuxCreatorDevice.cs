@@ -496,7 +496,7 @@ namespace ElteBex
             }
         }
 
-        public void eventValueChanged(DeviceAddress devAddr, CommunicationHandler.eEASEvents evt, bool value)
+        public void eventValueChanged(DeviceAddress devAddr, CommunicationHandler.eZENSANIAEvents evt, bool value)
         {
             int idx = getDevIdx(devAddr);
 
@@ -754,13 +754,13 @@ namespace ElteBex
                             default:
                                 return;
                         }
-                        CommunicationHandler.eEASEvents evt = (CommunicationHandler.eEASEvents)CommunicationUtil.getCanByte(canMsg, 3);
+                        CommunicationHandler.eZENSANIAEvents evt = (CommunicationHandler.eZENSANIAEvents)CommunicationUtil.getCanByte(canMsg, 3);
 
 
                         // automatic removal of device
                         switch (evt)
                         {
-                            case CommunicationHandler.eEASEvents.EventUncontrolledDevice:
+                            case CommunicationHandler.eZENSANIAEvents.EventUncontrolledDevice:
                                 System.Console.Out.WriteLine(System.DateTime.Now + " Uncontrolled device ");
                                 if (dri != null)
                                 {

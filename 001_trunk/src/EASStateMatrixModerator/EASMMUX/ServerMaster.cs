@@ -101,7 +101,7 @@ namespace QuabeNex
         public void tooMuchAwg()
         {
             Console.Out.WriteLine(System.DateTime.Now + " Too much AWG/RKS");
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eEASEvents.EAS_EVENT_MMO_TOO_MUCH_AWG, true);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_TOO_MUCH_AWG, true);
         }
 
         public override void sqlServerError(bool errorActive)
@@ -115,17 +115,17 @@ namespace QuabeNex
             {
                 Console.Out.WriteLine(System.DateTime.Now + " Connect to SQL server is available");
             }
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eEASEvents.EAS_EVENT_MMO_SQL_ERROR, errorActive);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_SQL_ERROR, errorActive);
         }
         public override void adapterError(bool active)
         {
             Console.Out.WriteLine(System.DateTime.Now + " Connect to Adapter is " + !active);
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eEASEvents.EAS_EVENT_MMO_ADAPTER_ERROR, active);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_ADAPTER_ERROR, active);
         }
         public override void sqlTimeoutError(bool active)
         {
             Console.Out.WriteLine(System.DateTime.Now + " SQL timeout is " + active);
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eEASEvents.EAS_EVENT_MMO_SQL_TIMEOUT, active);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_SQL_TIMEOUT, active);
         }
 
         public void checkLocationString(DeviceAddress slaveDevAddr, String slaveLocation)
@@ -180,7 +180,7 @@ namespace QuabeNex
                         slaveProps.getDeviceAddress(),
                         CommunicationHandler.MuxPdoFrame.DEV_HEARTBEAT, error);
                     eventValueChanged(getDeviceAddress(),
-                        CommunicationHandler.eEASEvents.EAS_EVENT_MMO_HEARTBEAT, error);
+                        CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_HEARTBEAT, error);
                     slaveProps.setHeartbeatError(error);
                     if (!error) // Rising Edge
                     {

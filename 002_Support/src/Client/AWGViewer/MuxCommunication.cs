@@ -119,15 +119,15 @@ namespace AWGViewer
                     msgStr += " ComErr";
                 }
 
-                if (canMsg.comType == ComType.HISTORY)
+                if (canMsg.comType == ComType.ComHistoryMsg)
                 {
                     msgStr += " Histor";
                 }
-                else if (canMsg.comType == ComType.COMMAND)
+                else if (canMsg.comType == ComType.ComCmdMsg)
                 {
                     msgStr += " Cmd";
                 }
-                else if (canMsg.comType == ComType.CLASS)
+                else if (canMsg.comType == ComType.ComClassMsg)
                 {
                     msgStr += " Class";
                 }
@@ -205,7 +205,7 @@ namespace AWGViewer
         {
             displayMessage(canMsg);
 
-            if (rc == ComErrCodes.ERR_CAN_COMM)
+            if (rc == ComErrCodes.ComConnectionClosed)
             {
                 setConnectionError(canMsg.adapterId);
             }
@@ -222,13 +222,13 @@ namespace AWGViewer
 
             switch(rc)
             {
-                case ComErrCodes.ERR_WRONG_VERSION_COMMENT:
+                case ComErrCodes.ComInvalidVersion:
                     terminationTextChanged(
                         "Versionskonflikt: Server Version passt nicht zur Client Version,\n" + 
                         "das Programm wird beendet.\n" + 
                         "Zur Lösung bitte passenden Client aufspielen.");
                 break;
-                case ComErrCodes.ERR_MAX_NR_OF_CLIENTS_REACHED_COMMENT:
+                case ComErrCodes.ComNoLicense:
                     terminationTextChanged(
                         "Lizenzen verbraucht: Alle registrierten Client-Lizenzen sind verbraucht,\n" + 
                         "das Programm wird beendet.\n" + 
@@ -239,7 +239,7 @@ namespace AWGViewer
             }
 
 
-            if (rc == ComErrCodes.OK)
+            if (rc == ComErrCodes.ComOk)
             {
                 decodeCanMessage(canMsg, devAddr, muxId);
             }
@@ -458,7 +458,7 @@ namespace AWGViewer
 
                     displayMessage(canMsg);
 
-                    if (rc == ComErrCodes.OK)
+                    if (rc == ComErrCodes.ComOk)
                     {
                         break;
                     }

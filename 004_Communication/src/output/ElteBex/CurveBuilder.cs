@@ -239,7 +239,7 @@ namespace ElteBex
         {
             if (storeCurveData)
             {
-                if ((rc == ComErrCodes.DeviceNoError) && (devAddr.devId == CommunicationHandler.MuxDevId.RssDevId))
+                if ((rc == ComErrCodes.ComOk) && (devAddr.devId == CommunicationHandler.MuxDevId.RssDevId))
                 {
                     switch (muxId)
                     {
@@ -474,13 +474,13 @@ namespace ElteBex
                         } break;
                 }
 
-                ELBENO.ErrorCode rc = ELBENO.ErrorCode.ExecuteQuery;
+                ELBENO.ErrorCode rc = ELBENO.ErrorCode.SQL_OK;
                 lock (localConnection)
                 {
                     rc = SQLAccess.nonQueryRet(cmd, localConnection, false, -1);
                 }
 
-                if (rc != ELBENO.ErrorCode.ExecuteQuery)
+                if (rc != ELBENO.ErrorCode.SQL_OK)
                 {
                     storeTableOk = false;
                     sci.sqlServerError(!storeTableOk);
@@ -514,13 +514,13 @@ namespace ElteBex
                       SQLAccess.buildSelectColumn(columns[(int)ReqElement.EntryType]) + " = " + (int)EntryType.RssData + ") OR(" +
                       SQLAccess.buildSelectColumn(columns[(int)ReqElement.EntryType]) + " = " + (int)EntryType.TempData + ") )";
 
-                ELBENO.ErrorCode rc = ELBENO.ErrorCode.ExecuteQuery;
+                ELBENO.ErrorCode rc = ELBENO.ErrorCode.SQL_OK;
                 lock (localConnection)
                 {
                     rc = SQLAccess.nonQueryRet(cmd, localConnection, true, timeout);
                 }
 
-                if (rc != ELBENO.ErrorCode.ExecuteQuery)
+                if (rc != ELBENO.ErrorCode.SQL_OK)
                 {
                     storeTableOk = false;
                     sci.sqlServerError(!storeTableOk);
@@ -553,13 +553,13 @@ namespace ElteBex
                       SQLAccess.buildSelectColumn(columns[(int)ReqElement.EntryType]) + " = " + (int)EntryType.MaxTemp + ") OR(" +
                       SQLAccess.buildSelectColumn(columns[(int)ReqElement.EntryType]) + " = " + (int)EntryType.MaxConta + ") )";
 
-                ELBENO.ErrorCode rc = ELBENO.ErrorCode.ExecuteQuery;
+                ELBENO.ErrorCode rc = ELBENO.ErrorCode.SQL_OK;
                 lock (localConnection)
                 {
                     rc = SQLAccess.nonQueryRet(cmd, localConnection, true, -1);
                 }
 
-                if (rc != ELBENO.ErrorCode.ExecuteQuery)
+                if (rc != ELBENO.ErrorCode.SQL_OK)
                 {
                     storeTableOk = false;
                     sci.sqlServerError(!storeTableOk);
@@ -1114,7 +1114,7 @@ namespace ElteBex
                     CanMsg canMsg = toCanMsg(getType(j), kvp.Key, kvp.Value);
                     ComErrCodes rc = ci.Write(canMsg);
 
-                    if (rc != ComErrCodes.DeviceNoError)
+                    if (rc != ComErrCodes.ComOk)
                     {
                         break;
                     }

@@ -46,7 +46,7 @@ namespace QuabeNex
             lock (macLock)
             {
                 bool retVal = true;
-                if (rc != ComErrCodes.ZENSANIA_COM_ERR_SUCCESS)
+                if (rc != ComErrCodes.ComOk)
                 {
                     // no need to process
                     return retVal;
