@@ -94,8 +94,8 @@ namespace QuabeNex
             try
             {
                 startupPath = AppDomain.CurrentDomain.BaseDirectory;
-                configPath = startupPath + "config\\";
-                logsPath = startupPath + "logs\\";
+                configPath = Path.Combine(startupPath, "config") + Path.DirectorySeparatorChar;
+                logsPath = Path.Combine(startupPath, "logs") + Path.DirectorySeparatorChar;
                 try
                 {
                     UserManagement.checkOrCreateDirectory(logsPath);
@@ -140,14 +140,14 @@ namespace QuabeNex
                 int serverPort = options.mmoServerBasePort;
                 if (serverPort == 0)
                     serverPort = 8327;
-                socketServer = new CommunicationSocketServer(acceptIp, serverPort, "", this, this, ConnectionType.SERVER);
+                socketServer = new CommunicationSocketServer(acceptIp, serverPort, "", this, this, ConnectionType.ConnectionSocket);
                 css = socketServer.getSenderInterface();
                 ClientSocketReceiver csr = new ClientSocketReceiver(ac, serverMaster, this, css);
                 serverMaster.setAdapterSender(csr);
                 serverMaster.setTimeMaster(options.timeMaster);
                 GuiPortInterface gpi = new GuiPortInterface(this);
                 guiServer = new CommunicationSocketServer(IPAddress.Parse("127.0.0.1"), serverPort - 1,
-                    "Gui", gpi, null, ConnectionType.SERVER);
+                    "Gui", gpi, null, ConnectionType.ConnectionSocket);
                 gss = guiServer.getSenderInterface();
                 ClientGuiReceiver cgr = new ClientGuiReceiver(gss, this, css);
                 mailHandling = new MailHandling(options);
@@ -192,7 +192,7 @@ namespace QuabeNex
             public void portConnected(CommunicationInterface cs)
             {
                 cs.Write(MuxServerCmd.buildClassMsg(new StringCmd(
-                    StringCmdType.VERSION, muxSrv.getAssemblyVersion())));
+                    StringCmdType.CmdAssemblyVersion, muxSrv.getAssemblyVersion())));
                 cs.Write(MuxServerCmd.buildClassMsg(muxSrv.getLicense()));
                 cs.Write(MuxServerCmd.buildClassMsg(muxSrv.getOptions()));
                 cs.Write(MuxServerCmd.buildClassMsg(muxSrv.getActiveConfiguration()));
@@ -229,16 +229,16 @@ namespace QuabeNex
                     case ComType.ComClassMsg:
                         CanClassMsg ccm = (CanClassMsg)canMsg;
                         Object obj = null;
-                        ccm.buildObjectFromClassMsg(ref obj);
+                        ccm.buildObjectFromClassMsg(out obj);
                         if (obj is ScanResult)
                         {
                             ScanResult scanResult = (ScanResult)obj;
                             switch (scanResult.scanType)
                             {
-                                case ScanType.CANCEL:
+                                case ScanType.NoStoreScan:
                                     muxSrv.endScan(null);
                                     break;
-                                case ScanType.ACCEPT:
+                                case ScanType.StoreScan:
                                     muxSrv.endScan(scanResult);
                             		gss.CanMsgReceived(MuxServerCmd.buildClassMsg(muxSrv.getActiveConfiguration()), 0, null);
                                     muxSrv.sendSlaveValuesCmd();
@@ -251,7 +251,7 @@ namespace QuabeNex
                         {
                             switch (((StringCmd)obj).type)
                             {
-                                case StringCmdType.HISTORY_PATH:
+                                case StringCmdType.CmdStoreHistory:
                                 {
                                     string path = ((StringCmd)obj).str;
                                     muxSrv.storeHistory(path);
@@ -261,7 +261,7 @@ namespace QuabeNex
                                     gss.CanMsgReceived(MuxServerCmd.buildClassMsg(muxSrv.getOptions()), 0, null);
                                     break;
                                 }
-                                case StringCmdType.CONNECTION_STRING:
+                                case StringCmdType.CmdConnectionString:
                                 {
                                     Options copyOptions = muxSrv.getOptions();
                                     copyOptions.connectionString = ((StringCmd)obj).str;
@@ -272,7 +272,7 @@ namespace QuabeNex
                                     muxSrv.setConnectionString(copyOptions.connectionString);
                                     break;
                                 }
-                                case StringCmdType.LICENSE:
+                                case StringCmdType.CmdUpdateLicense:
                                 {
                                     string licenseStr = ((StringCmd)obj).str;
                                     try
@@ -289,7 +289,7 @@ namespace QuabeNex
 
                                     break;
                                 }
-                                case StringCmdType.LOGS:
+                                case StringCmdType.CmdStoreLogs:
                                 {
                                     string zipName = ((StringCmd)obj).str;
                                     muxSrv.storeLogs(zipName);
@@ -304,7 +304,7 @@ namespace QuabeNex
                             switch (((IntCmd)obj).type)
                             {
 
-                                case IntCmdType.MAS_SAV_DRG: {
+                                case IntCmdType.CmdLogCanActive: {
                                     Options options = muxSrv.getOptions();
                                     options.logCanActive = (((IntCmd)obj).val != 0);
                                     muxSrv.storeOptionsFile(options);
@@ -312,13 +312,13 @@ namespace QuabeNex
                                     muxSrv.setLogCanActive(options.logCanActive);
                                     break;
                                 }
-                            case IntCmdType.MAS_ADDR_REQ: {
+                            case IntCmdType.CmdRebootAwg: {
                                 int idx = ((IntCmd)obj).val;
-                                muxSrv.broadcastRequestData(CommunicationHandler.MuxPdoFrame.CMD,
-                                    (uint)idx, CommunicationHandler.MuxDevId.IGNORE, 0, new byte[] { (byte)'H' });
+                                muxSrv.broadcastRequestData(CommunicationHandler.MuxPdoFrame.CmdDiagnostic,
+                                    (uint)idx, CommunicationHandler.MuxDevId.VirtualDevId, 0, new byte[] { (byte)'H' });
                                 break;
                             }
-                            case IntCmdType.MAS_TMASTER: {
+                            case IntCmdType.CmdTimeMaster: {
                                 Options options = muxSrv.getOptions();
                                 options.timeMaster = (((IntCmd)obj).val != 0);
                                 muxSrv.storeOptionsFile(options);
@@ -327,7 +327,7 @@ namespace QuabeNex
                                 muxSrv.clearStoredData();
                                 break;
                             }
-                            case IntCmdType.MAS_SUP_DRG: {
+                            case IntCmdType.CmdSuppressAWGRegister: {
                                 Options options = muxSrv.getOptions();
                                 options.suppressAWGRegister = (((IntCmd)obj).val != 0);
                                 muxSrv.storeOptionsFile(options);
@@ -337,7 +337,7 @@ namespace QuabeNex
                                 break;
                             }
 
-                            case IntCmdType.MAS_STR_DAY:
+                            case IntCmdType.CmdStoreDays:
                             {
                                 Options options = muxSrv.getOptions();
                                 options.storeDays = ((IntCmd)obj).val;
@@ -346,7 +346,7 @@ namespace QuabeNex
                                 muxSrv.setStoreDays(options.storeDays);
                                 break;
                             }
-                            case IntCmdType.MAS_DB_TIMEOUT:
+                            case IntCmdType.CmdDBTimeout:
                             {
                                 Options options = muxSrv.getOptions();
                                 options.dbTimeout = (byte)((IntCmd)obj).val;
@@ -355,7 +355,7 @@ namespace QuabeNex
                                 muxSrv.setDBTimeout(options.dbTimeout);
                                 break;
                             }
-                            case IntCmdType.MAS_DB_DEL_TIMEOUT:
+                            case IntCmdType.CmdDBDelTimeout:
                             {
                                 Options options = muxSrv.getOptions();
                                 options.dbDelTimeout = (ushort)((IntCmd)obj).val;
@@ -366,7 +366,7 @@ namespace QuabeNex
                                 muxSrv.setDBDelTimeout(options.dbDelTimeout);
                                 break;
                             }
-                            case IntCmdType.MAS_SCAN_METHOD:
+                            case IntCmdType.CmdScanMethod:
                             {
                                 Options options = muxSrv.getOptions();
                                 options.scanMethod = (byte)((IntCmd)obj).val;
@@ -374,7 +374,7 @@ namespace QuabeNex
                                 gss.CanMsgReceived(MuxServerCmd.buildClassMsg(muxSrv.getOptions()), 0, null);
                                 break;
                             }
-                            case IntCmdType.MAS_MMO_PORT:
+                            case IntCmdType.CmdMMOServerBasePort:
                             {
                                 Options options = muxSrv.getOptions();
                                 options.mmoServerBasePort = (ushort)((IntCmd)obj).val;
@@ -382,7 +382,7 @@ namespace QuabeNex
                                 gss.CanMsgReceived(MuxServerCmd.buildClassMsg(muxSrv.getOptions()), 0, null);
                                 break;
                             }
-                            case IntCmdType.MAS_EAS_TIMEOUT:
+                            case IntCmdType.CmdEasBusTimeout:
                             {
                                 Options options = muxSrv.getOptions();
                                 options.easBusTimeout = (ushort)((IntCmd)obj).val;
@@ -391,10 +391,10 @@ namespace QuabeNex
                                 muxSrv.setEasBusTimeout(options.easBusTimeout, css);
                                 break;
                             }
-                            case IntCmdType.MAS_SYNCHRONIZE:
+                            case IntCmdType.CmdFlushLog:
                                 muxSrv.logFlush();
                                 break;
-                            case IntCmdType.MAS_RESET_MAX:
+                            case IntCmdType.CmdResetMaxValues:
                                 muxSrv.resetMaxValues();
                                 break;
                             default:
@@ -405,11 +405,11 @@ namespace QuabeNex
                         {
                             switch (((Cmd)obj).cmdType)
                             {
-                                case CmdType.START_SCAN:
+                                case CanClassMsg.CmdType.StartScan:
                                     bool started = muxSrv.startScan(sender);
                                     if (!started)
                                         sender.Write(MuxServerCmd.buildClassMsg(
-                                            new Cmd(CmdType.START_SCAN_FAILED)));
+                                            new Cmd(CanClassMsg.CmdType.OthersScanning)));
                                     break;
                                 default:
                                     break;
@@ -579,7 +579,7 @@ namespace QuabeNex
 
         public ScanResult getActiveConfiguration()
         {
-            ScanResult scanResult = new ScanResult(ScanType.SHOW, serverMaster.getDeviceName(), serverMaster.getSlaveList());
+            ScanResult scanResult = new ScanResult(ScanType.ActiveConfig, serverMaster.getDeviceName(), serverMaster.getSlaveList());
             return scanResult;
         }
 
@@ -603,25 +603,25 @@ namespace QuabeNex
 
             switch (options.connections[idx].type)
             {
-                case ConnectionType.CAN_VSCOM_CAN:
+                case ConnectionType.ConnectionVsCom:
                     if (valid)
                         communication = new CommunicationVScomNETCAN(idx,
                             options.connections[idx], 50);
                     break;
-                case ConnectionType.CAN_PEAK:
+                case ConnectionType.ConnectionAnaGate:
                     if (valid)
                         communication = new CommunicationAnaGateCan(idx, options.connections[idx],
                             50);
                     break;
-                case ConnectionType.CAN_DLL:
+                case ConnectionType.ConnectionSocket:
                     communication = new CommunicationSocket(idx, "127.0.0.1", 8627 + idx, (byte)(200 + idx));
                     break;
-                case ConnectionType.CAN_IXXAT:
+                case ConnectionType.ConnectionIxxatNet:
                     if (valid)
                         communication = new CommunicationIXXATCanNet(idx,
                             options.connections[idx], 50);
                     break;
-                case ConnectionType.CAN_HMS:
+                case ConnectionType.ConnectionPeakUsb:
                     communication = new CommunicationPeak(idx);
                     break;
             }
@@ -648,8 +648,8 @@ namespace QuabeNex
                 comThread[idx].Abort();
                 comThread[idx] = null;
             }
-            if (ac[idx] == null || options.connections[idx].type == ConnectionType.CAN_DLL ||
-                options.connections[idx].type == ConnectionType.CAN_HMS)
+            if (ac[idx] == null || options.connections[idx].type == ConnectionType.ConnectionSocket ||
+                options.connections[idx].type == ConnectionType.ConnectionPeakUsb)
                 options.connections[idx].ip = "0.0.0.0";
 
             if (ac[idx] != null)
@@ -667,7 +667,7 @@ namespace QuabeNex
             initValuesCmd.ShowOverview = license.showOverview;
             initValuesCmd.ArrangeOverview = options.arrangeOverview;
             initValuesCmd.ValuesPlan = options.valuesPlan;
-            if (options.planPathType == PlanPathType.LOCAL)
+            if (options.planPathType == PlanPathType.Local)
             {
                 initValuesCmd.IsPlanPathLocal = true;
                 initValuesCmd.PlanPath = "";
@@ -685,7 +685,7 @@ namespace QuabeNex
         {
             switch (type)
             {
-                case CheckType.CLIENT:
+                case CheckType.CheckLicense:
                     if (socketServer.getNrClients() <= license.maxClientInstances)
                         return true;
                     break;
@@ -873,11 +873,11 @@ namespace QuabeNex
                     {
                         for (uint n = 1; n < 127; n++)
                         {
-                            if (getLocationString(n, CommunicationHandler.MuxDevId.ZERO, 0) == null)
+                            if (getLocationString(n, CommunicationHandler.MuxDevId.VirtualDevId, 0) == null)
                             {
                                 broadcastRequestData(
-                                    CommunicationHandler.MuxPdoFrame.REQUEST, n,
-                                    CommunicationHandler.MuxDevId.ZERO, 0);
+                                    CommunicationHandler.MuxPdoFrame.RequestAllData, n,
+                                    CommunicationHandler.MuxDevId.VirtualDevId, 0);
                                 Thread.Sleep(125 * maxScanLoop);
                             }
                         }
@@ -887,14 +887,14 @@ namespace QuabeNex
                 if (scanDevices)
                 {
                     broadcastRequestData(
-                        CommunicationHandler.MuxPdoFrame.REQUEST, 0,
-                        CommunicationHandler.MuxDevId.ZERO, 0);
+                        CommunicationHandler.MuxPdoFrame.RequestAllData, 0,
+                        CommunicationHandler.MuxDevId.VirtualDevId, 0);
                     for (int i = 0; i < options.scanDuration/2*maxScanLoop; i++)
                     {
                         Thread.Sleep((4000 + (i*127)) * maxScanLoop);
                         broadcastRequestData(
-                            CommunicationHandler.MuxPdoFrame.REQUEST, 0,
-                            CommunicationHandler.MuxDevId.ZERO, 0);
+                            CommunicationHandler.MuxPdoFrame.RequestAllData, 0,
+                            CommunicationHandler.MuxDevId.VirtualDevId, 0);
                     }
                     Thread.Sleep(1000);
                 }
@@ -906,8 +906,8 @@ namespace QuabeNex
                         foreach (uint mac in macList)
                         {
                             broadcastRequestData(
-                                    CommunicationHandler.MuxPdoFrame.REQUEST, mac,
-                                CommunicationHandler.MuxDevId.ZERO, 0);
+                                    CommunicationHandler.MuxPdoFrame.RequestAllData, mac,
+                                CommunicationHandler.MuxDevId.VirtualDevId, 0);
                             Thread.Sleep(125);
                         }
                         Thread.Sleep(1000 * maxScanLoop);
@@ -917,7 +917,7 @@ namespace QuabeNex
 
                 lock (scanLock)
                 {
-                    scanResult = new ScanResult(ScanType.SCAN,
+                    scanResult = new ScanResult(ScanType.NewScan,
                       serverMaster.getDeviceName(), msgCache.getDeviceList());
                     scanActive = false;
                 }
@@ -998,7 +998,7 @@ namespace QuabeNex
         void clearStoredData()
         {
                         msgCache.deleteStoredData();
-            broadcastRequestData(CommunicationHandler.MuxPdoFrame.CLEAR);
+            broadcastRequestData(CommunicationHandler.MuxPdoFrame.RequestAllData);
             sendClearDisplay();
         }
 
@@ -1110,7 +1110,7 @@ namespace QuabeNex
                     case ComType.ComClassMsg:
                         CanClassMsg ccm = (CanClassMsg)canMsg;
                         Object obj = null;
-                        ccm.buildObjectFromClassMsg(ref obj);
+                        ccm.buildObjectFromClassMsg(out obj);
                         if (obj is CanClassMsg.SlaveValuesCmd)
                         {
                             CanClassMsg.SlaveValuesCmd svc = (CanClassMsg.SlaveValuesCmd)obj;

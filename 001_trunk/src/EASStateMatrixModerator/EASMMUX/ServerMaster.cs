@@ -94,14 +94,14 @@ namespace QuabeNex
                 }
             }
             Console.Out.WriteLine(System.DateTime.Now + " found non slave device: " + newDevAddr);
-            localManagedEventValueChanged(newDevAddr, CommunicationHandler.MuxPdoFrame.DEV_EVENT, true);
+            localManagedEventValueChanged(newDevAddr, CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunction0, true);
             return (false);
         }
 
         public void tooMuchAwg()
         {
             Console.Out.WriteLine(System.DateTime.Now + " Too much AWG/RKS");
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_TOO_MUCH_AWG, true);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EventNoAwgLicense, true);
         }
 
         public override void sqlServerError(bool errorActive)
@@ -115,17 +115,17 @@ namespace QuabeNex
             {
                 Console.Out.WriteLine(System.DateTime.Now + " Connect to SQL server is available");
             }
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_SQL_ERROR, errorActive);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EventSQLConnectionError, errorActive);
         }
         public override void adapterError(bool active)
         {
             Console.Out.WriteLine(System.DateTime.Now + " Connect to Adapter is " + !active);
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_ADAPTER_ERROR, active);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EventAdapterConnectionMalfunction, active);
         }
         public override void sqlTimeoutError(bool active)
         {
             Console.Out.WriteLine(System.DateTime.Now + " SQL timeout is " + active);
-            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_SQL_TIMEOUT, active);
+            eventValueChanged(DeviceAddress.buildLocalAddress(getDeviceAddress()), CommunicationHandler.eZENSANIAEvents.EventRsDeviceTimeoutMalfunction, active);
         }
 
         public void checkLocationString(DeviceAddress slaveDevAddr, String slaveLocation)
@@ -141,11 +141,11 @@ namespace QuabeNex
                     if (!slaveProps.getDeviceName().Equals(slaveLocation))
                     {
                         Console.Out.WriteLine(System.DateTime.Now + " found wrong slave location: " + slaveLocation + " instead " + slaveProps.getDeviceName() + " " + slaveDevAddr);
-                        localManagedEventValueChanged(slaveDevAddr, CommunicationHandler.MuxPdoFrame.DEV_WRONG_LOCATION, true);
+                        localManagedEventValueChanged(slaveDevAddr, CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunction0, true);
                     }
                     else
                     {
-                        localManagedEventValueChanged(slaveDevAddr, CommunicationHandler.MuxPdoFrame.DEV_WRONG_LOCATION, false);
+                        localManagedEventValueChanged(slaveDevAddr, CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunction0, false);
                     }
                     return;
                 }
@@ -178,13 +178,13 @@ namespace QuabeNex
                 {
                     localManagedEventValueChanged(
                         slaveProps.getDeviceAddress(),
-                        CommunicationHandler.MuxPdoFrame.DEV_HEARTBEAT, error);
+                        CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunction0, error);
                     eventValueChanged(getDeviceAddress(),
-                        CommunicationHandler.eZENSANIAEvents.EAS_EVENT_MMO_HEARTBEAT, error);
+                        CommunicationHandler.eZENSANIAEvents.EventCommunicationMalfunction, error);
                     slaveProps.setHeartbeatError(error);
                     if (!error) // Rising Edge
                     {
-                        deviceController.requestValues(slaveProps.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.DEV_NAME);
+                        deviceController.requestValues(slaveProps.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.Location0);
                     }
                 }
                 if (!error)

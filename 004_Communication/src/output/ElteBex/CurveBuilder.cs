@@ -81,6 +81,60 @@ namespace ElteBex
         #endregion
 
         #region public methods
+        public CurveBuilder(SocketInterface clientSender, string connectionString, bool storeCurveData, int storeDays,
+                            byte dbTimeout, ushort dbDelTimeout, SqlConnectionInterface sci, bool loadCurveData)
+        {
+            this.clientSender = clientSender;
+            this.storeCurveData = storeCurveData;
+            this.storeDays = storeDays;
+            this.dbTimeout = dbTimeout;
+            this.dbDelTimeout = dbDelTimeout;
+            this.sci = sci;
+            this.loadCurveData = loadCurveData;
+
+            columnNames = Enum.GetNames(typeof(ReqElement));
+            columnTypes = new ColumnType[] { ColumnType.Int, ColumnType.DateTime, ColumnType.Int, ColumnType.Int, ColumnType.Int,
+                                             ColumnType.Int, ColumnType.Real, ColumnType.Real, ColumnType.Real };
+            columns = SQLAccess.buildTableColums(columnNames, columnTypes);
+            columnVals = new string[columns.Length];
+            string idName = columnNames[(int)ReqElement.ID];
+            storeTable = SQLAccess.buildTableStructure(processTableName, columnNames, columnTypes, idName);
+            storeMaxTable = SQLAccess.buildTableStructure(processMaxTableName, columnNames, columnTypes, idName);
+
+            // select lists: time and values; for max values the address first
+            string values = SQLAccess.buildSelectColumn(columns[(int)ReqElement.Smoke]) + ", "
+                            + SQLAccess.buildSelectColumn(columns[(int)ReqElement.Temperature]) + ", "
+                            + SQLAccess.buildSelectColumn(columns[(int)ReqElement.Contamination]);
+            string time = SQLAccess.buildSelectColumn(columns[(int)ReqElement.DateTime]);
+            columnSelectRss = " " + time + ", " + values;
+            columnSelectPT100 = columnSelectRss;
+            columnSelectMaxVals = " " + SQLAccess.buildSelectColumn(columns[(int)ReqElement.Adapter]) + ", "
+                                  + SQLAccess.buildSelectColumn(columns[(int)ReqElement.Awg]) + ", "
+                                  + SQLAccess.buildSelectColumn(columns[(int)ReqElement.Rss]) + ", " + time + ", " + values;
+
+            maxValues = new Dictionary<DeviceAddress, ProcessValue>[EntryType.MaxConta - EntryType.MaxSmoke + 1];
+            for (int i = 0; i < maxValues.Length; i++)
+            {
+                maxValues[i] = new Dictionary<DeviceAddress, ProcessValue>();
+            }
+            actValues = new Dictionary<DeviceAddress, ProcessValue>();
+            storedDBTime = new double[NR_DB_TIME];
+
+            setConnectionString(connectionString);
+
+            if (storeCurveData && !loadCurveData)
+            {
+                for (int i = 0; i < maxValues.Length; i++)
+                {
+                    loadMaxValues(getType(i), ref localConnectionMax, ref storeTableOkMax, dbDelTimeout);
+                }
+                deleteCurveDataThread = new Thread(DeleteCurveDataThread);
+                deleteCurveDataThread.Name = "Delete Curve Data Thread";
+                deleteCurveDataThread.IsBackground = true;
+                deleteCurveDataThread.Start();
+            }
+        }
+
         public void terminateConnectionsAndThreads()
         {
             try

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ElteBex;
 using System.Threading;
-using ZENSANIAUtil;
 
 namespace QuabeNex
 {
@@ -156,7 +155,7 @@ namespace QuabeNex
                 if (macDevice.getDevicesCount() < 2)
                 {
                     // miss slave found an answered from all devices
-                    requestValues(devAddr, CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_SCAN);
+                    requestValues(devAddr, CommunicationHandler.MuxPdoFrame.RequestAllData);
                 }
             }
         }
@@ -198,7 +197,7 @@ namespace QuabeNex
                 }
                 else
                 {
-                    return serverMaster.getZensaniaBusTimeout();
+                    return serverMaster.getEasBusTimeout();
                 }
             }
         }
@@ -277,7 +276,7 @@ namespace QuabeNex
         /// <param name="addr"></param>
         public void registerServerAsMaster(DeviceAddress addr)
         {
-            sendDPMessage(addr, CommunicationHandler.DPFrame.DATA_PROTECTION_REGISTER_MASTER_REQUEST);
+            sendDPMessage(addr, CommunicationHandler.DPFrame.PacketCmdMasterInitSlave);
         }
 
         /// <summary>
@@ -286,7 +285,7 @@ namespace QuabeNex
         /// <param name="addr"></param>
         public void acknowledgeStateOutput(DeviceAddress addr)
         {
-            sendDPMessage(addr, CommunicationHandler.DPFrame.DATA_PROTECTION_STATE_OUTPUT_RESPONSE);
+            sendDPMessage(addr, CommunicationHandler.DPFrame.PacketClassAck);
         }
 
         public uint getSrcMacId()
@@ -348,9 +347,9 @@ namespace QuabeNex
                     else
                     {
                         Console.Out.WriteLine(DateTime.Now + " Device without location " + device.getDeviceAddress().buildLogicalAddress()
-                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_1)
-                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_2)
-                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_3));
+                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location0)
+                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location1)
+                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location2));
                     }
                 }
                 else

@@ -77,12 +77,12 @@ namespace QuabeNex
             {
                 DeviceAddress da = new DeviceAddress(devAddr);
                 // try the other device
-                if (da.devId == CommunicationHandler.MuxDevId.DEV_ID_VIRT_AWG_FILTER) 
+                if (da.devId == CommunicationHandler.MuxDevId.LocalDevId) 
                 {
-                    da.devId = CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER;
+                    da.devId = CommunicationHandler.MuxDevId.VirtualDevId;
                     muxDeice = getMuxDevice(da);
-                } else if (da.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER) {
-                    da.devId = CommunicationHandler.MuxDevId.DEV_ID_VIRT_AWG_FILTER;
+                } else if (da.devId == CommunicationHandler.MuxDevId.VirtualDevId) {
+                    da.devId = CommunicationHandler.MuxDevId.LocalDevId;
                     muxDeice = getMuxDevice(da);
                 }
             }
@@ -112,11 +112,11 @@ namespace QuabeNex
                     devices.Add(DeviceAddress.buildLogicalAddress(devAddr), device);
                     Console.Out.WriteLine(DateTime.Now + " new Device " + devAddr.ToString());
                     // set virtDev in all other devices
-                    if (devAddr.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                    if (devAddr.devId == CommunicationHandler.MuxDevId.VirtualDevId)
                     {
                         foreach (KeyValuePair<String, MuxDevice> entry in devices)
                         {
-                            if (entry.Value.getDeviceAddress().devId != CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                            if (entry.Value.getDeviceAddress().devId != CommunicationHandler.MuxDevId.VirtualDevId)
                             {
                                 entry.Value.setVirtDev(device);
                             }
@@ -126,7 +126,7 @@ namespace QuabeNex
                     {
                         foreach (KeyValuePair<String, MuxDevice> entry in devices)
                         {
-                            if (entry.Value.getDeviceAddress().devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                            if (entry.Value.getDeviceAddress().devId == CommunicationHandler.MuxDevId.VirtualDevId)
                             {
                                 device.setVirtDev(entry.Value);
                             }
@@ -138,25 +138,25 @@ namespace QuabeNex
                 device.receivedMuxId(muxId);
                 switch (muxId)
                 {
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_1:
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_2:
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_3:
+                    case CommunicationHandler.MuxPdoFrame.Location0:
+                    case CommunicationHandler.MuxPdoFrame.Location1:
+                    case CommunicationHandler.MuxPdoFrame.Location2:
                         device.setLocation(canMsg, muxId, devAddr);
                         device.setLocationTime(DateTime.Now);
-                         if (devAddr.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER
-                            && muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_3) {
+                         if (devAddr.devId == CommunicationHandler.MuxDevId.VirtualDevId
+                            && muxId == CommunicationHandler.MuxPdoFrame.Location2) {
 	                                String locationString = device.getLocationString();
 	                                if (locationString != null) {
 		                                deviceController.getServerMaster().checkLocationString(devAddr, locationString);
 	                                }
                                 }
                         break;
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_ONE:
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_TWO:
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_THREE:
+                    case CommunicationHandler.MuxPdoFrame.StateOutput0:
+                    case CommunicationHandler.MuxPdoFrame.StateOutput1:
+                    case CommunicationHandler.MuxPdoFrame.StateOutput2:
                         device.setStateOutputTime(DateTime.Now, muxId);
-                        if (muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_THREE
-                            && devAddr.devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER)
+                        if (muxId == CommunicationHandler.MuxPdoFrame.StateOutput2
+                            && devAddr.devId == CommunicationHandler.MuxDevId.VirtualDevId)
  {
 	                                if (registeredMaster) {
 		                                slaveAnswered = true;
@@ -165,27 +165,27 @@ namespace QuabeNex
 	
                                 }
                         break;
-                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_HEARTBEAT:
+                    case CommunicationHandler.MuxPdoFrame.VirtualHeartBeat:
                         lastHearbeatTime = DateTime.Now;
                         break;
                     default:
                         switch (devAddr.devId)
                         {
-                            case CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER:
+                            case CommunicationHandler.MuxDevId.VirtualDevId:
                                 switch (muxId)
                                 {
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_PLC_CAN_PROXY2:
-                                        deviceController.requestValues(devAddr, CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_MEAS_VALUES);
+                                    case CommunicationHandler.MuxPdoFrame.VirtualBootUp:
+                                        deviceController.requestValues(devAddr, CommunicationHandler.MuxPdoFrame.RequestProcessData);
                                         break;
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_REGISTER_PROXY:
+                                    case CommunicationHandler.MuxPdoFrame.VirtualMasterRequest:
                                         virtualMasterRequest(devAddr, canMsg);
                                         break;
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_VERSION:
+                                    case CommunicationHandler.MuxPdoFrame.VirtualVersion:
                                         device.setVersion(canMsg);
                                         break;
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_TARGET_FLAGS_1:
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_TARGET_FLAGS_2:
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_TARGET_FLAGS_3:
+                                    case CommunicationHandler.MuxPdoFrame.VirtualSlave0:
+                                    case CommunicationHandler.MuxPdoFrame.VirtualSlave1:
+                                    case CommunicationHandler.MuxPdoFrame.VirtualSlave2:
                                         device.setHasSlaves();
                                         device.setLastMasterMalfunctionReceived(muxId);
                                         break;
@@ -194,10 +194,10 @@ namespace QuabeNex
                                         break;
                                 }
                                 break;
-                            case CommunicationHandler.MuxDevId.DEV_ID_USER_RSS:
+                            case CommunicationHandler.MuxDevId.RssDevId:
                                 switch (muxId)
                                 {
-                                    case CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_USER_RSS:
+                                    case CommunicationHandler.MuxPdoFrame.RssProcessData:
                                         device.setLastRssReceived();
                                         break;
                                 }
@@ -240,7 +240,7 @@ namespace QuabeNex
                 }
             }
             registerServerAsMaster(devAddr);
-            deviceController.requestValues(devAddr, CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_MEAS_VALUES);
+            deviceController.requestValues(devAddr, CommunicationHandler.MuxPdoFrame.RequestProcessData);
         }
 
         private void registerServerAsMaster(DeviceAddress devAddr)
@@ -261,10 +261,10 @@ namespace QuabeNex
                 {
                     MuxDevice device = entry.Value;
                     if (device.wasLocationReceived() == false
-                        || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.DEV_ID_REAL_AWG_FILTER
+                        || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.VirtualDevId
                         && device.wasTargetFlagsReceived() == false)
                         || (device.getHasSlaves() && device.getLastMasterMalfunctionReceived() == false)
-                        || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.DEV_ID_USER_RSS
+                        || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.RssDevId
                         && device.getVirtDev() != null && device.getVirtDev().isVersionGreaterEqual((byte)2, (byte)1)
                         && device.getLastRssReceived() == false))
                     {
@@ -276,7 +276,7 @@ namespace QuabeNex
                         }
                         if ((DateTime.Now - locTime).TotalSeconds > deviceController.getLocationTimeout())
                         {
-                            deviceController.requestValues(device.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_LOC_BYTE_1);
+                            deviceController.requestValues(device.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.Location0);
                             device.setLocationTime(DateTime.Now);
                         }
                     }
@@ -316,7 +316,7 @@ namespace QuabeNex
                             if (diff.TotalSeconds > deviceController.getStateOutputTimeout())
                             {
                                 Console.Out.WriteLine(DateTime.Now + " request state outputs for device " + DeviceAddress.buildLogicalAddress(device.getDeviceAddress()));
-                                deviceController.requestValues(device.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.PDO_MUX_ID_STATE_TWO);
+                                deviceController.requestValues(device.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.StateOutput1);
                                 complete = false;
                                 break;
                             }

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ElteBex;
+using QuabeNex;
+using Xunit;
+using static ElteBex.MuxServerCmd;
+
+/// <summary>
+/// What the licence unlocks, started behind the check: the server's parts joined as
+/// MuxSrv.StartThread joins them, with a License as MuxSrv builds it after the check.
+/// </summary>
+public class LicensedServerTests : PortInterface, SocketInterface
+{
+    private readonly ServerMaster serverMaster;
+    private readonly MessageCache cache;
+    private readonly int viewerPort = TestPorts.Free();
+    private readonly List<CanMsg> toAdapters = new List<CanMsg>();
+
+    public LicensedServerTests()
+    {
+        License license = new License();
+        license.licenseAvailable = true;
+        license.maxClientInstances = 2;
+        license.maxAdapterInstances = 1;
+        license.maxAwgInstances = 4;
+        string config = Path.Combine(Path.GetTempPath(), "mmo_" + Guid.NewGuid()) + Path.DirectorySeparatorChar;
+        serverMaster = new ServerMaster(DeviceAddress.buildLogicalServerAddress(), "1.0.0.0", config, license.maxAwgInstances, 0);
+        serverMaster.storeDevicesFile(serverMaster.getDevFileName(), "MMO",
+            new List<SlaveProps> { new SlaveProps(DeviceAddress.buildVirtualAddress(0, 5), "Halle 1", false) });
+        serverMaster.setDpSrcMacId(126);
+        CommunicationSocketServer viewers = new CommunicationSocketServer(IPAddress.Loopback, viewerPort, "", this, null, ConnectionType.ConnectionSocket);
+        SocketInterface css = viewers.getSenderInterface();
+        serverMaster.setAdapterSender(this);
+        cache = new MessageCache(css, css, this, new MailHandling(new Options(8)), serverMaster, false,
+                                 license.showCurve, license.storeCurveData, 7, 5, 300, license.maxAwgInstances, "", config);
+        viewers.startServer(this);
+    }
+
+    public void portConnected(CommunicationInterface cs) { cache.sendCachedMessages(cs); }
+    public void portAlreadyUsed() { }
+    public void ConnectionInitialized(Socket socket, int instanceNr) { }
+    public void CanMsgReceived(CanMsg canMsg, int instanceNr, CommunicationInterface sender) { lock (toAdapters) toAdapters.Add(canMsg); }
+
+    private static CanMsg StateFrame(uint mac, byte events)
+    {
+        CanMsg frame = new CanMsg(0);
+        CommunicationHandler.buildMsgHeader(frame, mac, CommunicationHandler.MuxDevId.LocalDevId, 0, CommunicationHandler.MuxPdoFrame.StateOutput0);
+        CommunicationHandler.setMsgDataHeader(frame);
+        frame.DATA[2] = events;
+        frame.LEN = 8;
+        return frame;
+    }
+
+    private void FromAdapter(CanMsg frame)
+    {
+        new CommunicationHandler().messageReceived(frame, ComErrCodes.ComOk, null, cache, null);
+    }
+
+    [Fact]
+    public void SlaveFramesReachViewersAndNewViewersGetTheLastOnes()
+    {
+        using (TestLink viewer = new TestLink(viewerPort))
+        {
+            FromAdapter(StateFrame(9, 1));  // not a slave of this server
+            FromAdapter(StateFrame(5, 1));
+            HistoryEntry entry = new HistoryEntry(viewer.Next<CanMsg>(m => m.comType == ComType.ComHistoryMsg
+                && new HistoryEntry(m.DATA, 0).getDeviceAddress().macId == 5).DATA, 0);
+            Assert.Equal(HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventAppeared, entry.getCode());
+            viewer.Next<CanMsg>(m => m.ID == 1920 + 5 && m.DATA[2] == 1 && m.DATA[0] == 0x10);
+            Assert.DoesNotContain(viewer.seen, o => o is CanMsg && ((CanMsg)o).ID == 1920 + 9);
+        }
+        using (TestLink later = new TestLink(viewerPort))
+        {
+            later.Next<CanMsg>(m => m.ID == 1920 + 5 && m.DATA[2] == 1 && m.DATA[0] == 0x10);
+        }
+    }
+
+    [Fact]
+    public void MasterCheckRegistersTheServerAtItsSlaves()
+    {
+        cache.operateMasterChecks();
+        lock (toAdapters)
+        {
+            CanMsg register = toAdapters.Single(m => m.ID == CommunicationHandler.MUX_DP_START_ID + 126);
+            Assert.Equal(5, register.DATA[0]);
+            Assert.Equal((int)CommunicationHandler.DPFrame.PacketCmdMasterInitSlave, register.DATA[2] | register.DATA[3] << 8);
+        }
+    }
+}

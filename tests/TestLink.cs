@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ElteBex;
+using QuabeNex;
+using Xunit;
+
+/// <summary>
+/// A client link as the GUI (8326) and the viewers (8327) open it: the project's CommunicationSocket,
+/// with what arrives collected for the test to wait on.
+/// </summary>
+class TestLink : IDisposable
+{
+    public readonly CommunicationSocket cs;
+    private readonly BlockingCollection<object> received = new BlockingCollection<object>();
+    public readonly List<object> seen = new List<object>();
+
+    public TestLink(int port)
+    {
+        cs = new CommunicationSocket(0xFF, "127.0.0.1", port, 130);
+        for (int i = 0; i < 50 && cs.Open() != ComErrCodes.ComOk; i++)
+            Thread.Sleep(200);
+        Thread reader = new Thread(() =>
+        {
+            while (cs.IsOpen())
+            {
+                CanMsg msg;
+                ComErrCodes rc = cs.Read(out msg);
+                object obj = msg;
+                if (msg is CanClassMsg)
+                    ((CanClassMsg)msg).buildObjectFromClassMsg(out obj);
+                received.Add(obj);
+                if (rc == ComErrCodes.ComConnectionClosed)
+                    break;
+            }
+        });
+        reader.IsBackground = true;
+        reader.Start();
+    }
+
+    public void Send(object obj)
+    {
+        Assert.Equal(ComErrCodes.ComOk, cs.Write(MuxServerCmd.buildClassMsg(obj)));
+    }
+
+    public T Next<T>(Func<T, bool> match = null, int ms = 15000) where T : class
+    {
+        DateTime end = DateTime.Now.AddMilliseconds(ms);
+        object obj;
+        while (received.TryTake(out obj, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+        {
+            seen.Add(obj);
+            T t = obj as T;
+            if (t != null && (match == null || match(t)))
+                return t;
+        }
+        throw new TimeoutException("no " + typeof(T).Name + " arrived; seen: " + string.Join(", ", seen.Select(o => o is CanMsg ? ((CanMsg)o).comType + " " + ((CanMsg)o).ID + " " + ((CanMsg)o).err + " " + BitConverter.ToString(((CanMsg)o).DATA, 0, Math.Min(8, ((CanMsg)o).DATA.Length)) : o.GetType().Name)));
+    }
+
+    public void Dispose()
+    {
+        cs.Close();
+    }
+}
+
+/// <summary>
+/// One MuxSrv for the whole test run, started as Service1 starts it (ports 8326/8327 are fixed).
+/// </summary>
+public class ServerFixture : MuxGuiActionsInterface
+{
+    public readonly MuxSrv server;
+    public readonly string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+    public string missingLicense;
+
+    public ServerFixture()
+    {
+        foreach (string dir in new[] { "config", "logs" })
+            if (Directory.Exists(Path.Combine(baseDir, dir)))
+                Directory.Delete(Path.Combine(baseDir, dir), true);
+        // the server runs on German systems: its log file names hold the German short date
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        server = new MuxSrv(this);
+        Assert.True(WaitFor(() => LogText().Contains(" Started")), "server did not start");
+    }
+
+    public string LogText()
+    {
+        string logs = Path.Combine(baseDir, "logs");
+        if (!Directory.Exists(logs))
+            return "";
+        return string.Concat(Directory.GetFiles(logs, "serverOut*").Select(f =>
+        {
+            using (StreamReader r = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return r.ReadToEnd();
+        }));
+    }
+
+    public static bool WaitFor(Func<bool> condition, int ms = 15000)
+    {
+        for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(100))
+            if (condition())
+                return true;
+        return condition();
+    }
+
+    public void portAlreadyUsed() { }
+
+    public void licenseMissing(string fileName) { missingLicense = fileName; }
+}
+
+[CollectionDefinition("server")]
+public class ServerCollection : ICollectionFixture<ServerFixture> { }
