@@ -76,6 +76,23 @@ public class ServerTests
     }
 
     [Fact]
+    public void ConnectionChangeOpensTheAdapterAndReportsItsState()
+    {
+        using (TestLink gui = new TestLink(8326))
+        {
+            Connection vscom = new Connection("127.0.0.1");
+            gui.Send(new ConnectionCmd(vscom, 0));
+            gui.Next<Options>(o => o.connections[0].ip == "127.0.0.1");
+            gui.Next<ConnectionState>(s => s.nr == 0 && s.isOk);
+            Connection none = new Connection("0.0.0.0");
+            none.type = ConnectionType.ConnectionNone;
+            gui.Send(new ConnectionCmd(none, 0));
+            gui.Next<Options>(o => o.connections[0].type == ConnectionType.ConnectionNone);
+        }
+        Assert.Equal(ConnectionType.ConnectionNone, LoadOptionsFile().connections[0].type);
+    }
+
+    [Fact]
     public void ViewerIsRefusedWithoutLicence()
     {
         using (TestLink viewer = new TestLink(8327))

@@ -113,4 +113,4 @@ public class ServerFixture : MuxGuiActionsInterface
 }
 
 [CollectionDefinition("server")]
-public class ServerCollection : ICollectionFixture<ServerFixture> { }
+public class ServerCollection : ICollectionFixture<ServerFixture>, ICollectionFixture<GatewayFixture> { }
