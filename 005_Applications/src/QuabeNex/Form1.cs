@@ -4,14 +4,11 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ElteBex;
-using ElteBex.AdapterCommunication;
+using static ElteBex.AdapterCommunication;
 using iptb;
-using ElteBex.MuxServerCmd;
-using ElteBex.CanClass;
-using ElteBex.CanClassMsg;
-using ElteBex.CanAwgControlling.AwgMsg;
+using static ElteBex.MuxServerCmd;
+using static ElteBex.CanClassMsg;
 using ZENSANIAWindowsFormsControlLibrary.PasswordDialog;
-using ElteBex.AdapterCommunication.AdapterMsg;
 using System.IO;
 using System.Data.SqlClient;
 using ELBENO;
@@ -24,7 +21,7 @@ namespace QuabeNex
         private PanelValues pv = new PanelValues();
         private ChangePanelValuesDelegate UpdatePanel;
         private object[] args;
-        private GuiOptions guiOptions;
+        private MuxSrv guiOptions;
         private GuiCommunication guiCom;
         private UserManagement userManagement;
         IPTextBox[] ipTextBox = new IPTextBox[8];
@@ -55,7 +52,7 @@ namespace QuabeNex
             InitializeComponent();
             args = new object[1];
             args[0] = pv;
-            guiOptions = new GuiOptions(this);
+            guiOptions = new MuxSrv(this);
             textBoxLicense.Text = "";
             license = new License();
         }
@@ -109,7 +106,7 @@ namespace QuabeNex
                 setIpVisible(i, false);
             }
             guiCom = new GuiCommunication(this, this, this);
-            userManagement = new UserManagement(UserManagement.Useage.Gui, null, null);
+            userManagement = new UserManagement(UserManagement.Useage.ClientSide, null, null);
         }
 
         private void setIpVisible(int i, bool visible)
@@ -182,7 +179,7 @@ namespace QuabeNex
                     {
                         switch (c.type)
                         {
-                            case StringCmdType.DbVersion:
+                            case StringCmdType.CmdAssemblyVersion:
                                 version = c.str;
                                 break;
                         }
@@ -227,7 +224,7 @@ namespace QuabeNex
                                     str += "Bitte System so anpassen, dass keine mehrfachen MAC-Adressen mehr benutzt werden.\n";
                                     str += "Scan fehlgeschlagen !";
                                     MessageBox.Show(this, str, "MAC-Adressen mehrfach", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                    newScan.scanType = ScanType.CancelScan;
+                                    newScan.scanType = ScanType.NoStoreScan;
                                 }
                                 else
                                 {
@@ -239,22 +236,22 @@ namespace QuabeNex
                                         if (newScan.slaveList.Count > getLicense().maxAwgInstances)
                                         {
                                             MessageBox.Show(this, sr.slaveList.Count + " AWG/RKS zu überwachen, aber nur " + getLicense().maxAwgInstances + " lizenziert \nbitte zuerst die Anzahl lizensierter AWG/RKS erhöhen", "Änderung", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                            newScan.scanType = ScanType.CancelScan;
+                                            newScan.scanType = ScanType.NoStoreScan;
                                         }
                                         else
                                         {
                                             newScan.serverName = id.getServerName();
-                                            newScan.scanType = ScanType.OkActScan;
+                                            newScan.scanType = ScanType.StoreScan;
                                         }
 
                                     }
                                     else
                                     {
-                                        newScan.scanType = ScanType.CancelScan;
+                                        newScan.scanType = ScanType.NoStoreScan;
                                     }
 
                                 }
-                                guiCom.sendCanMsg(newScan.buildClassMsg());
+                                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(newScan));
                                 break;
                         }
                     }
@@ -422,12 +419,12 @@ namespace QuabeNex
         
         private bool isServiceLoggedIn()
         {
-            return isUserLoggedIn(UserManagement.UserLevel.ZensaniaServer);
+            return isUserLoggedIn(UserManagement.UserLevel.UserService);
         }
 
         private bool isUserLoggedIn()
         {
-            return isUserLoggedIn(UserManagement.UserLevel.User);
+            return isUserLoggedIn(UserManagement.UserLevel.UserOperator);
         }
 
         private bool isUserLoggedIn(UserManagement.UserLevel level)
@@ -439,7 +436,7 @@ namespace QuabeNex
             if (LoginDialog.isUserLoggedIn(level, userManagement, this, false))
             {
                 LoginCmd lc = new LoginCmd(level);
-                guiCom.sendCanMsg(lc.buildClassMsg());
+                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(lc));
                 return true;
             }
             return false;
@@ -472,7 +469,7 @@ namespace QuabeNex
                         options.connections[idx].highSpeed = ipd.getHighSpeed();
                         ipTextBox[idx].Text = options.connections[idx].ip;
                         ConnectionCmd cmd = new ConnectionCmd(options.connections[idx], idx);
-                        guiCom.sendCanMsg(cmd.buildClassMsg());
+                        guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(cmd));
                     }
                 }
             }
@@ -533,8 +530,8 @@ namespace QuabeNex
 
         private void scanNetwork()
         {
-            Cmd cmd = new Cmd(CmdType.ScanNetwork);
-            guiCom.sendCanMsg(cmd.buildClassMsg());
+            Cmd cmd = new Cmd(CanClassMsg.CmdType.StartScan);
+            guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(cmd));
             enableButtons(false);
             pd = new ProgressDialog();
             pd.initDialog(this.Text+ " - bitte warten...", "Der ZENSANIA-Bus wird nach vorhandenen Geräten durchsucht.", options.scanDuration*4/2);
@@ -590,65 +587,65 @@ namespace QuabeNex
                     options.arrangeOverview = od.getArrangeOverview();
                     options.valuesPlan = od.getValuesPlan();
                     PlanPathCmd cmd = new PlanPathCmd(od.getPlanPathType(), od.getPlanPathString(), od.getArrangeOverview(), od.getValuesPlan());
-                    guiCom.sendCanMsg(cmd.buildClassMsg());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(cmd));
                 }
-                if (od.getZensaniaBusTimeout() != options.zensaniaBusTimeout)
+                if (od.getEasBusTimeout() != options.easBusTimeout)
                 {
-                    options.zensaniaBusTimeout = od.getZensaniaBusTimeout();
-                    IntCmd ic = new IntCmd(IntCmdType.ZensaniaBusTimeout, (int)od.getZensaniaBusTimeout());
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    options.easBusTimeout = od.getEasBusTimeout();
+                    IntCmd ic = new IntCmd(IntCmdType.CmdEasBusTimeout, (int)od.getEasBusTimeout());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getStoreDays() != options.storeDays)
                 {
                     options.storeDays = od.getStoreDays();
-                    IntCmd ic = new IntCmd(IntCmdType.StoreDays, od.getStoreDays());
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdStoreDays, od.getStoreDays());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getDBTimeout() != options.dbTimeout)
                 {
                     options.dbTimeout = od.getDBTimeout();
-                    IntCmd ic = new IntCmd(IntCmdType.DBTimeout, (int)od.getDBTimeout());
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdDBTimeout, (int)od.getDBTimeout());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getDBDelTimeout() != options.dbDelTimeout)
                 {
                     options.dbDelTimeout = od.getDBDelTimeout();
-                    IntCmd ic = new IntCmd(IntCmdType.DBDelTimeout, (int)od.getDBDelTimeout());
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdDBDelTimeout, (int)od.getDBDelTimeout());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getScanMethod() != options.scanMethod)
                 {
                     options.scanMethod = od.getScanMethod();
-                    IntCmd ic = new IntCmd(IntCmdType.ScanMethod, (int)od.getScanMethod());
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdScanMethod, (int)od.getScanMethod());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getLogCanActive() != options.logCanActive)
                 {
                     options.logCanActive = od.getLogCanActive();
-                    IntCmd ic = new IntCmd(IntCmdType.LogCanActive, UserManagement.boolToByte(od.getLogCanActive()));
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdLogCanActive, UserManagement.boolToByte(od.getLogCanActive()));
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getConnectionString() != options.connectionString)
                 {
                     options.connectionString = od.getConnectionString();
-                    guiCom.sendCanMsg(new StringCmd(StringCmdType.ConnectSQL, od.getConnectionString()).buildClassMsg());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(new StringCmd(StringCmdType.CmdConnectionString, od.getConnectionString())));
                 }
                 if (od.getTimeMaster() != options.timeMaster)
                 {
                     options.timeMaster = od.getTimeMaster();
-                    IntCmd ic = new IntCmd(IntCmdType.TimeMaster, UserManagement.boolToByte(od.getTimeMaster()));
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdTimeMaster, UserManagement.boolToByte(od.getTimeMaster()));
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getSuppressAWGRegister() != options.suppressAWGRegister)
                 {
                     options.suppressAWGRegister = od.getSuppressAWGRegister();
-                    IntCmd ic = new IntCmd(IntCmdType.SuppressAWGRegister, UserManagement.boolToByte(od.getSuppressAWGRegister()));
-                    guiCom.sendCanMsg(ic.buildClassMsg());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdSuppressAWGRegister, UserManagement.boolToByte(od.getSuppressAWGRegister()));
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (!options.mail.equals(od.getMailCmd()))
                 {
                     options.mail = od.getMailCmd();
-                    guiCom.sendCanMsg(options.mail.buildClassMsg());
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(options.mail));
                 }
             }
         }
@@ -717,8 +714,8 @@ namespace QuabeNex
             DialogResult dr = ofd.ShowDialog(this);
             if (dr == System.Windows.Forms.DialogResult.OK)
             {
-                StringCmd sc = new StringCmd(StringCmdType.SaveAmpVolt, ofd.FileName);
-                guiCom.sendCanMsg(sc.buildClassMsg());
+                StringCmd sc = new StringCmd(StringCmdType.CmdStoreHistory, ofd.FileName);
+                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(sc));
             }
         }
 
@@ -742,8 +739,8 @@ namespace QuabeNex
             DialogResult dr = ofd.ShowDialog(this);
             if (dr == System.Windows.Forms.DialogResult.OK)
             {
-                StringCmd sc = new StringCmd(StringCmdType.SaveLogs, ofd.FileName);
-                guiCom.sendCanMsg(sc.buildClassMsg());
+                StringCmd sc = new StringCmd(StringCmdType.CmdStoreLogs, ofd.FileName);
+                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(sc));
             }
         }
  
@@ -846,11 +843,11 @@ namespace QuabeNex
                     return;
 
                 }
-                StringCmd sc = new StringCmd(StringCmdType.ActivateLicense, content);
-                guiCom.sendCanMsg(sc.buildClassMsg());
+                StringCmd sc = new StringCmd(StringCmdType.CmdUpdateLicense, content);
+                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(sc));
                 try
                 {
-                    System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController("SECURUS 90-MMO-09 Dienst");
+                    System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController("Calbemex MMO Service");
                     if (service.CanStop)
                     {
                         service.Stop();
@@ -872,7 +869,7 @@ namespace QuabeNex
 
         private void buttonConnectionCheck_Click(object sender, EventArgs e)
         {
-            guiCom.sendCanMsg((new IntCmd(IntCmdType.ConnectionCheck, 0)).buildClassMsg());
+            guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(new IntCmd(IntCmdType.CmdFlushLog, 0)));
             string licenseStatus = "";
             if (!license.licenseAvailable)
             {
@@ -899,7 +896,7 @@ namespace QuabeNex
                 }
                 if (license.storeCurveData)
                 {
-                    SqlConnection SQLconPtr = SQLAccess.openConnection(options.connectionString, ref errMsg);
+                    SqlConnection SQLconPtr = SQLAccess.openConnection(options.connectionString, out errMsg);
                     if (SQLconPtr != null)
                     {
                         sqlStatus = "Verbindung zur SQL Datenbank: Ok\n";
@@ -908,7 +905,7 @@ namespace QuabeNex
                     {
                         sqlStatus = "Verbindung zur SQL Datenbank: Fehler !!!\n";
                     }
-                    SQLAccess.closeConnection(ref SQLconPtr);
+                    SQLAccess.closeConnection(SQLconPtr);
                 }
             }
             MessageBox.Show(this, licenseStatus + serviceStatus + adapterStatus +sqlStatus, "Verbindungsprüfung", MessageBoxButtons.OK, MessageBoxIcon.Information);

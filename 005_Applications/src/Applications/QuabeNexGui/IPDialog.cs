@@ -249,7 +249,7 @@ namespace QuabeNex
             else
             {
                 this.comboBoxConnectionType.Items.Add(CommunicationUtil.getConnectionTypeString(0));
-                this.comboBoxConnectionType.Items.Add(CommunicationUtil.getConnectionTypeString(ConnectionType.MUX_SERIAL));
+                this.comboBoxConnectionType.Items.Add(CommunicationUtil.getConnectionTypeString(ConnectionType.ConnectionAnaGate));
             }
             this.comboBoxConnectionType.DropDownStyle = ComboBoxStyle.DropDownList;
             this.comboBoxConnectionType.SelectedIndex = (int)options.connections[idx].type;
@@ -280,7 +280,7 @@ namespace QuabeNex
         private void comboBoxConnectionType_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (this.comboBoxConnectionType.SelectedItem.Equals(
-                CommunicationUtil.getConnectionTypeString(ConnectionType.MUX_SERIAL)))
+                CommunicationUtil.getConnectionTypeString(ConnectionType.ConnectionAnaGate)))
             {
                 this.checkBoxHighSpeed.Visible = true;
                 this.checkBoxTermination.Visible = true;

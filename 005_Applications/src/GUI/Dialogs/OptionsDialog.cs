@@ -78,7 +78,7 @@ namespace QuabeNex
             {
                 comboBoxCommunicationTimeout.Items.Add("" + i);
             }
-            Int32 commIndex = (options.zensaniaBusTimeout - 120) / 60;
+            Int32 commIndex = (options.easBusTimeout - 120) / 60;
             if ((commIndex >= 0) && (commIndex < comboBoxCommunicationTimeout.Items.Count))
             {
                 comboBoxCommunicationTimeout.SelectedIndex = commIndex;
@@ -203,7 +203,7 @@ namespace QuabeNex
             return val;
         }
 
-        public UInt16 getZensaniaBusTimeout()
+        public UInt16 getEasBusTimeout()
         {
             return (UInt16)(comboBoxCommunicationTimeout.SelectedIndex * 60 + 120);
         }
@@ -355,10 +355,10 @@ namespace QuabeNex
 
         private void buttonCheckConnection_Click(object sender, EventArgs e)
         {
-            guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(new ElteBex.CanClassMsg.IntCmd(ElteBex.CanClassMsg.IntCmdType.massCmd, 0)));
+            guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(new ElteBex.CanClassMsg.IntCmd(ElteBex.CanClassMsg.IntCmdType.CmdFlushLog, 0)));
 
             String errorString = "";
-            SqlConnection connection = ELBENO.SQLAccess.openConnection(textBoxConnectionString.Text, ref errorString);
+            SqlConnection connection = ELBENO.SQLAccess.openConnection(textBoxConnectionString.Text, out errorString);
 
             if (connection != null)
             {
@@ -386,15 +386,15 @@ namespace QuabeNex
                     return;
                 }
 
-                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(new ElteBex.CanClassMsg.IntCmd(ElteBex.CanClassMsg.IntCmdType.massCmd, 0)));
+                guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(new ElteBex.CanClassMsg.IntCmd(ElteBex.CanClassMsg.IntCmdType.CmdFlushLog, 0)));
 
                 String errorString = "";
-                SqlConnection connection = ELBENO.SQLAccess.openConnection(textBoxConnectionString.Text, ref errorString);
+                SqlConnection connection = ELBENO.SQLAccess.openConnection(textBoxConnectionString.Text, out errorString);
 
                 if (connection != null)
                 {
                     ErrorCode err = ELBENO.SQLAccess.clearTable(connection, "SecurusData", (int)getDBDelTimeout());
-                    if (err == ErrorCode.noError)
+                    if (err == ErrorCode.SQL_OK)
                     {
                         MessageBox.Show(this, "Datenbank geleert !", "Datenbank leeren",
                                         MessageBoxButtons.OK, MessageBoxIcon.Information);
