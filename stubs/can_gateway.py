@@ -80,9 +80,9 @@ class VScom(Gateway):
             elif cmd[:1] == "F":
                 self.send(b"F00\r")
             elif cmd[:1] in ("C", "S", "Z", "O"):
+                self.send(b"\r")
                 if cmd[:1] == "O":
                     say("%s open" % self.name)
-                self.send(b"\r")
             elif cmd:
                 self.send(b"\a")
 
@@ -114,7 +114,7 @@ class AnaGate(Gateway):
                 show(self.name, struct.unpack_from("<I", frame, 6)[0], frame[11:length + 1])
             if cmd & 0xFF00 == 0x0200:  # every request is confirmed with return code 0
                 self.send(self.build(0x8100 | (cmd & 0xFF), b"\0"))
-            if cmd == 0x0201:
+            if cmd == 0x0207:  # the last step of the adapter's opening
                 say("%s open" % self.name)
 
     def frame(self, can_id, data):
@@ -131,9 +131,9 @@ class Ixxat(Gateway):
             if not tokens:
                 continue
             if tokens[0] == "c":
+                self.send(b"I OK\r\n")
                 if tokens[1:] == ["start"]:
                     say("%s open" % self.name)
-                self.send(b"I OK\r\n")
             elif tokens[0] == "M":
                 show(self.name, int(tokens[2], 16), bytes(int(t, 16) for t in tokens[3:]))
 

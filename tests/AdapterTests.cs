@@ -93,6 +93,7 @@ public class AdapterTests : CommunicationDecoderInterface
         {
             gateway.WaitLine(name + " open");
             Assert.True(ServerFixture.WaitFor(ci.IsOpen));
+            Thread.Sleep(300);  // the adapter class drops what arrives with its last handshake answer
             gateway.Give("785 00 00 01 00 00 00 00 00");
             CanMsg frame;
             Assert.True(decoded.TryTake(out frame, 10000));

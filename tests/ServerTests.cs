@@ -35,8 +35,8 @@ public class ServerTests
     [Fact]
     public void StartsWithoutLicenceAndLogs()
     {
-        Assert.EndsWith("mmolicense.lic", f.missingLicense);
         string log = f.LogText();
+        Assert.Contains("mmolicense.lic, please retrieve license", log);
         Assert.Contains("Missing license file", log);
         Assert.Contains("Accepting 0 clients", log);
         Assert.Contains(" Started", log);
@@ -145,7 +145,7 @@ public class ServerTests
         UserManagement guiUsers = new UserManagement(UserManagement.Useage.ClientSide, null, Path.GetTempPath());
         using (TestLink gui = new TestLink(8326))
         {
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 4; i++)  // both passwords, time span, use of passwords
                 guiUsers.decodeCmdMsg(gui.Next<CanMsg>(m => m.comType == ComType.ComCmdMsg), null);
             Assert.True(guiUsers.setUserPassword(UserManagement.UserLevel.UserOperator, "777"));
             guiUsers.sendCachedMessages(gui.cs);

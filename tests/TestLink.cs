@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Threading;
 using ElteBex;
 using QuabeNex;
@@ -68,13 +70,14 @@ class TestLink : IDisposable
 }
 
 /// <summary>
-/// One MuxSrv for the whole test run, started as Service1 starts it (ports 8326/8327 are fixed).
+/// The console QuabeNex as a user starts it, hosting the one MuxSrv of the test run
+/// (ports 8326/8327 are fixed).
 /// </summary>
-public class ServerFixture : MuxGuiActionsInterface
+public class ServerFixture
 {
     public readonly MuxSrv server;
+    public Form1 console;
     public readonly string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-    public string missingLicense;
 
     public ServerFixture()
     {
@@ -83,8 +86,29 @@ public class ServerFixture : MuxGuiActionsInterface
                 Directory.Delete(Path.Combine(baseDir, dir), true);
         // the server runs on German systems: its log file names hold the German short date
         CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
-        server = new MuxSrv(this);
+        Thread ui = new Thread(() =>
+        {
+            console = new Form1();
+            Application.Run(console);
+        });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
+        ui.Start();
         Assert.True(WaitFor(() => LogText().Contains(" Started")), "server did not start");
+        server = Field<MuxSrv>("guiOptions");
+    }
+
+    /// <summary>Runs on the console's window thread.</summary>
+    public T OnWindow<T>(Func<T> func)
+    {
+        return (T)console.Invoke(new Func<object>(() => func()));
+    }
+
+    /// <summary>A private field of the console, read on its window thread.</summary>
+    public T Field<T>(string name)
+    {
+        FieldInfo field = typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        return (T)console.Invoke(new Func<object>(() => field.GetValue(console)));
     }
 
     public string LogText()
@@ -107,9 +131,6 @@ public class ServerFixture : MuxGuiActionsInterface
         return condition();
     }
 
-    public void portAlreadyUsed() { }
-
-    public void licenseMissing(string fileName) { missingLicense = fileName; }
 }
 
 [CollectionDefinition("server")]
