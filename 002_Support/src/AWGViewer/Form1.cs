@@ -1,5 +1,5 @@
 using ElteBex;
-using ElteBex.CanClassMsg;
+using static ElteBex.CanClassMsg;
 using EASUtil;
 using EASWindowsFormsControlLibrary;
 using System;
@@ -33,9 +33,9 @@ namespace AWGViewer
         public const string todStr = "Zum Gerät";
         public const string initializeString = "Auslesen...";
         public const int RSS_TEMP_MAX = 75;
-        private UserManagement userManagement = new UserManagement(UserManagement.Useage.Events, null);
+        private UserManagement userManagement = new UserManagement(UserManagement.Useage.ClientSide, null, null);
         private const Autostart.RegPathType regPath = Autostart.RegPathType.CurrentUser;
-        private string defaultPlanPath = Application.StartupPath + "\\plans\\";
+        private string defaultPlanPath = Path.Combine(Application.StartupPath, "plans") + Path.DirectorySeparatorChar;
         private ChangePanelValuesDelegate UpdatePanel;
         private EventTable eventTable;
         private EventTable historyTable;
@@ -197,7 +197,7 @@ namespace AWGViewer
 
         public Form1()
         {
-            logsPath = System.IO.Path.GetDirectoryName(Application.CommonAppDataPath) + "\\logs\\";
+            logsPath = Path.Combine(Path.GetDirectoryName(Application.CommonAppDataPath), "logs") + Path.DirectorySeparatorChar;
             UserManagement.checkOrCreateDirectory(logsPath);
             try
             {
@@ -529,11 +529,11 @@ namespace AWGViewer
             {
                 if (getActTreeMuxPdoData() != null)
                 {
-                    if ((muxId == MuxPdoFrame.RssConfig) || (muxId == MuxPdoFrame.RsaConfig))
+                    if ((muxId == MuxPdoFrame.RssThresholdData) || (muxId == MuxPdoFrame.RssThresholdData2))
                     {
                         initThresholds();
                     }
-                    if ((muxId == MuxPdoFrame.AwgStatus) || (changedMuxData == null))
+                    if ((muxId == MuxPdoFrame.StateOutput2) || (changedMuxData == null))
                     {
                         initValues();
                     }
@@ -550,12 +550,12 @@ namespace AWGViewer
             if (changedMuxData != null)
             {
                 if (((tabControlNodeProperties.SelectedTab == tabPagePlan)) ||
-                   ((tabControlNodeProperties.SelectedTab == tabPageCurve) && ((muxId != MuxPdoFrame.Curve) && muxId != MuxPdoFrame.CurveRsa)) ||
-                   ((tabControlNodeProperties.SelectedTab == tabPageValues) && ((muxId != MuxPdoFrame.AwgStatus) &&
-                                                                                (muxId != MuxPdoFrame.RssConfig) &&
-                                                                                (muxId != MuxPdoFrame.RsaConfig) &&
-                                                                                (muxId != MuxPdoFrame.Curve) &&
-                                                                                (muxId != MuxPdoFrame.CurveRsa))))
+                   ((tabControlNodeProperties.SelectedTab == tabPageCurve) && ((muxId != MuxPdoFrame.RssProcessData) && muxId != MuxPdoFrame.RssProcessData2)) ||
+                   ((tabControlNodeProperties.SelectedTab == tabPageValues) && ((muxId != MuxPdoFrame.StateOutput2) &&
+                                                                                (muxId != MuxPdoFrame.RssThresholdData) &&
+                                                                                (muxId != MuxPdoFrame.RssThresholdData2) &&
+                                                                                (muxId != MuxPdoFrame.RssProcessData) &&
+                                                                                (muxId != MuxPdoFrame.RssProcessData2))))
                 {
                     return;
                 }
@@ -564,7 +564,7 @@ namespace AWGViewer
 
             if (actDisplayMuxPdoData != null)
             {
-                if ((muxId == MuxPdoFrame.AwgStatus) || (changedMuxData == null))
+                if ((muxId == MuxPdoFrame.StateOutput2) || (changedMuxData == null))
                 {
                     initValues();
                 }
@@ -572,7 +572,7 @@ namespace AWGViewer
                 DeviceAddress devAddr = actDisplayMuxPdoData.getDeviceAddress();
                 labelLocation.Text = actDisplayMuxPdoData.getLocation();
 
-                if (devAddr.devId == MuxDevId.DevRss)
+                if (devAddr.devId == MuxDevId.RssDevId)
                 {
                     if (selectionChanged)
                     {
@@ -582,13 +582,13 @@ namespace AWGViewer
                     RsDeviceType deviceType = actDisplayMuxPdoData.getRssDeviceType();
                     switch (deviceType)
                     {
-                        case RsDeviceType.SmokeControl:
+                        case RsDeviceType.RsDeviceRsSmoke:
                             activateControls(DeviceControlsType.RssSmoke);
                             break;
-                        case RsDeviceType.TemperatureControl:
+                        case RsDeviceType.RsDeviceRsThermo:
                             activateControls(DeviceControlsType.RssTemp);
                             break;
-                        case RsDeviceType.RsaDevice:
+                        case RsDeviceType.RsDeviceRsa:
                             activateControls(DeviceControlsType.RssRsa);
                             break;
                         default:
@@ -611,9 +611,9 @@ namespace AWGViewer
 
                     switch (muxId)
                     {
-                        case MuxPdoFrame.ActivationData:
-                        case MuxPdoFrame.RssConfig:
-                        case MuxPdoFrame.RsaConfig:
+                        case MuxPdoFrame.StateOutput2:
+                        case MuxPdoFrame.RssThresholdData:
+                        case MuxPdoFrame.RssThresholdData2:
                             initThresholds();
                             break;
                         default:
@@ -674,7 +674,7 @@ namespace AWGViewer
                         if (selectionChanged)
                         {
                             explorerTable.Clear();
-                            explorerTable.setTKS(actDisplayMuxPdoData.getHardwareType() == HardwareType.SECURUS_90_TKS_11);
+                            explorerTable.setTKS(actDisplayMuxPdoData.getHardwareType() == HardwareType.TKS);
                             foreach (KeyValuePair<string, MuxPdoData> kv in actDisplayMuxPdoData.rssDevices)
                             {
                                 if (!kv.Value.isRsa())
@@ -843,10 +843,10 @@ namespace AWGViewer
                             }
                             break;
                         case (int)MuxDevice.EventType.Warning:
-                        case (int)MuxDevice.EventType.Remark:
+                        case (int)MuxDevice.EventType.Event:
                             textBoxEventMessage.BackColor = Color.Yellow;
                             break;
-                        case (int)MuxDevice.EventType.Failure:
+                        case (int)MuxDevice.EventType.ComMalfunction:
                             textBoxEventMessage.BackColor = Color.OrangeRed;
                             break;
                         case (int)MuxDevice.EventType.Malfunction:
@@ -944,7 +944,7 @@ namespace AWGViewer
                     lastSelectedTreeNodeData = null;
                     foreach (KeyValuePair<string, MuxPdoData> kv in devices)
                     {
-                        if ((kv.Value.getDeviceAddress().devId == MuxDevId.DevRks) && (!kv.Value.isOnlyHistoryData()))
+                        if ((kv.Value.getDeviceAddress().devId == MuxDevId.VirtualDevId) && (!kv.Value.isOnlyHistoryData()))
                         {
                             DeviceAddress awgDevAddr = (DeviceAddress)kv.Value.getDeviceAddress();
                             string awgName = "[" + String.Format("{0,3:D3}", awgDevAddr.macId) + "] " + kv.Value.getHardwareString();
@@ -1059,7 +1059,7 @@ namespace AWGViewer
                     if ((index == (int)EventTable.DataIndexes.acknowledge) || (index == (int)EventTable.DataIndexes.suppress))
                     {
                         Console.Out.WriteLine(DateTime.Now + " " + dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.text]);
-                        if (LoginDialog.isUserLoggedIn(userManagement, this, Properties.Settings.Default.Touch))
+                        if (LoginDialog.isUserLoggedIn(UserManagement.UserLevel.UserOperator, userManagement, this, Properties.Settings.Default.Touch))
                         {
                             MuxPdoData avalaibleMuxPdoData = (MuxPdoData)dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.mux];
                             EventListData eventData = (EventListData)dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.data];
@@ -1090,7 +1090,7 @@ namespace AWGViewer
                         avalaibleMuxPdoData = (MuxPdoData)dtExplorer.Rows[e.RowIndex][(int)EventTable.DataIndexes.explorerMux];
                     }
                     DeviceAddress devAddr = avalaibleMuxPdoData.getDeviceAddress();
-                    if (devAddr.devId == MuxDevId.DevRss)
+                    if (devAddr.devId == MuxDevId.RssDevId)
                     {
                         if ((dataGridView.Equals(dataGridViewEvent) && Properties.Settings.Default.EventTargetCurve) ||
                             (dataGridView.Equals(dataGridViewHistory) && Properties.Settings.Default.EventTargetCurve) ||
@@ -1394,18 +1394,18 @@ namespace AWGViewer
             HardwareType hardwareType = muxPdoData.getHardwareType();
             switch (hardwareType)
             {
-                case HardwareType.SECURUS_90_AWG_05:
+                case HardwareType.AWG:
                     return "SECURUS 90-AWG-05";
-                case HardwareType.SECURUS_90_RKS_05:
+                case HardwareType.RKS:
                     return "SECURUS 90-RKS-05";
-                case HardwareType.SECURUS_90_MMO_09:
+                case HardwareType.SRV:
                     return "SECURUS 90-MMO-09 Server";
-                case HardwareType.SECURUS_90_TKS_11:
+                case HardwareType.TKS:
                     return "SECURUS 90-TKS-11";
-                case HardwareType.SECURUS_90_PT100:
+                case HardwareType.PT100:
                     return "PT100:    " + muxPdoData.getTempThresholdMin() + "°C.." +
                             muxPdoData.getTempThresholdMax() + "°C";
-                case HardwareType.SECURUS_90_RSS_03:
+                case HardwareType.RSS:
                     DeviceAddress avaliableMacAddr = DeviceAddress.buildVirtualAddress(muxPdoData.getDeviceAddress());
                     if (!communication.getAvailableMuxPdoData(avaliableMacAddr).isVersionGreaterEqual(2, 1))
                     {
@@ -1569,7 +1569,7 @@ namespace AWGViewer
         private bool wasThresholdModified(MuxPdoData actTreeMuxPdoData)
         {
             if (actTreeMuxPdoData == null) actTreeMuxPdoData = getActTreeMuxPdoData();
-            if ((actTreeMuxPdoData != null) && (actTreeMuxPdoData.getDeviceAddress().devId == MuxDevId.DevRss))
+            if ((actTreeMuxPdoData != null) && (actTreeMuxPdoData.getDeviceAddress().devId == MuxDevId.RssDevId))
             {
                 if (wasModified(textBoxSmokeThreshold1, actTreeMuxPdoData.getRssThresholdData().SmokeConcentrationLevel1) ||
                     wasModified(textBoxSmokeThreshold2, actTreeMuxPdoData.getRssThresholdData().SmokeConcentrationLevel2) ||
@@ -1603,21 +1603,21 @@ namespace AWGViewer
         private bool performOkAction(MuxPdoData actTreeMuxPdoData)
         {
             if (actTreeMuxPdoData == null) actTreeMuxPdoData = getActTreeMuxPdoData();
-            if ((actTreeMuxPdoData != null) && (actTreeMuxPdoData.getDeviceAddress().devId == MuxDevId.DevRss))
+            if ((actTreeMuxPdoData != null) && (actTreeMuxPdoData.getDeviceAddress().devId == MuxDevId.RssDevId))
             {
-                if (((actTreeMuxPdoData.isDeviceType(RsDeviceType.TemperatureSmokeControl)) ||
-                     (actTreeMuxPdoData.isDeviceType(RsDeviceType.SmokeControl))) &&
+                if (((actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRss)) ||
+                     (actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRsSmoke))) &&
                     (getByteValue(textBoxSmokeThreshold1.Text) >= getByteValue(textBoxSmokeThreshold2.Text)) ||
-                    (((actTreeMuxPdoData.isDeviceType(RsDeviceType.TemperatureSmokeControl)) ||
-                      (actTreeMuxPdoData.isDeviceType(RsDeviceType.TemperatureControl))) &&
+                    (((actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRss)) ||
+                      (actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRsThermo))) &&
                      (getShortValue(textBoxTempThreshold1.Text) >= getShortValue(textBoxTempThreshold2.Text))))
                 {
                     MessageBox.Show(this, "Schwelle1 muss kleiner sein als Schwelle2" + "\n\n" + "Aktion NICHT durchgeführt!", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     performCancelAction();
                     return false;
                 }
-                if ((actTreeMuxPdoData.isDeviceType(RsDeviceType.TemperatureControl) ||
-                    (actTreeMuxPdoData.isDeviceType(RsDeviceType.TemperatureSmokeControl))))
+                if ((actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRsThermo) ||
+                    (actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRss))))
                 {
                     if (getShortValue(textBoxTempThreshold2.Text) > (actTreeMuxPdoData.getTempThresholdMax()))
                     {
@@ -1645,7 +1645,7 @@ namespace AWGViewer
                     }
                 }
             }
-            if (!LoginDialog.isUserLoggedIn(userManagement, this, Properties.Settings.Default.Touch))
+            if (!LoginDialog.isUserLoggedIn(UserManagement.UserLevel.UserOperator, userManagement, this, Properties.Settings.Default.Touch))
             {
                 return false;
             }
@@ -1839,7 +1839,7 @@ namespace AWGViewer
         private void operation_Click(System.Object sender, System.EventArgs e)
         {
             Console.Out.WriteLine("Operation click (Acknowledge all)");
-            if (LoginDialog.isUserLoggedIn(userManagement, this, Properties.Settings.Default.Touch))
+            if (LoginDialog.isUserLoggedIn(UserManagement.UserLevel.UserOperator, userManagement, this, Properties.Settings.Default.Touch))
             {
                 for (int i = 0; i < dtEvent.Rows.Count; i++)
                 {
@@ -2152,12 +2152,12 @@ namespace AWGViewer
             {
                 if (all)
                 {
-                    communication.sendDevAddrCmd(DevAddrCmdType.resetMax,
+                    communication.sendDevAddrCmd(DevAddrCmdType.ResetMaxValues,
                         DeviceAddress.buildLogicalServerAddress());
                 }
                 else
                 {
-                    communication.sendDevAddrCmd(DevAddrCmdType.resetMax,
+                    communication.sendDevAddrCmd(DevAddrCmdType.ResetMaxValues,
                         actTreeMuxPdoData.getDeviceAddress());
                 }
             }

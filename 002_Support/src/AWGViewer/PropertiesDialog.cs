@@ -293,7 +293,7 @@ namespace AWGViewer
             ElteBex.CanMsg msg = new ElteBex.CanMsg();
             while (true)
             {
-                errCode = commSocket.Read(ref msg);
+                errCode = commSocket.Read(out msg);
                 if (errCode != ElteBex.ComErrCodes.ComOk)
                 {
                     MessageBox.Show(this, "Verbindungsproblem mit " + this.ipTextBox1.Text + " !!", "Verbindungstest", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -305,19 +305,20 @@ namespace AWGViewer
                 {
                     ElteBex.CanClassMsg classMsg = (ElteBex.CanClassMsg)msg;
                     Object obj = null;
-                    classMsg.buildObjectFromClassMsg(ref obj);
+                    classMsg.buildObjectFromClassMsg(out obj);
                     if (obj is ElteBex.CanClassMsg.InitValuesCmd)
                     {
                         break;
                     }
                 }
             }
-            ElteBex.CanClassMsg.InitValuesCmd initValuesCmd = (ElteBex.CanClassMsg.InitValuesCmd)(ElteBex.CanClassMsg.Command)(
-                (ElteBex.CanClassMsg)msg).getObject();
+            Object initObj;
+            ((ElteBex.CanClassMsg)msg).buildObjectFromClassMsg(out initObj);
+            ElteBex.CanClassMsg.InitValuesCmd initValuesCmd = (ElteBex.CanClassMsg.InitValuesCmd)initObj;
             if (initValuesCmd.ShowCurve)
             {
                 String error = "";
-                System.Data.SqlClient.SqlConnection connection = ELBENO.SQLAccess.openConnection(initValuesCmd.ConnectionString, ref error);
+                System.Data.SqlClient.SqlConnection connection = ELBENO.SQLAccess.openConnection(initValuesCmd.ConnectionString, out error);
                 if (connection != null)
                 {
                     text = "Verbindung zur SQL Datenbank: Ok\n";

@@ -166,7 +166,7 @@ namespace AWGViewer
             CanClassMsg canClassMsg = (CanClassMsg)canMsg;
 
             object canObj = null;
-            canClassMsg.buildObjectFromClassMsg(ref canObj);
+            canClassMsg.buildObjectFromClassMsg(out canObj);
 
             if (canObj is CanClassMsg.AdapterProperties)
             {
@@ -212,9 +212,9 @@ namespace AWGViewer
             else
             {
                 if (canMsg.adapterId != 254 &&
-                    muxId != CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_3 &&
-                    muxId != CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_4 &&
-                    muxId != CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_5)
+                    muxId != CommunicationHandler.MuxPdoFrame.Location0 &&
+                    muxId != CommunicationHandler.MuxPdoFrame.Location1 &&
+                    muxId != CommunicationHandler.MuxPdoFrame.Location2)
                 {
                     resetConnectionError(canMsg.adapterId);
                 }
@@ -254,7 +254,7 @@ namespace AWGViewer
 
             MuxPdoData pdoData = getMuxPdoData(MuxPdoData.MuxPdoDataType.MuxPdoData, devAddr);
 
-            if (muxId != CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_6)
+            if (muxId != CommunicationHandler.MuxPdoFrame.RssMaxData)
             {
                 pdoData.setMuxPdoReceived();
             }
@@ -263,23 +263,23 @@ namespace AWGViewer
 
             switch (muxId)
             {
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_0:
+                case CommunicationHandler.MuxPdoFrame.StateOutput0:
 
                     pdoData.setStateOutput0(devAddr.devId, canMsg.DATA, canMsg.LEN);
 
                     break;
 
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_1:
+                case CommunicationHandler.MuxPdoFrame.StateOutput1:
 
                     pdoData.setStateOutput1(devAddr.devId, canMsg.DATA, canMsg.LEN);
 
                     break;
 
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_2:
+                case CommunicationHandler.MuxPdoFrame.StateOutput2:
 
                     pdoData.setStateOutput2(devAddr.devId, canMsg.DATA, canMsg.LEN);
 
-                    if (devAddr.devId != CommunicationHandler.MuxDevId.WSMASTER)
+                    if (devAddr.devId != CommunicationHandler.MuxDevId.VirtualDevId)
                     {
                         checkEventList(pdoData, canMsg.dateTime);
                     }
@@ -288,9 +288,9 @@ namespace AWGViewer
                     muxDataChanged(pdoData, muxId);
 
                     break;
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_3:
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_4:
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_5:
+                case CommunicationHandler.MuxPdoFrame.Location0:
+                case CommunicationHandler.MuxPdoFrame.Location1:
+                case CommunicationHandler.MuxPdoFrame.Location2:
                     locationCompleteBefore = pdoData.getLocationComplete();
                     string locationBefore = pdoData.getLocation();
 
@@ -307,85 +307,85 @@ namespace AWGViewer
             }
             switch (devAddr.devId)
             {
-                case CommunicationHandler.MuxDevId.WSMASTER:
+                case CommunicationHandler.MuxDevId.VirtualDevId:
 
                     switch (muxId)
                     {
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_FUNCTION_ERRORS:
+                        case CommunicationHandler.MuxPdoFrame.VirtualBootUp:
 
                             pdoData.bootUp();
 
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_VERSION_DATA:
+                        case CommunicationHandler.MuxPdoFrame.VirtualVersion:
                             pdoData.setVersion(canMsg);
 
                             devicesChanged(DevicesChangdAction.Normal);
 
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_20:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_21:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_22:
+                        case CommunicationHandler.MuxPdoFrame.VirtualSlave0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualSlave1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualSlave2:
                             pdoData.setDictData(muxId, canMsg.DATA, canMsg.LEN,
                                 MuxDevice.getSlaveAdapterId(devAddr, canMsg));
 
-                            if (muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_22)
+                            if (muxId == CommunicationHandler.MuxPdoFrame.VirtualSlave2)
                             {
                                 checkSlaves(MuxPdoData.MuxPdoDataType.MuxPdoData, pdoData);
                             }
 
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_23:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_24:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_25:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_26:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_27:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_28:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_29:
+                        case CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunction0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunction1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunction2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunctionSuppressed0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunctionSuppressed1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunctionSuppressed2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunction0:
 
 
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_30:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_31:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_32:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_33:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_34:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_35:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_36:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_37:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_38:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_39:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_40:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_41:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_42:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_43:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_44:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_45:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_46:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_47:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_48:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_49:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_50:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_51:
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_52:
+                        case CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunction1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunction2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunctionSuppressed0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunctionSuppressed1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunctionSuppressed2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunction0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunction1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunction2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunctionSuppressed0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunctionSuppressed1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunctionSuppressed2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunction0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunction1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunction2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunctionSuppressed0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunctionSuppressed1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunctionSuppressed2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunction0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunction1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunction2:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed0:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed1:
+                        case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed2:
                                 #region Diagnosis Cases 23 .. 52
                                 pdoData.setDictData(muxId, canMsg.DATA, canMsg.LEN, 
                                     MuxDevice.getSlaveAdapterId(devAddr, canMsg));
 
-                                if (muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_49 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_52)
+                                if (muxId == CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunction2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed2)
                                 {
                                     checkUncontrolledSlaves(muxId, pdoData, MuxDevice.getSlaveAdapterId(devAddr, canMsg));
                                 }
 
-                                if (muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_25 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_28 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_31 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_34 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_37 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_40 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_43 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_46 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_49 ||
-                                    muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_52
+                                if (muxId == CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunction2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunctionSuppressed2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunction2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualRemoteMasterMalfunctionSuppressed2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunction2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualUnknownDeviceMalfunctionSuppressed2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunction2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualInvalidSoftwareMalfunctionSuppressed2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunction2 ||
+                                    muxId == CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed2
                                     )
                                 {
                                     checkLocalManagedEvents(pdoData, canMsg.dateTime);
@@ -406,33 +406,33 @@ namespace AWGViewer
 
 
                     break;
-                case CommunicationHandler.MuxDevId.RSS_0:
+                case CommunicationHandler.MuxDevId.RssDevId:
                     switch (muxId)
                     {
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_0:
+                        case CommunicationHandler.MuxPdoFrame.RssProcessData:
                             pdoData.setRssProcessData(devAddr, canMsg.DATA, canMsg.LEN);
                             muxDataChanged(pdoData, muxId);
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_5:
+                        case CommunicationHandler.MuxPdoFrame.RssProcessData2:
                             pdoData.setRssProcessData2(devAddr, canMsg.DATA, canMsg.LEN);
                             muxDataChanged(pdoData, muxId);
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_1:
+                        case CommunicationHandler.MuxPdoFrame.RssThresholdData:
                             pdoData.setRssThresholdData(canMsg.DATA, canMsg.LEN);
                             muxDataChanged(pdoData, muxId);
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_4:
+                        case CommunicationHandler.MuxPdoFrame.RssThresholdData2:
                             pdoData.setRssThresholdData2(canMsg.DATA, canMsg.LEN);
                             muxDataChanged(pdoData, muxId);
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_2:
+                        case CommunicationHandler.MuxPdoFrame.RssConfigData2:
                             pdoData.setRssConfigData2(canMsg.DATA, canMsg.LEN);
                             devicesChanged(DevicesChangdAction.Normal);
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_3:
+                        case CommunicationHandler.MuxPdoFrame.RssConfigData3:
                             pdoData.setRssConfigData3(canMsg.DATA, canMsg.LEN);
                             break;
-                        case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_6:
+                        case CommunicationHandler.MuxPdoFrame.RssMaxData:
                             pdoData.setRssMaxData(canMsg.DATA, canMsg.LEN);
                             muxDataChanged(pdoData, muxId);
                             break;
@@ -486,7 +486,7 @@ namespace AWGViewer
                 muxPdoData.getDeviceAddress().macId,
                 muxPdoData.getDeviceAddress().devId,
                 muxPdoData.getDeviceAddress().sensorId,
-                CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_4);
+                CommunicationHandler.MuxPdoFrame.CmdEventAction);
 
             canMsg.LEN = 5;
 
@@ -542,10 +542,10 @@ namespace AWGViewer
             // prepare can message
             CanMsg canMsg = new CanMsg(muxPdoData.getDeviceAddress().adapterId); // CAN_ID_RX
 
-            if (muxPdoData.getDeviceAddress().devId == CommunicationHandler.MuxDevId.WSMASTER)
+            if (muxPdoData.getDeviceAddress().devId == CommunicationHandler.MuxDevId.VirtualDevId)
             {
                 DeviceAddress devAddr = new DeviceAddress(muxPdoData.getDeviceAddress());
-                devAddr.devId = CommunicationHandler.MuxDevId.WSVMASTER;
+                devAddr.devId = CommunicationHandler.MuxDevId.LocalDevId;
 
                 muxPdoData = getAvailableMuxPdoData(devAddr);
 
@@ -560,7 +560,7 @@ namespace AWGViewer
                 muxPdoData.getDeviceAddress().macId,
                 muxPdoData.getDeviceAddress().devId,
                 muxPdoData.getDeviceAddress().sensorId,
-                CommunicationHandler.MuxPdoFrame.PDO_MUX_INPUT_5);
+                CommunicationHandler.MuxPdoFrame.CmdDeactivation);
 
             canMsg.LEN = 3;
 
@@ -589,7 +589,7 @@ namespace AWGViewer
                     muxPdoData.getDeviceAddress().macId,
                     muxPdoData.getDeviceAddress().devId,
                     muxPdoData.getDeviceAddress().sensorId,
-                    CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_3);
+                    CommunicationHandler.MuxPdoFrame.RssConfigData3);
 
                 canMsg.LEN = 6;
 
@@ -602,7 +602,7 @@ namespace AWGViewer
                     muxPdoData.getDeviceAddress().macId,
                     muxPdoData.getDeviceAddress().devId,
                     muxPdoData.getDeviceAddress().sensorId,
-                    CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_1);
+                    CommunicationHandler.MuxPdoFrame.RssThresholdData);
 
                 canMsg.DATA[2] = thresholdData.SmokeConcentrationLevel1;
                 canMsg.DATA[3] = thresholdData.SmokeConcentrationLevel2;
@@ -630,19 +630,19 @@ namespace AWGViewer
                 muxId);
             switch (muxId)
             {
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_2:
+                case CommunicationHandler.MuxPdoFrame.RssConfigData2:
 
                     canMsg.DATA[2] = thresholdData.SmokeConcentrationLevel1;
                     canMsg.DATA[3] = thresholdData.SmokeConcentrationLevel2;
                     break;
 
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_3:
+                case CommunicationHandler.MuxPdoFrame.RssConfigData3:
 
                     canMsg.DATA[2] = (byte)thresholdData.TemperatureLevel1;
                     canMsg.DATA[3] = (byte)thresholdData.TemperatureLevel2;
                     break;
 
-                case CommunicationHandler.MuxPdoFrame.PDO_MUX_OUTPUT_4:
+                case CommunicationHandler.MuxPdoFrame.RssThresholdData2:
 
                     canMsg.DATA[2] = thresholdData.ContaminationLevel1;
                     canMsg.DATA[3] = thresholdData.FilterAlgorithm;
@@ -700,8 +700,8 @@ namespace AWGViewer
 
             foreach (MuxPdoData slave in pdoData.remoteAwgRksDevices)
             {
-                for (CommunicationHandler.LocalManagedRemoteEventTypes lmret = CommunicationHandler.LocalManagedRemoteEventTypes.ACTUAL_SMOKE_VALUE;
-                    lmret <= CommunicationHandler.LocalManagedRemoteEventTypes.FDAL_OFF;
+                for (CommunicationHandler.LocalManagedRemoteEventTypes lmret = CommunicationHandler.LocalManagedRemoteEventTypes.CommunicationMalfunction;
+                    lmret <= CommunicationHandler.LocalManagedRemoteEventTypes.VirtualUncontrolledDeviceMalfunctionSuppressed;
                     lmret++)
                 {
                     eventChanged = checkLocalManagedEventsForSlave(
@@ -712,8 +712,8 @@ namespace AWGViewer
 
             foreach (MuxPdoData uncontrolled in pdoData.uncontrolledDevices)
             {
-                for (CommunicationHandler.LocalManagedRemoteEventTypes lmret = CommunicationHandler.LocalManagedRemoteEventTypes.FDAL_ON;
-                    lmret <= CommunicationHandler.LocalManagedRemoteEventTypes.FDAL_OFF;
+                for (CommunicationHandler.LocalManagedRemoteEventTypes lmret = CommunicationHandler.LocalManagedRemoteEventTypes.VirtualUncontrolledDeviceMalfunction;
+                    lmret <= CommunicationHandler.LocalManagedRemoteEventTypes.VirtualUncontrolledDeviceMalfunctionSuppressed;
                     lmret++)
                 {
                     eventChanged = checkLocalManagedEventsForSlave(
@@ -879,7 +879,7 @@ namespace AWGViewer
                 {
                     bool eventSet = false;
                     
-                    if (devId != CommunicationHandler.MuxDevId.WSMASTER
+                    if (devId != CommunicationHandler.MuxDevId.VirtualDevId
                         || CommunicationHandler.isLocalManagedRemoteEvent(
                         (CommunicationHandler.eZENSANIAEvents)(int)(Byte)i)
                         )
@@ -941,7 +941,7 @@ namespace AWGViewer
             if (!connectionErrorInList)
             {
                 EventListData evData = new EventListData(
-                    lanConnectionError, MuxDevice.EventType.CONNECTION_ERROR);
+                    lanConnectionError, MuxDevice.EventType.ComMalfunction);
 
                 List<EventListData> addList = new List<EventListData>();
                 addList.Add(evData);
@@ -963,7 +963,7 @@ namespace AWGViewer
                 if (errAdapterList.Count <= 0)
                 {
                     EventListData evData = new EventListData(
-                        lanConnectionError, MuxDevice.EventType.CONNECTION_ERROR);
+                        lanConnectionError, MuxDevice.EventType.ComMalfunction);
 
                     List<EventListData> removeList = new List<EventListData>();
                     removeList.Add(evData);
@@ -981,7 +981,7 @@ namespace AWGViewer
             String key = DeviceAddress.buildLogicalAddress(devAddr);
             if (devAddr.adapterId != 254 && 
                 devAddr.macId == 0 && 
-                devAddr.devId == CommunicationHandler.MuxDevId.WSMASTER &&
+                devAddr.devId == CommunicationHandler.MuxDevId.VirtualDevId &&
                 devAddr.sensorId == 0)
             {
                 Console.Out.WriteLine(DateTime.Now + " found null device");
@@ -1051,15 +1051,15 @@ namespace AWGViewer
                     break;
                 }
                 DeviceAddress devAddr = pair.Value.getDeviceAddress();
-                if (devAddr.devId == CommunicationHandler.MuxDevId.WSMASTER)
+                if (devAddr.devId == CommunicationHandler.MuxDevId.VirtualDevId)
                 {
                     virtDevices++;
                 }
-                else if (devAddr.devId == CommunicationHandler.MuxDevId.WSVMASTER)
+                else if (devAddr.devId == CommunicationHandler.MuxDevId.LocalDevId)
                 {
                     localDevices++;
                 }
-                else if (devAddr.devId == CommunicationHandler.MuxDevId.RSS_0)
+                else if (devAddr.devId == CommunicationHandler.MuxDevId.RssDevId)
                 {
                     rssDevices++;
                 }
@@ -1117,11 +1117,11 @@ namespace AWGViewer
             MuxPdoData pdoData, byte slaveAdapterId)
         {
             CommunicationHandler.LocalManagedRemoteEventTypes lmret = 
-                CommunicationHandler.LocalManagedRemoteEventTypes.FDAL_ON;
+                CommunicationHandler.LocalManagedRemoteEventTypes.VirtualUncontrolledDeviceMalfunction;
 
-            if (muxId == CommunicationHandler.MuxPdoFrame.PDO_MUX_DIAGNOSIS_52)
+            if (muxId == CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed2)
             {
-                lmret = CommunicationHandler.LocalManagedRemoteEventTypes.FDAL_OFF;
+                lmret = CommunicationHandler.LocalManagedRemoteEventTypes.VirtualUncontrolledDeviceMalfunctionSuppressed;
             }
 
             byte[] lmFdalData = pdoData.getLocalManagedRemoteEvents(lmret, slaveAdapterId);
@@ -1132,7 +1132,7 @@ namespace AWGViewer
                     MuxPdoData slaveData = 
                         getMuxPdoData(MuxPdoData.MuxPdoDataType.MuxPdoData, 
                         new DeviceAddress(slaveAdapterId, 
-                            slaveMac, CommunicationHandler.MuxDevId.WSMASTER, 0));
+                            slaveMac, CommunicationHandler.MuxDevId.VirtualDevId, 0));
 
                     if (!pdoData.uncontrolledDevices.Contains(slaveData))
                     {
@@ -1168,13 +1168,13 @@ namespace AWGViewer
 
                     break;
 
-                case CommunicationHandler.MuxDevId.WSVMASTER:
+                case CommunicationHandler.MuxDevId.LocalDevId:
                     // generate representing master
 
                     pdoData.virtAwgRksDev = getVirtualDevice(dataType, pdoData);
 
                     break;
-                case CommunicationHandler.MuxDevId.RSS_0:
+                case CommunicationHandler.MuxDevId.RssDevId:
                     // generate representing master 
 
                     pdoData.virtAwgRksDev = getVirtualDevice(dataType, pdoData);
@@ -1190,7 +1190,7 @@ namespace AWGViewer
 
                     devicesChanged(DevicesChangdAction.Normal);
                     break;
-                case CommunicationHandler.MuxDevId.WSMASTER:
+                case CommunicationHandler.MuxDevId.VirtualDevId:
                     // slave check
 
                     lock (devicesLock)
@@ -1203,7 +1203,7 @@ namespace AWGViewer
 
                             // check associated rss    
                             if (pdoDataInTable.getDeviceAddress().adapterId == pdoData.getDeviceAddress().adapterId &&
-                                pdoDataInTable.getDeviceAddress().devId == CommunicationHandler.MuxDevId.RSS_0 &&
+                                pdoDataInTable.getDeviceAddress().devId == CommunicationHandler.MuxDevId.RssDevId &&
                                 pdoDataInTable.getDeviceAddress().macId == pdoData.getDeviceAddress().macId)
                             {
                                 MuxPdoData rssFromTable;
@@ -1216,7 +1216,7 @@ namespace AWGViewer
 
                             // check all slaves of pdodata
                             if (pdoDataInTable.getDeviceAddress().adapterId == pdoData.getDeviceAddress().adapterId &&
-                                pdoDataInTable.getDeviceAddress().devId == CommunicationHandler.MuxDevId.WSMASTER &&
+                                pdoDataInTable.getDeviceAddress().devId == CommunicationHandler.MuxDevId.VirtualDevId &&
                                 pdoDataInTable.isSlaveMac(pdoData.getDeviceAddress().macId, pdoData.getDeviceAddress().adapterId) &&
                                 !pdoDataInTable.remoteAwgRksDevices.Contains(pdoData))
                             {
@@ -1234,7 +1234,7 @@ namespace AWGViewer
                             if (pdoData.isSlaveMac(i, slaveAdapterIds[idx]))
                             {
                                 DeviceAddress devAddr = new DeviceAddress(slaveAdapterIds[idx], i,
-                                        CommunicationHandler.MuxDevId.WSMASTER, 0);
+                                        CommunicationHandler.MuxDevId.VirtualDevId, 0);
 
                                 MuxPdoData remotePdoData = getMuxPdoData(MuxPdoData.MuxPdoDataType.MuxPdoData, devAddr);
 

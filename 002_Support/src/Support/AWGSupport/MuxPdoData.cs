@@ -96,7 +96,7 @@ namespace AWGViewer
         }
         public bool isSensorOf(MuxPdoData awg)
         {
-            if (awg == null || awg.getDeviceAddress().devId == CommunicationHandler.MuxDevId.AWG_RKS || devAddr.devId != CommunicationHandler.MuxDevId.AWG_RKS)
+            if (awg == null || awg.getDeviceAddress().devId == CommunicationHandler.MuxDevId.RssDevId || devAddr.devId != CommunicationHandler.MuxDevId.RssDevId)
                 return false;
             return awg.getRssMuxPdo(devAddr) != null;
         }
@@ -120,7 +120,7 @@ namespace AWGViewer
         public CommunicationHandler.RsDeviceType getRssDeviceType()
         {
             if (rssDeviceType == 0 && rssHardwareType != 0x87)
-                return CommunicationHandler.RsDeviceType.RSD;
+                return CommunicationHandler.RsDeviceType.RsDeviceRss;
             return (CommunicationHandler.RsDeviceType)rssDeviceType;
         }
 
@@ -149,7 +149,7 @@ namespace AWGViewer
         public CommunicationHandler.HardwareType getHardwareType()
         {
             if (isPT100())
-                return CommunicationHandler.HardwareType.TEMPERATURE;
+                return CommunicationHandler.HardwareType.PT100;
             return MuxDevice.getHardwareType(devAddr, targetFlags, targetFlagsReceived);
         }
         public bool isRsa()
@@ -158,7 +158,7 @@ namespace AWGViewer
         }
         public bool isRsa(CommunicationHandler.HardwareType hwType)
         {
-            if (hwType == CommunicationHandler.HardwareType.MULTI_SENSOR
+            if (hwType == CommunicationHandler.HardwareType.RSS
                 && getRssHardwareType() == 0x87
             )
                 return true;
@@ -447,7 +447,7 @@ namespace AWGViewer
             for (int i = 0; i < 6; i++)
             {
                 macDict[((int)muxId - 20) % 3 * 6 + i] = data[i + 2];
-                if (muxId == CommunicationHandler.MuxPdoFrame.PdoStateOutputSlaveRssMacs || muxId == CommunicationHandler.MuxPdoFrame.PdoStateOutputSlaveRssMacs2 || muxId == CommunicationHandler.MuxPdoFrame.PdoStateOutputSlaveRssMacs3)
+                if (muxId == CommunicationHandler.MuxPdoFrame.VirtualSlave0 || muxId == CommunicationHandler.MuxPdoFrame.VirtualSlave1 || muxId == CommunicationHandler.MuxPdoFrame.VirtualSlave2)
                     if (data[i + 2] != 0)
                         hasSlaves = true;
             }
@@ -523,12 +523,12 @@ namespace AWGViewer
             {
                 result = result && LastMasterMalfunctionReceived;
             }
-            if (devAddr.devId == CommunicationHandler.MuxDevId.AWG_RKS && devAddr.sensorId != 0
+            if (devAddr.devId == CommunicationHandler.MuxDevId.RssDevId && devAddr.sensorId != 0
                 && virtAwgRksDev != null && virtAwgRksDev.isVersionGreaterEqual(2, 1))
             {
                 result = result && LastRssReceived;
             }
-            if (devAddr.devId == CommunicationHandler.MuxDevId.AWG_RKS && rssCustomerCode == 0
+            if (devAddr.devId == CommunicationHandler.MuxDevId.RssDevId && rssCustomerCode == 0
                 && devAddr.sensorId != 0
                 && virtAwgRksDev != null && virtAwgRksDev.isVersionGreaterEqual(2, 1)
             )
@@ -595,9 +595,9 @@ namespace AWGViewer
         {
             int idx = 0;
             bool[] actEventTypes = pdoData.getActEventsTypes();
-            if (actEventTypes[(int)MuxDevice.EventType.ALARM]) idx++;
-            if ((actEventTypes[(int)MuxDevice.EventType.MALFUNCTION] && !flashOn) || (!actEventTypes[(int)MuxDevice.EventType.MALFUNCTION] && actEventTypes[(int)MuxDevice.EventType.MALFUNCTION_ACKNOWLEDGEABLE])) idx += 2;
-            if ((actEventTypes[(int)MuxDevice.EventType.WARNING] && !flashOn) || (!actEventTypes[(int)MuxDevice.EventType.WARNING] && actEventTypes[(int)MuxDevice.EventType.WARNING_ACKNOWLEDGEABLE])) idx += 4;
+            if (actEventTypes[(int)MuxDevice.EventType.Alarm]) idx++;
+            if ((actEventTypes[(int)MuxDevice.EventType.Malfunction] && !flashOn) || (!actEventTypes[(int)MuxDevice.EventType.Malfunction] && actEventTypes[(int)MuxDevice.EventType.ComMalfunction])) idx += 2;
+            if ((actEventTypes[(int)MuxDevice.EventType.Warning] && !flashOn) || (!actEventTypes[(int)MuxDevice.EventType.Warning] && actEventTypes[(int)MuxDevice.EventType.CritWarning])) idx += 4;
 
             return idx;
         }

@@ -12,7 +12,7 @@ namespace AWGViewer
         {
             try
             {
-                player.SoundLocation = Application.StartupPath + "\\FeuerSireneOk.wav";
+                player.SoundLocation = System.IO.Path.Combine(Application.StartupPath, "FeuerSireneOk.wav");
                 player.Load();
             }
             catch (Exception ex)

@@ -53,22 +53,22 @@ namespace AWGViewer
                 {
                     switch((MuxDevice.EventType)i)
                     {
-                        case MuxDevice.EventType.ALARM:
+                        case MuxDevice.EventType.Alarm:
                             ledAlarm.Active = newEventTypes[i];
                         break;
-                        case MuxDevice.EventType.MALFUNCTION:
-                        case MuxDevice.EventType.MALFUNCTION_ACKNOWLEDGEABLE:
-                            ledMalfunction.Flash = newEventTypes[(int)MuxDevice.EventType.MALFUNCTION];
-                            ledMalfunction.Active = newEventTypes[(int)MuxDevice.EventType.MALFUNCTION] || newEventTypes[(int)MuxDevice.EventType.MALFUNCTION_ACKNOWLEDGEABLE];
+                        case MuxDevice.EventType.Malfunction:
+                        case MuxDevice.EventType.ComMalfunction:
+                            ledMalfunction.Flash = newEventTypes[(int)MuxDevice.EventType.Malfunction];
+                            ledMalfunction.Active = newEventTypes[(int)MuxDevice.EventType.Malfunction] || newEventTypes[(int)MuxDevice.EventType.ComMalfunction];
                         break;
-                        case MuxDevice.EventType.WARNING:
-                        case MuxDevice.EventType.WARNING_ACKNOWLEDGEABLE:
-                            ledWarning.Flash = newEventTypes[(int)MuxDevice.EventType.WARNING];
-                            ledWarning.Active = newEventTypes[(int)MuxDevice.EventType.WARNING] || newEventTypes[(int)MuxDevice.EventType.WARNING_ACKNOWLEDGEABLE];
+                        case MuxDevice.EventType.Warning:
+                        case MuxDevice.EventType.CritWarning:
+                            ledWarning.Flash = newEventTypes[(int)MuxDevice.EventType.Warning];
+                            ledWarning.Active = newEventTypes[(int)MuxDevice.EventType.Warning] || newEventTypes[(int)MuxDevice.EventType.CritWarning];
                         break;
                         default: break;
                     }
-                    if (i == (int)MuxDevice.EventType.WARNING || i == (int)MuxDevice.EventType.MALFUNCTION)
+                    if (i == (int)MuxDevice.EventType.Warning || i == (int)MuxDevice.EventType.Malfunction)
                         if (ledMalfunction.Flash && ledWarning.Flash)
                             ledMalfunction.Flash = ledWarning.Flash = true; //flash together (Malfunction flash before malfunction acknowledged)
                 }

@@ -9,7 +9,7 @@ using System.Windows;
 using AWGViewer;
 using System.Drawing;
 using ElteBex;
-using ElteBex.MuxDevice;
+using static ElteBex.MuxDevice;
 using System.ComponentModel;
 
 namespace AWGViewer
@@ -66,6 +66,14 @@ namespace AWGViewer
     {
         public const string symbolStr = "Symbol";
         public enum TableType { Event, History, Explorer };
+
+        // columns of the event and history tables, and of the explorer table
+        public enum DataIndexes
+        {
+            icon = 0, text = 1, location = 2, dateTime = 3, acknowledge = 4, suppress = 5, device = 6,
+            bit = 7, typeIdx = 8, logicalAddress = 9, mux = 10, data = 11,
+            explorerDevice = 7, explorerMux = 8
+        };
         public PrintDocument printDoc = new PrintDocument();
         private DataGridView dataGridView;
         private string text;
@@ -104,8 +112,6 @@ namespace AWGViewer
                 row.Height = 3 * row.Height / 2;
                 row.MinimumHeight = 3 * row.MinimumHeight / 2;
             }
-            SortBindingSource view = new SortBindingSource(dataTable, dataGridView);
-            dataGridView.DataSource = view;
             dataGridView.RowHeadersVisible = false;
             dataGridView.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             dataGridView.CellFormatting += new DataGridViewCellFormattingEventHandler(cellFormatting);
@@ -121,6 +127,7 @@ namespace AWGViewer
                 buildColumn("Verschmutzung Max", typeof(System.Single), false);
                 buildColumn("Zum Gerät", typeof(System.Windows.Forms.Button), MappingType.Hidden);
                 buildColumn("InternMuxPdo", typeof(MuxPdoData), MappingType.Hidden);
+                dataGridView.DataSource = new SortBindingSource(dataTable, dataGridView);
 
                 // Set Width of Columns
                 dataGridView.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
@@ -152,6 +159,7 @@ namespace AWGViewer
                 buildColumn("InternLogicalAddress", typeof(String), MappingType.Hidden);
                 buildColumn("InternMuxPdo", typeof(MuxPdoData), MappingType.Hidden);
                 buildColumn("InternEventListData", typeof(EventListData), MappingType.Hidden);
+                dataGridView.DataSource = new SortBindingSource(dataTable, dataGridView);
 
                 // Set Width of Header Labels to be centered;
                 dataGridView.Columns[0].HeaderCell.Style.Alignment = DataGridViewContentAlignment.BottomCenter;
@@ -189,11 +197,11 @@ namespace AWGViewer
         {
             if (val >= threshold2)
             {
-                return EventListData.getColor(MuxDevice.EventType.Alarm2);
+                return EventListData.getColor(MuxDevice.EventType.CritWarning);
             }
             else if (val >= threshold1)
             {
-                return EventListData.getColor(MuxDevice.EventType.Alarm1);
+                return EventListData.getColor(MuxDevice.EventType.Warning);
             }
             else
             {
