@@ -150,6 +150,7 @@ public class ServerTests
             Assert.True(guiUsers.setUserPassword(UserManagement.UserLevel.UserOperator, "777"));
             guiUsers.sendCachedMessages(gui.cs);
             gui.Next<CanMsg>(m => m.comType == ComType.ComCmdMsg && m.LEN == 5 && m.DATA[2] == '7' + 19);
+            Thread.Sleep(1000);  // each password message logs the user out: let the rest arrive
         }
         Assert.True(f.server.getUserManagement().loginUser("777"));
         Assert.True(f.server.getUserManagement().isUserLoggedIn(UserManagement.UserLevel.UserOperator));

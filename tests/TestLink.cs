@@ -86,16 +86,17 @@ public class ServerFixture
                 Directory.Delete(Path.Combine(baseDir, dir), true);
         // the server runs on German systems: its log file names hold the German short date
         CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
-        Thread ui = new Thread(() =>
-        {
-            console = new Form1();
-            Application.Run(console);
-        });
-        ui.SetApartmentState(ApartmentState.STA);
-        ui.IsBackground = true;
-        ui.Start();
+        console = UiThread.Show(() => new Form1());
         Assert.True(WaitFor(() => LogText().Contains(" Started")), "server did not start");
         server = Field<MuxSrv>("guiOptions");
+    }
+
+    private ViewerFixture viewer;
+
+    /// <summary>The viewer, started on the console's window thread when a test first needs it.</summary>
+    public ViewerFixture Viewer
+    {
+        get { lock (this) return viewer ?? (viewer = new ViewerFixture()); }
     }
 
     /// <summary>Runs on the console's window thread.</summary>
@@ -131,6 +132,43 @@ public class ServerFixture
         return condition();
     }
 
+}
+
+/// <summary>
+/// The one window thread of the test run (Mono's Windows Forms runs one message loop a process):
+/// the first form runs as the main form, as its program starts it; later ones are shown on its thread.
+/// </summary>
+static class UiThread
+{
+    private static Form main;
+
+    public static T Show<T>(Func<T> create) where T : Form
+    {
+        lock (typeof(UiThread))
+        {
+            if (main == null)
+            {
+                ManualResetEvent loaded = new ManualResetEvent(false);
+                Thread ui = new Thread(() =>
+                {
+                    main = create();
+                    main.Load += delegate { loaded.Set(); };
+                    Application.Run(main);
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                loaded.WaitOne();
+                return (T)main;
+            }
+        }
+        return (T)main.Invoke(new Func<object>(() =>
+        {
+            T form = create();
+            form.Show();
+            return form;
+        }));
+    }
 }
 
 [CollectionDefinition("server")]

@@ -470,6 +470,7 @@ namespace AWGViewer
             setTabState(tabControlMain.Controls, tabPageEvents, TabState.active);
             setTabState(tabControlMain.Controls, tabPageHistory, TabState.inactive);
             setTabState(tabControlMain.Controls, tabPageProperties, TabState.inactive);
+            tabControlMain.SelectedTab.Show(); // Mono leaves hidden the page that moves up when the selected one is removed
 
             this.AutoScroll = true;
         }
