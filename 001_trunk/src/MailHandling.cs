@@ -31,7 +31,7 @@ namespace QuabeNex
             if (!mail.mailActive || canMsg.comType != ComType.ComHistoryMsg)
                 return;
             string text = new HistoryEntry(canMsg.DATA, 0).toText(null);
-            ThreadPool.QueueUserWorkItem(delegate
+            Thread mailThread = new Thread(delegate ()
             {
                 try
                 {
@@ -42,6 +42,8 @@ namespace QuabeNex
                     Console.Out.WriteLine(DateTime.Now + " mail " + ex);
                 }
             });
+            mailThread.IsBackground = true;
+            mailThread.Start();
         }
 
         public static void send(string subject, string body, MailCmd mail)

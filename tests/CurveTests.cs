@@ -1,0 +1,157 @@
+extern alias viewer;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms.DataVisualization.Charting;
+using ELBENO;
+using ElteBex;
+using Xunit;
+using static ElteBex.CanClassMsg;
+
+/// <summary>The SQL Server stand-in (stubs/sql_server.py) on a free port with a new database.</summary>
+public class SqlServerStandIn : IDisposable
+{
+    private readonly Process server;
+    public readonly string connectionString;
+
+    public SqlServerStandIn()
+    {
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "stubs", "sql_server.py")))
+            dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+        int port = TestPorts.Free();
+        string db = Path.Combine(Path.GetTempPath(), "mmo_" + Guid.NewGuid() + ".sqlite");
+        server = Process.Start(new ProcessStartInfo("python3", Path.Combine(dir, "stubs", "sql_server.py") + " --port " + port + " --db " + db)
+        { UseShellExecute = false, RedirectStandardOutput = true });
+        Assert.Equal("listening", server.StandardOutput.ReadLine());
+        connectionString = "Data Source=127.0.0.1," + port + ";Initial Catalog=mmo;User ID=mmo;Password=mmo";
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+    }
+}
+
+public class CurveTests : IClassFixture<SqlServerStandIn>, SocketInterface, SqlConnectionInterface
+{
+    private readonly string connectionString;
+    private readonly List<CanMsg> toClients = new List<CanMsg>();
+    private bool sqlError;
+
+    public CurveTests(SqlServerStandIn sql)
+    {
+        connectionString = sql.connectionString;
+    }
+
+    public void ConnectionInitialized(Socket socket, int instanceNr) { }
+    public void CanMsgReceived(CanMsg canMsg, int instanceNr, CommunicationInterface sender) { lock (toClients) toClients.Add(canMsg); }
+    public void sqlServerError(bool isError) { sqlError = isError; }
+    public void sqlTimeoutError(bool active) { }
+
+    /// <summary>As MessageCache creates it when the licence stores curve data.</summary>
+    private CurveBuilder ServerSide()
+    {
+        return new CurveBuilder(this, connectionString, true, 7, 5, 300, this, false);
+    }
+
+    private static CanMsg Values(DeviceAddress rss, byte smoke, sbyte temperature, byte contamination)
+    {
+        CanMsg frame = new CanMsg(rss.adapterId);
+        CommunicationHandler.buildMsgHeader(frame, rss, CommunicationHandler.MuxPdoFrame.RssProcessData);
+        CommunicationHandler.setMsgDataHeader(frame);
+        frame.DATA[2] = smoke;
+        frame.DATA[3] = (byte)temperature;
+        frame.DATA[4] = contamination;
+        frame.LEN = 5;
+        return frame;
+    }
+
+    private static DeviceAddress Rss(uint mac)
+    {
+        return new DeviceAddress(0, mac, CommunicationHandler.MuxDevId.RssDevId, 2);
+    }
+
+    [Fact]
+    public void StoredValuesComeBackForTheirTimeSpan()
+    {
+        CurveBuilder server = ServerSide();
+        DateTime start = DateTime.Now.AddSeconds(-1);
+        server.decodeMessage(Rss(11), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(11), 12, -3, 40), ComErrCodes.ComOk);
+        Assert.False(sqlError);
+        CurveBuilder viewerSide = new CurveBuilder(null, connectionString, true, 0, 0, 300, this, true);
+        List<ProcessValue> values = viewerSide.loadValues(false, Rss(11), start, DateTime.Now.AddSeconds(1), 300);
+        Assert.Contains(values, v => v.val[0] == 12 && v.val[1] == -3 && v.val[2] == 40);
+        Assert.Empty(viewerSide.loadValues(false, Rss(11), start.AddDays(-2), start.AddDays(-1), 300));
+    }
+
+    [Fact]
+    public void MaxValuesFollowTheHighestAndAreResetToTheActualOnes()
+    {
+        CurveBuilder server = ServerSide();
+        server.decodeMessage(Rss(12), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(12), 30, 20, 5), ComErrCodes.ComOk);
+        server.decodeMessage(Rss(12), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(12), 10, 25, 5), ComErrCodes.ComOk);
+        Assert.Equal(30, server.getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
+        Assert.Contains(toClients, m => m.DATA[1] == (byte)CommunicationHandler.MuxPdoFrame.RssMaxData && m.DATA[2] == 0 && m.DATA[3] == 30);
+        // a restarted server loads the max values it stored
+        Assert.Equal(30, ServerSide().getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
+
+        server.resetMaxValues(DevAddrCmdType.ResetMaxValues, DeviceAddress.buildVirtualAddress(0, 12));
+        Assert.Equal(10, server.getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
+    }
+
+    [Fact]
+    public void OldRowsAreDeletedAndTheTableCanBeCleared()
+    {
+        CurveBuilder server = ServerSide();
+        ProcessValue old = new ProcessValue();
+        old.dt = DateTime.Now.AddDays(-10);
+        old.val[0] = 7;
+        SqlConnection connection = SQLAccess.openConnection(connectionString);
+        bool ok = true;
+        server.storeData(CurveBuilder.EntryType.RssData, Rss(13), old, ref connection, ref ok);
+        CurveBuilder viewerSide = new CurveBuilder(null, connectionString, true, 0, 0, 300, this, true);
+        Assert.NotEmpty(viewerSide.loadValues(false, Rss(13), old.dt.AddMinutes(-1), old.dt.AddMinutes(1), 300));
+
+        server.deleteData(DateTime.Now.AddDays(-7), ref connection, ref ok, 300);
+        Assert.Empty(viewerSide.loadValues(false, Rss(13), old.dt.AddMinutes(-1), old.dt.AddMinutes(1), 300));
+
+        Assert.Equal(ErrorCode.SQL_OK, SQLAccess.clearTable(connection, "SecurusData"));
+        Assert.Empty(viewerSide.loadValues(false, Rss(11), DateTime.Now.AddDays(-1), DateTime.Now, 300));
+    }
+
+    [Fact]
+    public void MissingTablesAreCreatedAndAWrongConnectionIsReported()
+    {
+        ServerSide();
+        SqlConnection connection = SQLAccess.openConnection(connectionString);
+        Assert.Contains("SecurusData", SQLAccess.getTables(connection));
+        Assert.Contains("SecurusMaxData", SQLAccess.getTables(connection));
+        Assert.Equal("", SQLAccess.checkConnection(connectionString));
+        Assert.NotEqual("", SQLAccess.checkConnection("Data Source=127.0.0.1," + TestPorts.Free() + ";Initial Catalog=mmo;User ID=mmo;Password=mmo;Connect Timeout=2"));
+    }
+
+    [Fact]
+    public void CurveOfTheViewerShowsTheStoredValues()
+    {
+        CurveBuilder server = ServerSide();
+        server.decodeMessage(Rss(14), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(14), 22, 19, 8), ComErrCodes.ComOk);
+        Chart chart = new Chart();
+        chart.ChartAreas.Add(new ChartArea());
+        System.Windows.Forms.ComboBox spans = new System.Windows.Forms.ComboBox();
+        System.Windows.Forms.CheckBox[] boxes = { new System.Windows.Forms.CheckBox(), new System.Windows.Forms.CheckBox(), new System.Windows.Forms.CheckBox() };
+        viewer::AWGViewer.CurveHelper curve = new viewer::AWGViewer.CurveHelper(chart, spans, new System.Windows.Forms.TextBox(),
+            boxes[0], boxes[1], boxes[2], null, new System.Windows.Forms.Label());
+        curve.initChart();
+        curve.setCurveBuilder(new CurveBuilder(null, connectionString, true, 0, 0, 300, this, true));
+        curve.setDbDelTimeout(300);
+        curve.resetTimeSpan();
+        curve.showCurve(Rss(14), false);
+        Assert.Contains(chart.Series[0].Points, p => p.YValues[0] == 22);
+        Assert.Contains(chart.Series[1].Points, p => p.YValues[0] == 19);
+    }
+}
