@@ -77,12 +77,23 @@ public class CurveTests : IClassFixture<SqlServerStandIn>, SocketInterface, SqlC
     }
 
     [Fact]
-    public void StoredValuesComeBackForTheirTimeSpan()
+    public void ValuesStoredByTheServerComeBackForTheirTimeSpan()
     {
-        CurveBuilder server = ServerSide();
+        // the server's parts as MuxSrv joins them, behind the licence check
+        MuxServerCmd.License license = new MuxServerCmd.License();
+        license.licenseAvailable = true;
+        license.maxAwgInstances = 4;
+        license.storeCurveData = true;
+        string config = Path.Combine(Path.GetTempPath(), "mmo_" + Guid.NewGuid()) + Path.DirectorySeparatorChar;
+        QuabeNex.ServerMaster master = new QuabeNex.ServerMaster(DeviceAddress.buildLogicalServerAddress(), "1.0.0.0", config, license.maxAwgInstances, 0);
+        master.storeDevicesFile(master.getDevFileName(), "MMO",
+            new List<SlaveProps> { new SlaveProps(DeviceAddress.buildVirtualAddress(0, 11), "Halle 2", false) });
+        QuabeNex.MessageCache cache = new QuabeNex.MessageCache(this, this, this, new QuabeNex.MailHandling(new MuxServerCmd.Options(8)), master, false,
+            license.showCurve, license.storeCurveData, 7, 5, 300, license.maxAwgInstances, connectionString, config);
         DateTime start = DateTime.Now.AddSeconds(-1);
-        server.decodeMessage(Rss(11), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(11), 12, -3, 40), ComErrCodes.ComOk);
+        new CommunicationHandler().messageReceived(Values(Rss(11), 12, -3, 40), ComErrCodes.ComOk, null, cache, null);
         Assert.False(sqlError);
+
         CurveBuilder viewerSide = new CurveBuilder(null, connectionString, true, 0, 0, 300, this, true);
         List<ProcessValue> values = viewerSide.loadValues(false, Rss(11), start, DateTime.Now.AddSeconds(1), 300);
         Assert.Contains(values, v => v.val[0] == 12 && v.val[1] == -3 && v.val[2] == 40);
