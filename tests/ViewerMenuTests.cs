@@ -39,6 +39,21 @@ public class ViewerMenuTests
     }
 
     [Fact]
+    public void OverviewShowsTheServersAwgsAtTheirPositions()
+    {
+        DeviceAddress awg = DeviceAddress.buildVirtualAddress(0, 21);
+        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", false, true, true, false, "", 300)));
+        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.SlaveValuesCmd(
+            new List<SlaveProps> { new SlaveProps(awg, "Halle 3", false) },
+            new List<SlavePositions> { new SlavePositions(awg, 150, 60) })));
+        Dictionary<DeviceAddress, System.Windows.Forms.Button> buttons = null;
+        Assert.True(ServerFixture.WaitFor(() => (buttons = f.Field<Dictionary<DeviceAddress, System.Windows.Forms.Button>>("overviewAWGs")).ContainsKey(awg)));
+        System.Windows.Forms.Button button = buttons[awg];
+        Assert.Equal("Halle 3\r\n   ", f.OnWindow(() => button.Text));
+        Assert.True(f.OnWindow(() => f.Field<System.Windows.Forms.TabControl>("tabControlMain").TabPages.Count) >= 4);
+    }
+
+    [Fact]
     public void OverviewPositionsAreKeptByTheServer()
     {
         string config = Path.Combine(Path.GetTempPath(), "pos_" + Guid.NewGuid()) + Path.DirectorySeparatorChar;

@@ -81,16 +81,20 @@ namespace ElteBex
         #endregion
 
         #region public methods
-        public CurveBuilder(SocketInterface clientSender, string connectionString, bool storeCurveData, int storeDays,
+        /// <summary>
+        /// curveData: the curves are licensed (the server stores them, a viewer shows them);
+        /// loadCurveData: a viewer that loads curves, else the server that stores them.
+        /// </summary>
+        public CurveBuilder(SocketInterface clientSender, string connectionString, bool curveData, int storeDays,
                             byte dbTimeout, ushort dbDelTimeout, SqlConnectionInterface sci, bool loadCurveData)
         {
             this.clientSender = clientSender;
-            this.storeCurveData = storeCurveData;
+            this.storeCurveData = curveData && !loadCurveData;
+            this.loadCurveData = curveData && loadCurveData;
             this.storeDays = storeDays;
             this.dbTimeout = dbTimeout;
             this.dbDelTimeout = dbDelTimeout;
             this.sci = sci;
-            this.loadCurveData = loadCurveData;
 
             columnNames = Enum.GetNames(typeof(ReqElement));
             columnTypes = new ColumnType[] { ColumnType.Int, ColumnType.DateTime, ColumnType.Int, ColumnType.Int, ColumnType.Int,
@@ -122,7 +126,7 @@ namespace ElteBex
 
             setConnectionString(connectionString);
 
-            if (storeCurveData && !loadCurveData)
+            if (storeCurveData)
             {
                 for (int i = 0; i < maxValues.Length; i++)
                 {
