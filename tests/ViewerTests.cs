@@ -135,6 +135,15 @@ public class ViewerTests
     }
 
     [Fact]
+    public void NewEventBringsTheWindowBackFromTheTray()
+    {
+        f.OnWindow(() => { f.viewer.WindowState = FormWindowState.Minimized; return 0; });
+        f.FromServer(State(8, CommunicationHandler.MuxPdoFrame.StateOutput0, 4));  // Fernalarm
+        f.FromServer(State(8, CommunicationHandler.MuxPdoFrame.StateOutput2, 0));
+        Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => f.viewer.WindowState) == FormWindowState.Normal));
+    }
+
+    [Fact]
     public void HistoryMessageBecomesAHistoryRow()
     {
         DeviceAddress awg = new DeviceAddress(0, 7, CommunicationHandler.MuxDevId.LocalDevId, 0);
