@@ -520,7 +520,7 @@ namespace AWGViewer
                                             ((double)e.MarginBounds.Width / (double)iTotalWidth))));
 
                             iHeaderHeight = (int)(e.Graphics.MeasureString(dgvGridCol.HeaderText,
-                                        dgvGridCol.InheritedStyle.Font, iTmpWidth).Height) + 11;
+                                        dgvGridCol.InheritedStyle.Font ?? dataGridView.Font, iTmpWidth).Height) + 11;
 
                             // Save width and height of headers
                             arrColumnLefts.Add(iLeftMargin);
@@ -586,7 +586,7 @@ namespace AWGViewer
                                     e.Graphics.DrawRectangle(Pens.Black, new Rectangle((int)arrColumnLefts[iCount],
                                         iTopMargin, (int)arrColumnWidths[iCount], iHeaderHeight));
 
-                                    e.Graphics.DrawString(GridCol.HeaderText, GridCol.InheritedStyle.Font,
+                                    e.Graphics.DrawString(GridCol.HeaderText, (GridCol.InheritedStyle.Font ?? dataGridView.Font),
                                         new SolidBrush(GridCol.InheritedStyle.ForeColor),
                                         new RectangleF((int)arrColumnLefts[iCount], iTopMargin,
                                         (int)arrColumnWidths[iCount], iHeaderHeight), strFormat);
@@ -617,7 +617,7 @@ namespace AWGViewer
                                                 strFormat.Alignment = StringAlignment.Far;
                                                 textColor = getColor(iCount, iRow);
                                             }
-                                            e.Graphics.DrawString(Cel.Value.ToString(), Cel.InheritedStyle.Font,
+                                            e.Graphics.DrawString(Cel.Value.ToString(), Cel.InheritedStyle.Font ?? dataGridView.Font,
                                                 new SolidBrush(textColor), new RectangleF((int)arrColumnLefts[iCount],
                                                 iTopMargin, (int)arrColumnWidths[iCount], iCellHeight), strFormat);
                                             strFormat.Alignment = StringAlignment.Near;
