@@ -2,7 +2,11 @@ extern alias viewer;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using ElteBex;
 using QuabeNex;
@@ -66,6 +70,91 @@ public class ViewerMenuTests
         Assert.Equal(5u, kept.getDeviceAddress().macId);
         Assert.Equal(120, kept.getPosX());
         Assert.Equal(340, kept.getPosY());
+    }
+
+    private void Location(DeviceAddress devAddr, string text)
+    {
+        for (int i = 0; i < 3; i++)
+        {
+            CanMsg frame = new CanMsg(0);
+            CommunicationHandler.buildMsgHeader(frame, devAddr, CommunicationHandler.MuxPdoFrame.Location0 + i);
+            CommunicationHandler.setMsgDataHeader(frame);
+            for (int k = 0; k < 6; k++)
+                frame.DATA[2 + k] = (byte)(6 * i + k < text.Length ? text[6 * i + k] : 0);
+            frame.LEN = 8;
+            f.FromServer(frame);
+        }
+    }
+
+    /// <summary>AWG 12 with its first RSS as the server relays them; returns the AWG's tree node.</summary>
+    private TreeNode AwgInTree()
+    {
+        DeviceAddress awg = DeviceAddress.buildVirtualAddress(0, 12);
+        Location(awg, "Halle 12");
+        Location(new DeviceAddress(0, 12, CommunicationHandler.MuxDevId.RssDevId, 1), "Melder 12");
+        TreeView tree = f.Field<TreeView>("treeViewDevices");
+        TreeNode node = null;
+        Assert.True(ServerFixture.WaitFor(() =>
+        {
+            f.Field<MuxCommunication>("communication").devicesChanged(MuxCommunication.DevicesChangdAction.Force);
+            node = f.OnWindow(() => FindNode(tree, awg));
+            return node != null && f.OnWindow(() => node.Nodes.Count) == 1;
+        }));
+        Assert.Equal("[01] RSS: Melder 12", f.OnWindow(() => node.Nodes[0].Text));
+        return node;
+    }
+
+    private static TreeNode FindNode(TreeView tree, DeviceAddress devAddr)
+    {
+        foreach (TreeNode node in tree.Nodes)
+            if (((viewer::AWGViewer.MuxPdoData)node.Tag).getLogicalAddress() == DeviceAddress.buildLogicalAddress(devAddr))
+                return node;
+        return null;
+    }
+
+    [Fact]
+    public void ResetMaxButtonsSendTheSelectedAwgOrTheServerAddress()
+    {
+        TreeNode node = AwgInTree();
+        MuxCommunication communication = f.Field<MuxCommunication>("communication");
+        ViewerTests.Recorder recorder = new ViewerTests.Recorder();
+        typeof(MuxCommunication).GetField("ci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(communication, recorder);
+        f.OnWindow(() =>
+        {
+            f.Field<TreeView>("treeViewDevices").SelectedNode = node;
+            foreach (string button in new[] { "buttonResetMax_Click", "buttonResetMaxAll_Click" })
+                typeof(viewer::AWGViewer.Form1).GetMethod(button, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.viewer, new object[] { null, EventArgs.Empty });
+            return 0;
+        });
+        Assert.Equal(2, recorder.written.Count);
+        object one, all;
+        ((CanClassMsg)recorder.written[0]).buildObjectFromClassMsg(out one);
+        ((CanClassMsg)recorder.written[1]).buildObjectFromClassMsg(out all);
+        Assert.Equal(CanClassMsg.DevAddrCmdType.ResetMaxValues, ((CanClassMsg.DevAddrCmd)one).cmdType);
+        Assert.Equal(12u, ((CanClassMsg.DevAddrCmd)one).devAddr.macId);
+        Assert.True(((CanClassMsg.DevAddrCmd)all).devAddr.isLogicalServerAddress());
+    }
+
+    [Fact]
+    public void PlanNamedAfterTheAwgsLocationIsShownWithItsPdf()
+    {
+        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", false, true, true, false, "", 300)));
+        string plans = f.Field<string>("defaultPlanPath");
+        Directory.CreateDirectory(plans);
+        using (Bitmap plan = new Bitmap(40, 30))
+            plan.Save(plans + "Halle 12.jpg", ImageFormat.Jpeg);
+        File.WriteAllText(plans + "Halle 12.pdf", "%PDF-1.4");
+        TreeNode node = AwgInTree();
+        f.OnWindow(() =>
+        {
+            f.Field<TabControl>("tabControlMain").SelectedTab = f.Field<TabPage>("tabPageProperties");
+            f.Field<TreeView>("treeViewDevices").SelectedNode = node;
+            f.Field<TabControl>("tabControlNodeProperties").SelectedTab = f.Field<TabPage>("tabPagePlan");
+            return 0;
+        });
+        Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => f.Field<PictureBox>("pictureBoxPlan").Image != null)));
+        Assert.Equal(new Size(40, 30), f.OnWindow(() => f.Field<PictureBox>("pictureBoxPlan").Image.Size));
+        Assert.True(f.OnWindow(() => f.Field<Button>("buttonPdf").Enabled));
     }
 
     [Fact]

@@ -55,7 +55,7 @@ public class ViewerTests
         f = server.Viewer;
     }
 
-    private class Recorder : CommunicationInterface
+    internal class Recorder : CommunicationInterface
     {
         public readonly System.Collections.Generic.List<CanMsg> written = new System.Collections.Generic.List<CanMsg>();
         public ComErrCodes Open() { return ComErrCodes.ComOk; }

@@ -174,7 +174,9 @@ namespace AWGViewer
                 using (PrintPreviewDialog dlg = new PrintPreviewDialog())
                 {
                     dlg.Document = printDoc;
+                    PrintController printController = printDoc.PrintController;
                     dlg.ShowDialog(owner);
+                    printDoc.PrintController = printController; // Mono's preview leaves its own controller set
                 }
             }
             else

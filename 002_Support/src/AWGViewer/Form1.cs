@@ -966,7 +966,7 @@ namespace AWGViewer
                                 if (!muxData.isOnlyHistoryData())
                                 {
                                     string rrsName = "[" + String.Format("{0,2:D2}", rssDevAddr.sensorId) + "] " + rssTypeStr;
-                                    TreeNode rssTreeNode = awgTreeNode.Nodes.Insert(rssDevAddr.sensorId, rrsName + awgLoc + muxData.getLocation());
+                                    TreeNode rssTreeNode = awgTreeNode.Nodes.Insert(Math.Min(rssDevAddr.sensorId, awgTreeNode.Nodes.Count), rrsName + awgLoc + muxData.getLocation());
                                     rssTreeNode.Tag = muxData;
                                     rssTreeNode.ImageKey = rssTypeStr;
                                     rssTreeNode.SelectedImageKey = rssTypeStr;

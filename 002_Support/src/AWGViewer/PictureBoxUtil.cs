@@ -70,7 +70,9 @@ namespace AWGViewer
         {
             PrintPreviewDialog dlg = new PrintPreviewDialog();
             dlg.Document = printDoc;
+            PrintController printController = printDoc.PrintController;
             dlg.ShowDialog();
+            printDoc.PrintController = printController; // Mono's preview leaves its own controller set
         }
     }
 }
