@@ -1865,6 +1865,8 @@ namespace AWGViewer
                     {
                         ProcessStartInfo psi = new ProcessStartInfo(pdfFile);
                         psi.UseShellExecute = true;
+                        if (Environment.OSVersion.Platform == PlatformID.Unix) // Mono's shell execute hands no document to xdg-open
+                            psi = new ProcessStartInfo("xdg-open", "\"" + pdfFile + "\"");
                         Process.Start(psi);
                     }
                 }
