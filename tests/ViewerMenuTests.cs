@@ -107,7 +107,7 @@ public class ViewerMenuTests
     private static TreeNode FindNode(TreeView tree, DeviceAddress devAddr)
     {
         foreach (TreeNode node in tree.Nodes)
-            if (((viewer::AWGViewer.MuxPdoData)node.Tag).getLogicalAddress() == DeviceAddress.buildLogicalAddress(devAddr))
+            if (((viewer::AWGViewer.MuxPdoData)node.Tag).getDeviceAddress().Equals(devAddr))
                 return node;
         return null;
     }
