@@ -5,6 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -133,6 +134,23 @@ public class ViewerMenuTests
         Assert.Equal(CanClassMsg.DevAddrCmdType.ResetMaxValues, ((CanClassMsg.DevAddrCmd)one).cmdType);
         Assert.Equal(12u, ((CanClassMsg.DevAddrCmd)one).devAddr.macId);
         Assert.True(((CanClassMsg.DevAddrCmd)all).devAddr.isLogicalServerAddress());
+    }
+
+    [Fact]
+    public void ToDeviceInTheHistoryShowsTheDeviceInTheTree()
+    {
+        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", false, true, true, false, "", 300)));
+        TreeNode node = AwgInTree();
+        DeviceAddress awg = new DeviceAddress(0, 12, CommunicationHandler.MuxDevId.LocalDevId, 0);
+        f.FromServer(new HistoryEntry(awg, HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventAppeared, DateTime.Now, 8, false, 0, 0, 0, 0, 0, 0, 0).toCanMsg());
+        DataTable history = f.Field<DataTable>("dtHistory");
+        int row = -1;
+        Assert.True(ServerFixture.WaitFor(() => (row = f.OnWindow(() => history.Rows.IndexOf(history.Rows.Cast<DataRow>().FirstOrDefault(
+            r => ((viewer::AWGViewer.MuxPdoData)r[(int)viewer::AWGViewer.EventTable.DataIndexes.mux]).getDeviceAddress().macId == 12)))) >= 0));
+        f.OnWindow(() => f.Field<TabControl>("tabControlMain").SelectedTab = f.Field<TabPage>("tabPageHistory"));
+        f.ClickButton("dataGridViewHistory", row, "ToDeviceButtons");
+        Assert.Equal(f.Field<TabPage>("tabPageProperties"), f.OnWindow(() => f.Field<TabControl>("tabControlMain").SelectedTab));
+        Assert.Equal(node, f.OnWindow(() => f.Field<TreeView>("treeViewDevices").SelectedNode));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 extern alias viewer;
 using System;
 using System.Data;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -36,6 +37,19 @@ public class ViewerFixture
     {
         FieldInfo field = typeof(ViewerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
         return OnWindow(() => (T)field.GetValue(viewer));
+    }
+
+    /// <summary>A click on the button of a table's row, raised as the grid raises it.</summary>
+    public void ClickButton(string grid, int row, string column)
+    {
+        DataGridView view = Field<DataGridView>(grid);
+        OnWindow(() =>
+        {
+            DataGridViewCell cell = view.Rows[row].Cells[column];
+            typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view, new object[] { new DataGridViewCellEventArgs(cell.ColumnIndex, cell.RowIndex) });
+            return 0;
+        });
     }
 
     /// <summary>A frame from the server link, decoded as AdapterCommunication hands it on.</summary>
@@ -122,12 +136,16 @@ public class ViewerTests
     {
         f.FromServer(State(6, CommunicationHandler.MuxPdoFrame.StateOutput0, 2));
         f.FromServer(State(6, CommunicationHandler.MuxPdoFrame.StateOutput2, 0));
-        DataRow row = null;
-        Assert.True(ServerFixture.WaitFor(() => (row = Array.Find(Rows("dtEvent"), r => ((string)r[1]).Contains("Voralarm"))) != null));
+        int row = -1;
+        Assert.True(ServerFixture.WaitFor(() => (row = Array.FindIndex(Rows("dtEvent"), r => ((string)r[1]).Contains("Voralarm"))) >= 0));
         MuxCommunication communication = f.Field<MuxCommunication>("communication");
         Recorder recorder = new Recorder();
         typeof(MuxCommunication).GetField("ci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(communication, recorder);
-        communication.sendEventAction(false, (viewer::AWGViewer.EventListData)row[11], (viewer::AWGViewer.MuxPdoData)row[10]);
+        Recorder passwords = new Recorder();  // the server's passwords, in use: the operator logs in
+        new UserManagement(UserManagement.Useage.ServerSide, null, Path.GetTempPath() + Guid.NewGuid()).sendCachedMessages(passwords);
+        passwords.written.ForEach(f.FromServer);
+        Assert.True(f.Field<UserManagement>("userManagement").loginUser("123"));
+        f.ClickButton("dataGridViewEvent", row, "AcknowledgeButtons");
         CanMsg ack = Assert.Single(recorder.written);
         Assert.Equal(CommunicationHandler.MUX_CMD_START_ID + 6, ack.ID);
         Assert.Equal(new byte[] { 0x10, (byte)CommunicationHandler.MuxPdoFrame.CmdEventAction, CommunicationHandler.EventActionAcknowledge, 1, 0 },

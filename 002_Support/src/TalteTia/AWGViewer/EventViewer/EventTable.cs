@@ -106,6 +106,7 @@ namespace AWGViewer
         {
             this.dataGridView = dataGridView;
             this.tableType = tableType;
+            IntPtr handle = dataGridView.Handle; // Mono binds a grid anew when its handle is created (moving the button columns first): create it before the binding
             if (touch)
             {
                 DataGridViewRow row = dataGridView.RowTemplate;
