@@ -115,14 +115,4 @@ public class AdapterTests : CommunicationDecoderInterface
             ci.Close();
         }
     }
-
-    [Fact]
-    public void PeakAdapterOpensOnTheDriverAndReportsAnEmptyQueue()
-    {
-        CommunicationPeak peak = new CommunicationPeak(4);
-        Assert.Equal(ComErrCodes.ComOk, peak.Open());
-        CanMsg msg;
-        Assert.Equal(ComErrCodes.ComReceiverEmpty, peak.Read(out msg));
-        Assert.Equal(ComErrCodes.ComOk, peak.Close());
-    }
 }

@@ -119,20 +119,23 @@ public class CurveTests : IClassFixture<SqlServerStandIn>, SocketInterface, SqlC
     public void OldRowsAreDeletedAndTheTableCanBeCleared()
     {
         CurveBuilder server = ServerSide();
-        ProcessValue old = new ProcessValue();
+        ProcessValue old = new ProcessValue(), recent = new ProcessValue();
         old.dt = DateTime.Now.AddDays(-10);
-        old.val[0] = 7;
+        recent.dt = DateTime.Now;
         SqlConnection connection = SQLAccess.openConnection(connectionString);
         bool ok = true;
         server.storeData(CurveBuilder.EntryType.RssData, Rss(13), old, ref connection, ref ok);
+        server.storeData(CurveBuilder.EntryType.RssData, Rss(13), recent, ref connection, ref ok);
         CurveBuilder viewerSide = new CurveBuilder(null, connectionString, true, 0, 0, 300, this, true);
-        Assert.NotEmpty(viewerSide.loadValues(false, Rss(13), old.dt.AddMinutes(-1), old.dt.AddMinutes(1), 300));
+        Func<ProcessValue, List<ProcessValue>> stored = v => viewerSide.loadValues(false, Rss(13), v.dt.AddMinutes(-1), v.dt.AddMinutes(1), 300);
+        Assert.NotEmpty(stored(old));
 
         server.deleteData(DateTime.Now.AddDays(-7), ref connection, ref ok, 300);
-        Assert.Empty(viewerSide.loadValues(false, Rss(13), old.dt.AddMinutes(-1), old.dt.AddMinutes(1), 300));
+        Assert.Empty(stored(old));
+        Assert.NotEmpty(stored(recent));
 
         Assert.Equal(ErrorCode.SQL_OK, SQLAccess.clearTable(connection, "SecurusData"));
-        Assert.Empty(viewerSide.loadValues(false, Rss(11), DateTime.Now.AddDays(-1), DateTime.Now, 300));
+        Assert.Empty(stored(recent));
     }
 
     [Fact]

@@ -51,8 +51,9 @@ public class ServerTests
             Assert.False(gui.Next<License>().licenseAvailable);
             Assert.Equal(8, gui.Next<Options>().connections.Length);
             Assert.Equal("MMOServer", gui.Next<ScanResult>(s => s.scanType == ScanType.ActiveConfig).serverName);
-            Assert.Equal(7, gui.Next<ConnectionState>(s => s.nr == 7).nr);
-            Assert.Equal(ComType.ComHistoryMsg, gui.Next<CanMsg>(m => m.comType == ComType.ComHistoryMsg).comType);
+            Assert.False(gui.Next<ConnectionState>(s => s.nr == 7).isOk);
+            Assert.Equal(HistoryEntry.EASHistoryEntryCodes.HistoryEntryBootupServer,
+                         new HistoryEntry(gui.Next<CanMsg>(m => m.comType == ComType.ComHistoryMsg).DATA, 0).getCode());
             CanMsg pwd = gui.Next<CanMsg>(m => m.comType == ComType.ComCmdMsg && m.DATA[1] == UserManagement.CMD_PASSWORD);
             Assert.Equal((uint)UserManagement.UserLevel.UserOperator, pwd.ID);
         }
@@ -122,7 +123,7 @@ public class ServerTests
             gui.Next<Options>(o => o.historyPath == file);
         }
         Assert.True(ServerFixture.WaitFor(() => File.Exists(file)));
-        Assert.Contains(DateTime.Now.Year.ToString(), File.ReadAllText(file));
+        Assert.Contains("Bootup Server - Ortskennung: MMOServer", File.ReadAllText(file));
     }
 
     [Fact]

@@ -24,30 +24,17 @@ public class ViewerMenuTests
         f = server.Viewer;
     }
 
-    [Fact]
-    public void ExplorerRowShowsTheMaxValuesTheServerSent()
+    /// <summary>The server's init values, with or without curves.</summary>
+    private void InitValues(bool curves)
     {
-        DeviceAddress rss = new DeviceAddress(0, 9, CommunicationHandler.MuxDevId.RssDevId, 1);
-        CanMsg max = new CanMsg(0);
-        CommunicationHandler.buildMsgHeader(max, rss, CommunicationHandler.MuxPdoFrame.RssMaxData);
-        CommunicationHandler.setMsgDataHeader(max);
-        max.DATA[2] = 0;   // smoke
-        max.DATA[3] = 42;
-        max.LEN = 7;
-        f.FromServer(max);
-        viewer::AWGViewer.MuxPdoData data = null;
-        Assert.True(ServerFixture.WaitFor(() => (data = f.Field<MuxCommunication>("communication").getAvailableMuxPdoData(rss)) != null
-                                                 && data.getRssMaxData().smokeConcentration == 42));
-        DataTable explorer = f.Field<DataTable>("dtExplorer");
-        DataRow row = f.OnWindow(() => new viewer::AWGViewer.ExplorerData(data).getDataRow(explorer));
-        Assert.Equal(42f, row[2]);
+        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", curves, true, true, false, "", 300)));
     }
 
     [Fact]
     public void OverviewShowsTheServersAwgsAtTheirPositions()
     {
         DeviceAddress awg = DeviceAddress.buildVirtualAddress(0, 21);
-        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", false, true, true, false, "", 300)));
+        InitValues(false);
         f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.SlaveValuesCmd(
             new List<SlaveProps> { new SlaveProps(awg, "Halle 3", false) },
             new List<SlavePositions> { new SlavePositions(awg, 150, 60) })));
@@ -55,6 +42,7 @@ public class ViewerMenuTests
         Assert.True(ServerFixture.WaitFor(() => (buttons = f.Field<Dictionary<DeviceAddress, System.Windows.Forms.Button>>("overviewAWGs")).ContainsKey(awg)));
         System.Windows.Forms.Button button = buttons[awg];
         Assert.Equal("Halle 3\r\n   ", f.OnWindow(() => button.Text));
+        Assert.Equal(new Point(150, 60), f.OnWindow(() => button.Location));
         Assert.True(f.OnWindow(() => f.Field<System.Windows.Forms.TabControl>("tabControlMain").TabPages.Count) >= 4);
     }
 
@@ -105,6 +93,18 @@ public class ViewerMenuTests
         return node;
     }
 
+    /// <summary>A page of the node under Eigenschaften, chosen as the user does.</summary>
+    private void Show(TreeNode node, string page)
+    {
+        f.OnWindow(() =>
+        {
+            f.Field<TabControl>("tabControlMain").SelectedTab = f.Field<TabPage>("tabPageProperties");
+            f.Field<TreeView>("treeViewDevices").SelectedNode = node;
+            f.Field<TabControl>("tabControlNodeProperties").SelectedTab = f.Field<TabPage>(page);
+            return 0;
+        });
+    }
+
     private static TreeNode FindNode(TreeView tree, DeviceAddress devAddr)
     {
         foreach (TreeNode node in tree.Nodes)
@@ -114,12 +114,29 @@ public class ViewerMenuTests
     }
 
     [Fact]
+    public void ExplorerRowShowsTheMaxValuesTheServerSent()
+    {
+        // the curve store is set up with the first init values; the explorer comes with curves
+        InitValues(false);
+        InitValues(true);
+        TreeNode node = AwgInTree();
+        CanMsg max = new CanMsg(0);
+        CommunicationHandler.buildMsgHeader(max, new DeviceAddress(0, 12, CommunicationHandler.MuxDevId.RssDevId, 1), CommunicationHandler.MuxPdoFrame.RssMaxData);
+        CommunicationHandler.setMsgDataHeader(max);
+        max.DATA[2] = 0;   // smoke
+        max.DATA[3] = 42;
+        max.LEN = 7;
+        f.FromServer(max);
+        Show(node, "tabPageExplorer");
+        DataTable explorer = f.Field<DataTable>("dtExplorer");
+        Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => explorer.Rows.Count == 1 && 42f.Equals(explorer.Rows[0][2]))));
+    }
+
+    [Fact]
     public void ResetMaxButtonsSendTheSelectedAwgOrTheServerAddress()
     {
         TreeNode node = AwgInTree();
-        MuxCommunication communication = f.Field<MuxCommunication>("communication");
-        ViewerTests.Recorder recorder = new ViewerTests.Recorder();
-        typeof(MuxCommunication).GetField("ci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(communication, recorder);
+        ViewerTests.Recorder recorder = f.Record();
         f.OnWindow(() =>
         {
             f.Field<TreeView>("treeViewDevices").SelectedNode = node;
@@ -139,7 +156,7 @@ public class ViewerMenuTests
     [Fact]
     public void ToDeviceInTheHistoryShowsTheDeviceInTheTree()
     {
-        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", false, true, true, false, "", 300)));
+        InitValues(false);
         TreeNode node = AwgInTree();
         DeviceAddress awg = new DeviceAddress(0, 12, CommunicationHandler.MuxDevId.LocalDevId, 0);
         f.FromServer(new HistoryEntry(awg, HistoryEntry.EASHistoryEntryCodes.HistoryEntryEventAppeared, DateTime.Now, 8, false, 0, 0, 0, 0, 0, 0, 0).toCanMsg());
@@ -156,20 +173,14 @@ public class ViewerMenuTests
     [Fact]
     public void PlanNamedAfterTheAwgsLocationIsShownWithItsPdf()
     {
-        f.FromServer(MuxServerCmd.buildClassMsg(new CanClassMsg.InitValuesCmd(true, "", false, true, true, false, "", 300)));
+        InitValues(false);
         string plans = f.Field<string>("defaultPlanPath");
         Directory.CreateDirectory(plans);
         using (Bitmap plan = new Bitmap(40, 30))
             plan.Save(plans + "Halle 12.jpg", ImageFormat.Jpeg);
         File.WriteAllText(plans + "Halle 12.pdf", "%PDF-1.4");
         TreeNode node = AwgInTree();
-        f.OnWindow(() =>
-        {
-            f.Field<TabControl>("tabControlMain").SelectedTab = f.Field<TabPage>("tabPageProperties");
-            f.Field<TreeView>("treeViewDevices").SelectedNode = node;
-            f.Field<TabControl>("tabControlNodeProperties").SelectedTab = f.Field<TabPage>("tabPagePlan");
-            return 0;
-        });
+        Show(node, "tabPagePlan");
         Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => f.Field<PictureBox>("pictureBoxPlan").Image != null)));
         Assert.Equal(new Size(40, 30), f.OnWindow(() => f.Field<PictureBox>("pictureBoxPlan").Image.Size));
         Assert.True(f.OnWindow(() => f.Field<Button>("buttonPdf").Enabled));

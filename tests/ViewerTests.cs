@@ -52,6 +52,14 @@ public class ViewerFixture
         });
     }
 
+    /// <summary>What the viewer writes to the server, recorded in place of its link.</summary>
+    internal ViewerTests.Recorder Record()
+    {
+        ViewerTests.Recorder recorder = new ViewerTests.Recorder();
+        typeof(MuxCommunication).GetField("ci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field<MuxCommunication>("communication"), recorder);
+        return recorder;
+    }
+
     /// <summary>A frame from the server link, decoded as AdapterCommunication hands it on.</summary>
     public void FromServer(CanMsg frame)
     {
@@ -138,9 +146,7 @@ public class ViewerTests
         f.FromServer(State(6, CommunicationHandler.MuxPdoFrame.StateOutput2, 0));
         int row = -1;
         Assert.True(ServerFixture.WaitFor(() => (row = Array.FindIndex(Rows("dtEvent"), r => ((string)r[1]).Contains("Voralarm"))) >= 0));
-        MuxCommunication communication = f.Field<MuxCommunication>("communication");
-        Recorder recorder = new Recorder();
-        typeof(MuxCommunication).GetField("ci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(communication, recorder);
+        Recorder recorder = f.Record();
         Recorder passwords = new Recorder();  // the server's passwords, in use: the operator logs in
         new UserManagement(UserManagement.Useage.ServerSide, null, Path.GetTempPath() + Guid.NewGuid()).sendCachedMessages(passwords);
         passwords.written.ForEach(f.FromServer);
