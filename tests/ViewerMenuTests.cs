@@ -171,6 +171,21 @@ public class ViewerMenuTests
     }
 
     [Fact]
+    public void ToDeviceInTheExplorerShowsTheRssValues()
+    {
+        InitValues(false);
+        InitValues(true);
+        TreeNode node = AwgInTree();
+        Show(node, "tabPageExplorer");
+        Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => f.Field<DataTable>("dtExplorer").Rows.Count == 1)));
+        f.ClickButton("dataGridViewExplorer", 0, "ToDeviceButtons");
+        TabControl pages = f.Field<TabControl>("tabControlNodeProperties");
+        Assert.Equal(f.OnWindow(() => node.Nodes[0]), f.OnWindow(() => f.Field<TreeView>("treeViewDevices").SelectedNode));
+        Assert.Equal(f.Field<TabPage>("tabPageValues"), f.OnWindow(() => pages.SelectedTab));
+        Assert.True(f.OnWindow(() => pages.SelectedTab.Visible));
+    }
+
+    [Fact]
     public void PlanNamedAfterTheAwgsLocationIsShownWithItsPdf()
     {
         InitValues(false);

@@ -414,6 +414,8 @@ namespace AWGViewer
                     setTabState(tabControlNodeProperties.Controls, tabPagePlan, TabState.active);
                     break;
             }
+            if (tabControlNodeProperties.SelectedTab != null)
+                tabControlNodeProperties.SelectedTab.Show(); // Mono leaves hidden the page that moves up when the selected one is removed
         }
 
         private void setActiveText(Label label, bool active)
