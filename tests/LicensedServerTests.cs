@@ -28,9 +28,11 @@ public class LicensedServerTests : PortInterface, SocketInterface
         license.maxAdapterInstances = 1;
         license.maxAwgInstances = 4;
         string config = Path.Combine(Path.GetTempPath(), "mmo_" + Guid.NewGuid()) + Path.DirectorySeparatorChar;
-        serverMaster = new ServerMaster(DeviceAddress.buildLogicalServerAddress(), "1.0.0.0", config, license.maxAwgInstances, 0);
-        serverMaster.storeDevicesFile(serverMaster.getDevFileName(), "MMO",
+        ServerMaster scan = new ServerMaster(DeviceAddress.buildLogicalServerAddress(), "1.0.0.0", config, license.maxAwgInstances, 0);
+        scan.storeDevicesFile(scan.getDevFileName(), "Werk A",
             new List<SlaveProps> { new SlaveProps(DeviceAddress.buildVirtualAddress(0, 5), "Halle 1", false) });
+        // the server starts with the stored scan, as MuxSrv does
+        serverMaster = new ServerMaster(DeviceAddress.buildLogicalServerAddress(), "1.0.0.0", config, license.maxAwgInstances, 0);
         serverMaster.setDpSrcMacId(126);
         CommunicationSocketServer viewers = new CommunicationSocketServer(IPAddress.Loopback, viewerPort, "", this, null, ConnectionType.ConnectionSocket);
         SocketInterface css = viewers.getSenderInterface();
@@ -76,6 +78,23 @@ public class LicensedServerTests : PortInterface, SocketInterface
         using (TestLink later = new TestLink(viewerPort))
         {
             later.Next<CanMsg>(m => m.ID == 1920 + 5 && m.DATA[2] == 1 && m.DATA[0] == 0x10);
+        }
+    }
+
+    [Fact]
+    public void NewViewerGetsTheServersLocationAndSlaveMap()
+    {
+        using (TestLink viewer = new TestLink(viewerPort))
+        {
+            Func<CommunicationHandler.MuxPdoFrame, CanMsg> serverFrame = muxId =>
+            {
+                CanMsg header = new CanMsg(0);
+                CommunicationHandler.buildMsgHeader(header, serverMaster.getDeviceAddress(), muxId);
+                CommunicationHandler.setMsgDataHeader(header);
+                return viewer.Next<CanMsg>(m => m.ID == header.ID && m.DATA[0] == header.DATA[0] && m.DATA[1] == header.DATA[1]);
+            };
+            Assert.Equal("Werk A", System.Text.Encoding.ASCII.GetString(serverFrame(CommunicationHandler.MuxPdoFrame.Location0).DATA, 2, 6));
+            Assert.True(MuxDevice.getBitValue(5, serverFrame(CommunicationHandler.MuxPdoFrame.VirtualSlave0).DATA.Skip(2).ToArray()));
         }
     }
 

@@ -87,6 +87,8 @@ namespace QuabeNex
                 if (ci.Write(canMsg) != ComErrCodes.ComOk)
                     return;
             }
+            serverMaster.sendStoredMessages(css); // pending changes reach every client
+            serverMaster.buildBootMuxIds();
             serverMaster.sendStoredMessages(ci);
             historyBuilder.sendCachedMessages(ci);
             userManagement.sendCachedMessages(ci);
