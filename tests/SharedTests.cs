@@ -27,6 +27,10 @@ public class SharedTests
         object obj;
         Assert.Equal(ComErrCodes.ComWrongAnswer, msg.buildObjectFromClassMsg(out obj));
         Assert.Null(obj);
+        // an object of a class outside the protocol is not built
+        msg = (CanClassMsg)MuxServerCmd.buildClassMsg(new Version(1, 2));
+        Assert.Equal(ComErrCodes.ComWrongAnswer, msg.buildObjectFromClassMsg(out obj));
+        Assert.Null(obj);
     }
 
     [Fact]

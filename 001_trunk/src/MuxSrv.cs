@@ -652,6 +652,7 @@ namespace QuabeNex
                 options.connections[idx].type == ConnectionType.ConnectionPeakUsb)
                 options.connections[idx].ip = "0.0.0.0";
 
+            adapterProps[idx] = null;
             if (ac[idx] != null)
             {
                 adapterProps[idx] = new AdapterProperties();
@@ -988,7 +989,7 @@ namespace QuabeNex
                     {
                         clearStoredData();
                     }
-                    scanResult = null;
+                    this.scanResult = null;
                     return true;
                 }
                 return false;
@@ -1091,6 +1092,10 @@ namespace QuabeNex
                 {
                     case ComType.ComCanMsg:
                         {
+                            if (canMsg.adapterId == 254)
+                            {
+                                serverMaster.executeCanCmd(canMsg, css);
+                            }
                             for (int i = 0; i < ac.Length; i++)
                             {
                                 if (ac[i] != null)
@@ -1099,9 +1104,6 @@ namespace QuabeNex
                                         canMsg.adapterId == i)
                                     {
                                         ac[i].Write(canMsg, sender);
-                                    } else if (canMsg.adapterId == 254)
-                                    {
-                                        serverMaster.executeCanCmd(canMsg, css);
                                     }
                                 }
                             }

@@ -1055,17 +1055,18 @@ namespace AWGViewer
             if (e.RowIndex >= 0)
             {
                 DataGridView dataGridView = (DataGridView)sender;
-                int index = dataGridView.Columns[e.ColumnIndex].DisplayIndex;
-                Console.Out.WriteLine(DateTime.Now + " CellClick DisplayIndex: " + index);
+                int index = dataGridView.Columns[e.ColumnIndex].Tag is int ? (int)dataGridView.Columns[e.ColumnIndex].Tag : -1;
+                DataRow row = ((DataRowView)dataGridView.Rows[e.RowIndex].DataBoundItem).Row;
+                Console.Out.WriteLine(DateTime.Now + " CellClick button column: " + index);
                 if (dataGridView.Equals(dataGridViewEvent))
                 {
                     if ((index == (int)EventTable.DataIndexes.acknowledge) || (index == (int)EventTable.DataIndexes.suppress))
                     {
-                        Console.Out.WriteLine(DateTime.Now + " " + dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.text]);
+                        Console.Out.WriteLine(DateTime.Now + " " + row[(int)EventTable.DataIndexes.text]);
                         if (LoginDialog.isUserLoggedIn(UserManagement.UserLevel.UserOperator, userManagement, this, Properties.Settings.Default.Touch))
                         {
-                            MuxPdoData avalaibleMuxPdoData = (MuxPdoData)dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.mux];
-                            EventListData eventData = (EventListData)dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.data];
+                            MuxPdoData avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
+                            EventListData eventData = (EventListData)row[(int)EventTable.DataIndexes.data];
                             bool ackAndSuppr = false;
                             if (index == (int)EventTable.DataIndexes.suppress)
                             {
@@ -1082,15 +1083,15 @@ namespace AWGViewer
                     MuxPdoData avalaibleMuxPdoData = null;
                     if (dataGridView.Equals(dataGridViewEvent))
                     {
-                        avalaibleMuxPdoData = (MuxPdoData)dtEvent.Rows[e.RowIndex][(int)EventTable.DataIndexes.mux];
+                        avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
                     }
                     if (dataGridView.Equals(dataGridViewHistory))
                     {
-                        avalaibleMuxPdoData = (MuxPdoData)dtHistory.Rows[e.RowIndex][(int)EventTable.DataIndexes.mux];
+                        avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
                     }
                     if (dataGridView.Equals(dataGridViewExplorer))
                     {
-                        avalaibleMuxPdoData = (MuxPdoData)dtExplorer.Rows[e.RowIndex][(int)EventTable.DataIndexes.explorerMux];
+                        avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.explorerMux];
                     }
                     DeviceAddress devAddr = avalaibleMuxPdoData.getDeviceAddress();
                     if (devAddr.devId == MuxDevId.RssDevId)
@@ -1270,6 +1271,7 @@ namespace AWGViewer
                     {
                         pictureBoxOverview.Load(imguPaths[i]);
                         pictureBoxOverview.Visible = true;
+                        break;
                     }
                 }
                 displayOverviewAWGs(DisplayReason.actualize);
@@ -1608,6 +1610,14 @@ namespace AWGViewer
             if (actTreeMuxPdoData == null) actTreeMuxPdoData = getActTreeMuxPdoData();
             if ((actTreeMuxPdoData != null) && (actTreeMuxPdoData.getDeviceAddress().devId == MuxDevId.RssDevId))
             {
+                byte parsed;
+                if (!byte.TryParse(textBoxSmokeThreshold1.Text, out parsed) || !byte.TryParse(textBoxSmokeThreshold2.Text, out parsed) ||
+                    !byte.TryParse(textBoxContaThreshold1.Text, out parsed))
+                {
+                    MessageBox.Show(this, "Wert muss zwischen 0 und 255 liegen" + "\n\n" + "Aktion NICHT durchgeführt!", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    performCancelAction();
+                    return false;
+                }
                 if (((actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRss)) ||
                      (actTreeMuxPdoData.isDeviceType(RsDeviceType.RsDeviceRsSmoke))) &&
                     (getByteValue(textBoxSmokeThreshold1.Text) >= getByteValue(textBoxSmokeThreshold2.Text)) ||
@@ -1907,7 +1917,7 @@ namespace AWGViewer
             toolTip.SetToolTip(buttonAwg, buttonAwg.Name);
         }
 
-        private void getSlavePosition(DeviceAddress devAddr, out int x, out int y)
+        private void getSlavePosition(DeviceAddress devAddr, double scale, out int x, out int y)
         {
             foreach (SlavePositions sp in slaveValuesCmd.SlavePosList)
             {
@@ -1926,8 +1936,9 @@ namespace AWGViewer
             }
             if (pictureBoxOverview.Visible)
             {
-                x = 20 + unknowOverviewAWGIdx / 8 * 140 - pictureBoxOverview.ClientSize.Width / 2;
-                y = 20 + unknowOverviewAWGIdx % 8 * 50 - pictureBoxOverview.ClientSize.Height / 2;
+                // positions on the picture are kept relative to its centre and scaled by scale/100
+                x = (int)((20 + unknowOverviewAWGIdx / 8 * 140 - pictureBoxOverview.ClientSize.Width / 2) * 100 / scale);
+                y = (int)((20 + unknowOverviewAWGIdx % 8 * 50 - pictureBoxOverview.ClientSize.Height / 2) * 100 / scale);
             }
             else
             {
@@ -1960,7 +1971,7 @@ namespace AWGViewer
                 int screenY = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height;
                 if (reason == DisplayReason.init)
                 {
-                    getSlavePosition(DeviceAddress.buildUnknownDeviceAddress(), out x, out y);
+                    getSlavePosition(DeviceAddress.buildUnknownDeviceAddress(), scale, out x, out y);
                     if ((x != 0) && (y != 0))
                     {
                         if ((x > screenX) || (y > screenY))
@@ -2040,7 +2051,7 @@ namespace AWGViewer
                         panelOverview.Controls.Add(buttonAwg);
                         buttonAwg.BringToFront();
                     }
-                    getSlavePosition(devAddr, out x, out y);
+                    getSlavePosition(devAddr, scale, out x, out y);
                     int xpos = x;
                     int ypos = y;
                     if (pictureBoxOverview.Visible)

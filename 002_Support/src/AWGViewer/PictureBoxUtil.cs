@@ -49,7 +49,8 @@ namespace AWGViewer
                 foreach (Button b in buttons.Values)
                 {
                     RectangleF r = new RectangleF(area.Left + b.Left * scale, top + b.Top * scale, b.Width * scale, b.Height * scale);
-                    e.Graphics.FillRectangle(new SolidBrush(b.BackColor), r);
+                    using (SolidBrush brush = new SolidBrush(b.BackColor))
+                        e.Graphics.FillRectangle(brush, r);
                     e.Graphics.DrawRectangle(Pens.Black, r.X, r.Y, r.Width, r.Height);
                     e.Graphics.DrawString(b.Text, b.Font, Brushes.Black, r);
                 }
@@ -68,11 +69,13 @@ namespace AWGViewer
 
         public void PrintPreview()
         {
-            PrintPreviewDialog dlg = new PrintPreviewDialog();
-            dlg.Document = printDoc;
-            PrintController printController = printDoc.PrintController;
-            dlg.ShowDialog();
-            printDoc.PrintController = printController; // Mono's preview leaves its own controller set
+            using (PrintPreviewDialog dlg = new PrintPreviewDialog())
+            {
+                dlg.Document = printDoc;
+                PrintController printController = printDoc.PrintController;
+                dlg.ShowDialog();
+                printDoc.PrintController = printController; // Mono's preview leaves its own controller set
+            }
         }
     }
 }

@@ -124,11 +124,11 @@ namespace ElteBex
         {
 
 
-            try
+            while (run)
             {
 
 
-                while (run)
+                try
                 {
                     if (!ci.IsOpen())
                     {
@@ -157,10 +157,10 @@ namespace ElteBex
                     }
 
                 }
-            }
-            catch (Exception ex)
-            {
-                Console.Out.WriteLine(System.DateTime.Now + " communicate " + ex);
+                catch (Exception ex)
+                {
+                    Console.Out.WriteLine(System.DateTime.Now + " communicate " + ex);
+                }
             }
         }
 
@@ -231,17 +231,17 @@ namespace ElteBex
 
         public void broadcastRequestData(CommunicationHandler.MuxPdoFrame muxId)
         {
-            openrc = broadcastRequestData(ci, 0, CommunicationHandler.MuxDevId.VirtualDevId, 0, muxId, null);
+            broadcastRequestData(ci, 0, CommunicationHandler.MuxDevId.VirtualDevId, 0, muxId, null);
         }
 
         public void broadcastRequestData(UInt32 macId, CommunicationHandler.MuxDevId devId, int sensorId, CommunicationHandler.MuxPdoFrame muxId)
         {
-            openrc = broadcastRequestData(ci, macId, devId, sensorId, muxId, null);
+            broadcastRequestData(ci, macId, devId, sensorId, muxId, null);
         }
 
         public void broadcastRequestData(UInt32 macId, CommunicationHandler.MuxDevId devId, int sensorId, CommunicationHandler.MuxPdoFrame muxId, byte[] cmdData)
         {
-            openrc = broadcastRequestData(ci, macId, devId, sensorId, muxId, cmdData);
+            broadcastRequestData(ci, macId, devId, sensorId, muxId, cmdData);
         }
 
 

@@ -83,11 +83,11 @@ namespace ElteBex
                 case 0x0000:
                     //messagetypes are the same - we just need to wipe out those bytes which do not appear in can-adapter
                     //0x01 = RemoteFrame
-                    if (tMsgOut.MSGTYPE == 0x00)
+                    if ((tMsgOut.MSGTYPE & 0x02) == 0x00)
                     {
                         canMsg.MSGTYPE |= 0x09;
                     }
-                    if (tMsgOut.MSGTYPE == 0x02)
+                    if ((tMsgOut.MSGTYPE & 0x02) == 0x02)
                     {
                         canMsg.MSGTYPE |= 0x0A;
                     }

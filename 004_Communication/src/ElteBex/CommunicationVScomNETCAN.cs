@@ -191,7 +191,7 @@ namespace ElteBex {
                     idx++;
                     checkIdx(charList, idx);
                 }
-                char[] buf = new char[idx - startCharListCount + 1];
+                char[] buf = new char[charList.Count - startCharListCount];
                 charList.CopyTo(startCharListCount, buf, 0, buf.Length);
                 str = new string(buf);
             } catch (ComException e) {
@@ -242,7 +242,7 @@ namespace ElteBex {
         }
 
         public ComErrCodes Close() {
-            if ((socket != null) && (open == true)) {
+            if (socket != null) {
                 open = false;
                 try {
                     socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);

@@ -112,7 +112,7 @@ namespace ElteBex
         public static string getLogFileName(String logsPath, String baseName, int maxLogfiles)
         {
             DateTime dateTime = DateTime.Now;
-            String dataFileName = logsPath + baseName + "_" + dateTime.ToShortDateString() + "_" + dateTime.ToLongTimeString().Replace(':','-') + ".txt";
+            String dataFileName = logsPath + baseName + "_" + dateTime.ToShortDateString().Replace('/', '-') + "_" + dateTime.ToLongTimeString().Replace(':','-') + ".txt";
 
             try
             {

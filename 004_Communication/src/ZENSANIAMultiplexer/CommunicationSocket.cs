@@ -133,11 +133,11 @@ namespace ElteBex
                         {
                             int length = buf[(int)PacketPositions.length] * 256 * 256 * 256 + buf[(int)PacketPositions.length + 1] * 256 * 256 +
                                     buf[(int)PacketPositions.length + 2] * 256 + buf[(int)PacketPositions.length + 3];
-                            if (length < (int)PacketPositions.dataStartData || length > buf.Length)
+                            if (received + bufOffset >= 4 && (length < (int)PacketPositions.dataStartData || length > buf.Length))
                             {
                                 throw new ProtocolViolationException("Invalid packet length " + length);
                             }
-                            if (length > received + bufOffset)	// we need more packets to build a CAN-message
+                            if (received + bufOffset < 4 || length > received + bufOffset)	// we need more packets to build a CAN-message
                             {
                                 bufOffset = received + bufOffset;
                                 rcvOk = true;
@@ -279,12 +279,12 @@ namespace ElteBex
                         {
                             int length = rcvBuffer[(int)PacketPositions.length] * 256 * 256 * 256 + rcvBuffer[(int)PacketPositions.length + 1] * 256 * 256 +
                                     rcvBuffer[(int)PacketPositions.length + 2] * 256 + rcvBuffer[(int)PacketPositions.length + 3];
-                            if (length < (int)PacketPositions.dataStartData || length > rcvBuffer.Length)
+                            if (bytesRcvd + offset >= 4 && (length < (int)PacketPositions.dataStartData || length > rcvBuffer.Length))
                             {
                                 offset = 0;
                                 throw new ProtocolViolationException("Invalid packet length " + length);
                             }
-                            if (length > bytesRcvd + offset)	// we need more packets to build a CAN-message
+                            if (bytesRcvd + offset < 4 || length > bytesRcvd + offset)	// we need more packets to build a CAN-message
                             {
                                 offset = bytesRcvd + offset;
                                 rcvOk = true;

@@ -62,7 +62,7 @@ namespace ElteBex
         private AnaGateCmd rcvCmd;
         private ushort rcvSequenceId;
         private bool rcvCrcOk;
-        private object anaLock = new object();
+        private static object anaLock = new object();
 
         public AnaGateFrame()
         {
@@ -187,6 +187,7 @@ namespace ElteBex
         private AnaGateFrame rcvFrame = new AnaGateFrame();
 
         private object anaLock = new object();
+        private object readLock = new object();
 
         public CommunicationAnaGateCan(byte adapterId, MuxServerCmd.Connection connection, ulong keepAliveCycleSeconds)
         {
@@ -337,6 +338,10 @@ namespace ElteBex
                     Console.Out.WriteLine(DateTime.Now + " " + e);
                     comResult = ComErrCodes.ComDriverErr;
                 }
+                if (socket != null)
+                {
+                    socket.Close();
+                }
                 socket = null;
             }
 
@@ -388,7 +393,10 @@ namespace ElteBex
 
             try
             {
-                getCanMessage(out canOutMsg);
+                lock (readLock)
+                {
+                    getCanMessage(out canOutMsg);
+                }
             }
             catch (ComException ce)
             {
@@ -458,8 +466,11 @@ namespace ElteBex
                             canMsg.DATA[i] = recvBuffer[11 + i];
                         }
                         forMe = true;
-                        sendLen = sndFrame.buildFrame(AnaGateFrame.AnaGateCmd.OP_ANAGATE_CAN_DATA_CNF, rspRet, sendBuffer);
-                        send(sendBuffer, sendLen);
+                        lock (anaLock)
+                        {
+                            sendLen = sndFrame.buildFrame(AnaGateFrame.AnaGateCmd.OP_ANAGATE_CAN_DATA_CNF, rspRet, sendBuffer);
+                            send(sendBuffer, sendLen);
+                        }
                     }
                 }
                 else
@@ -510,7 +521,10 @@ namespace ElteBex
 
         public ComErrCodes Reset()
         {
-            return OpenOrReset(true);
+            lock (readLock)
+            {
+                return OpenOrReset(true);
+            }
         }
 
         private ComErrCodes OpenOrReset(bool reset)

@@ -536,7 +536,7 @@ namespace QuabeNex
             pd = new ProgressDialog();
             pd.initDialog(this.Text+ " - bitte warten...", "Der ZENSANIA-Bus wird nach vorhandenen Geräten durchsucht.", options.scanDuration*4/2);
             pd.ShowDialog(this);                
-            enableButtons(true);
+            enableButtons(clientConnected == true);
         }
 
         private bool isConnected()
@@ -691,6 +691,8 @@ namespace QuabeNex
 
         private void saveHistoryClick()
         {
+            if (!isConnected())
+                return;
             SaveFileDialog ofd = new SaveFileDialog();
             ofd.Filter = "txt files (*.txt)|*.txt|All files (*.*)|*.*";
             ofd.FilterIndex = 1;

@@ -180,7 +180,8 @@ namespace QuabeNex
                         slaveProps.getDeviceAddress(),
                         CommunicationHandler.MuxPdoFrame.VirtualCommunicationMalfunction0, error);
                     eventValueChanged(getDeviceAddress(),
-                        CommunicationHandler.eZENSANIAEvents.EventCommunicationMalfunction, error);
+                        CommunicationHandler.eZENSANIAEvents.EventCommunicationMalfunction,
+                        error || slaveList.Exists(other => other != slaveProps && other.getHeartbeatError()));
                     slaveProps.setHeartbeatError(error);
                     if (!error) // Rising Edge
                     {

@@ -330,10 +330,12 @@ namespace AWGViewer
                     rssMaxData.smokeConcentration = data[3];
                     break;
                 case 1://Temperature
-                    rssMaxData.temperature = CommunicationUtil.buildShortRegisterValue(data[4],data[5]);
+                    if (len >= 6)
+                        rssMaxData.temperature = CommunicationUtil.buildShortRegisterValue(data[4],data[5]);
                     break;
                 case 2://Contamination
-                    rssMaxData.contamination = data[6];
+                    if (len >= 7)
+                        rssMaxData.contamination = data[6];
                     break;
                 default:
                     break;

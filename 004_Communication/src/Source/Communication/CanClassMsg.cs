@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections.Generic;
 
@@ -36,6 +37,7 @@ namespace ElteBex
             using (MemoryStream ms = new MemoryStream(DATA))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new ProtocolBinder();
                 try
                 {
                     obj = formatter.Deserialize(ms);
@@ -48,6 +50,28 @@ namespace ElteBex
                 }
             }
             return err;
+        }
+
+        // a class message builds only the protocol's classes (this assembly) and the plain values and collections they hold
+        private class ProtocolBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !isProtocolType(type))
+                    throw new SerializationException("Type not allowed in a class message: " + typeName);
+                return type;
+            }
+
+            private static bool isProtocolType(Type type)
+            {
+                if (type.IsArray)
+                    return isProtocolType(type.GetElementType());
+                if (type.IsGenericType)
+                    return type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic"
+                        && Array.TrueForAll(type.GetGenericArguments(), isProtocolType);
+                return type.Assembly == typeof(CanClassMsg).Assembly || type.IsPrimitive || type == typeof(string) || type == typeof(DateTime);
+            }
         }
 
         public enum StringCmdType

@@ -112,7 +112,7 @@ namespace ElteBex {
 						idx++;
 						checkIdx(charList, idx);
                     }
-					idx += 2;
+					idx++;
 					checkIdx(charList, idx);
 				}
 				int idxStart = idx;
@@ -167,6 +167,7 @@ namespace ElteBex {
 					Console.Out.WriteLine(DateTime.Now + " " + e);
 					rc = ComErrCodes.ComDriverErr;
 				}
+				Close();
 			}
 			return rc;
 		}

@@ -335,6 +335,7 @@ namespace ElteBex
         private int getNextTimeIdx()
         {
             bool lockTaken = false;
+            int idx;
             try
             {
                 Monitor.Enter(dbTimeLock, ref lockTaken);
@@ -343,6 +344,7 @@ namespace ElteBex
                 {
                     storeIdx = 0;
                 }
+                idx = storeIdx;
             }
             finally
             {
@@ -352,7 +354,7 @@ namespace ElteBex
                 }
             }
 
-            return storeIdx;
+            return idx;
         }
 
         public void storeAndCheck(EntryType type, DeviceAddress devAddr, ProcessValue pv)
@@ -646,7 +648,7 @@ namespace ElteBex
                     if (pv.val[i] > maxPv.val[i])
                     {
                         storeMaxValue(type, devAddr, pv, ref localConnection, ref storeTableOk);
-                        return;
+                        continue;
                     }
                 }
                 else

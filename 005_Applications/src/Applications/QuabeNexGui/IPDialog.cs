@@ -235,6 +235,7 @@ namespace QuabeNex
             if ((options == null)||(license == null))
             {
                 Console.Out.WriteLine("" + DateTime.Now + " missing options or license");
+                buttonOk.Enabled = false;
                 return;
             }
             this.ipTextBox1.Text = options.connections[idx].ip;

@@ -293,6 +293,7 @@ namespace QuabeNex
             {
                 textBoxPlanPath.Text = folderBrowserDialog.SelectedPath;
             }
+            folderBrowserDialog.Dispose();
         }
 
         private void checkBoxMailActive_CheckedChanged(object sender, EventArgs e)

@@ -78,9 +78,12 @@ namespace QuabeNex
         {
             MacDevice macDevice;
             string macKey = DeviceAddress.buildAdapterMacString(devAddr);
-            if (adapterMacIds.TryGetValue(macKey, out macDevice))
+            lock (macLock)
             {
-                adapterMacIds.Remove(macKey);
+                if (adapterMacIds.TryGetValue(macKey, out macDevice))
+                {
+                    adapterMacIds.Remove(macKey);
+                }
             }
         }
 
@@ -108,15 +111,21 @@ namespace QuabeNex
         public void deleteStoredData()
         {
             Console.Out.WriteLine(DateTime.Now + " Clear devices");
-            adapterMacIds.Clear();
+            lock (macLock)
+            {
+                adapterMacIds.Clear();
+            }
         }
 
         public void setAllDevicesControlled()
         {
             Console.Out.WriteLine(DateTime.Now + " Control all devices");
-            foreach (KeyValuePair<string, MacDevice> entry in adapterMacIds)
+            lock (macLock)
             {
-                entry.Value.setControlled(true);
+                foreach (KeyValuePair<string, MacDevice> entry in adapterMacIds)
+                {
+                    entry.Value.setControlled(true);
+                }
             }
         }
 
@@ -321,40 +330,43 @@ namespace QuabeNex
         {
             List<SlaveProps> result = new List<SlaveProps>();
             int count = 0;
-            foreach (KeyValuePair<string, MacDevice> entry in adapterMacIds)
+            lock (macLock)
             {
-                DeviceAddress addr = DeviceAddress.buildLocalAddress(entry.Value.getAdapterId(), entry.Value.getMacId());
-                MuxDevice device = entry.Value.getLocationDevice(addr);
-                String locationString = null;
-                if (device != null)
+                foreach (KeyValuePair<string, MacDevice> entry in adapterMacIds)
                 {
-                    locationString = device.getLocationString();
-                    if (locationString != null)
+                    DeviceAddress addr = DeviceAddress.buildLocalAddress(entry.Value.getAdapterId(), entry.Value.getMacId());
+                    MuxDevice device = entry.Value.getLocationDevice(addr);
+                    String locationString = null;
+                    if (device != null)
                     {
-                        count++;
-                        if (count > maxAwgInstances)
+                        locationString = device.getLocationString();
+                        if (locationString != null)
                         {
-                            break;
-                        }
+                            count++;
+                            if (count > maxAwgInstances)
+                            {
+                                break;
+                            }
 
-                        DeviceAddress virtAddr = DeviceAddress.buildVirtualAddress(entry.Value.getAdapterId(), entry.Value.getMacId());
-                        SlaveProps slaveProps = new SlaveProps(virtAddr, locationString, false);
+                            DeviceAddress virtAddr = DeviceAddress.buildVirtualAddress(entry.Value.getAdapterId(), entry.Value.getMacId());
+                            SlaveProps slaveProps = new SlaveProps(virtAddr, locationString, false);
                         
-                        slaveProps.setHardwareType(device.getHardwareType());
+                            slaveProps.setHardwareType(device.getHardwareType());
 
-                        result.Add(slaveProps);
+                            result.Add(slaveProps);
+                        }
+                        else
+                        {
+                            Console.Out.WriteLine(DateTime.Now + " Device without location " + device.getDeviceAddress().buildLogicalAddress()
+                                + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location0)
+                                + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location1)
+                                + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location2));
+                        }
                     }
                     else
                     {
-                        Console.Out.WriteLine(DateTime.Now + " Device without location " + device.getDeviceAddress().buildLogicalAddress()
-                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location0)
-                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location1)
-                            + " " + device.wasReceived(CommunicationHandler.MuxPdoFrame.Location2));
+                        Console.Out.WriteLine(DateTime.Now + " found Null Device " + addr);
                     }
-                }
-                else
-                {
-                    Console.Out.WriteLine(DateTime.Now + " found Null Device " + addr);
                 }
             }
             return result;
@@ -363,22 +375,25 @@ namespace QuabeNex
         public List<UInt32> getMacList() {
             
             List<UInt32> result = new List<uint>();
-            foreach (KeyValuePair<string, MacDevice> entry in adapterMacIds)
+            lock (macLock)
             {
-                DeviceAddress addr = DeviceAddress.buildLocalAddress(entry.Value.getAdapterId(), entry.Value.getMacId());
-                MuxDevice device = entry.Value.getLocationDevice(addr);
-                String locationString = null;
-                if (device != null)
+                foreach (KeyValuePair<string, MacDevice> entry in adapterMacIds)
                 {
-                    locationString = device.getLocationString();
-                    if (locationString == null)
+                    DeviceAddress addr = DeviceAddress.buildLocalAddress(entry.Value.getAdapterId(), entry.Value.getMacId());
+                    MuxDevice device = entry.Value.getLocationDevice(addr);
+                    String locationString = null;
+                    if (device != null)
                     {
-                        result.Add(entry.Value.getMacId());
+                        locationString = device.getLocationString();
+                        if (locationString == null)
+                        {
+                            result.Add(entry.Value.getMacId());
+                        }
                     }
-                }
-                else
-                {
-                    Console.Out.WriteLine(DateTime.Now + " found mac Null Device " + addr);
+                    else
+                    {
+                        Console.Out.WriteLine(DateTime.Now + " found mac Null Device " + addr);
+                    }
                 }
             }
             return result;

@@ -272,7 +272,8 @@ namespace QuabeNex
                         DateTime locTime = device.getLocationTime();
                         if (locTime.Equals(DateTime.MinValue))
                         {
-                            device.setLocationTime(DateTime.Now);
+                            locTime = DateTime.Now;
+                            device.setLocationTime(locTime);
                         }
                         if ((DateTime.Now - locTime).TotalSeconds > deviceController.getLocationTimeout())
                         {

@@ -182,10 +182,10 @@ namespace AWGViewer
             this.tks = tks;
             if (getTableType() == TableType.Explorer)
             {
+                dataGridView.Columns[1].Visible = !tks;
                 dataGridView.Columns[2].Visible = !tks;
-                dataGridView.Columns[3].Visible = !tks;
+                dataGridView.Columns[5].Visible = !tks;
                 dataGridView.Columns[6].Visible = !tks;
-                dataGridView.Columns[7].Visible = !tks;
             }
         }
 
@@ -243,15 +243,16 @@ namespace AWGViewer
         
         private void cellFormatting(Object sender, DataGridViewCellFormattingEventArgs e)
         {
+            DataRow dataRow = ((DataRowView)dataGridView.Rows[e.RowIndex].DataBoundItem).Row;
             if (dataGridView.Columns[e.ColumnIndex].Name.Equals(symbolStr))
             {
-                EventListData eld = (EventListData)dataTable.Rows[e.RowIndex][11];
+                EventListData eld = (EventListData)dataRow[11];
                 eld.getSuppressed();
             }
             if (getTableType() == TableType.Explorer)
             {
-                MuxPdoData mllde = (MuxPdoData)dataTable.Rows[e.RowIndex][8];
-                if (e.ColumnIndex >= 2 && e.ColumnIndex <= 7)
+                MuxPdoData mllde = (MuxPdoData)dataRow[8];
+                if (e.ColumnIndex >= 1 && e.ColumnIndex <= 6)
                 {
                     ElteBex.RssThresholdData thresData = mllde.getRssThresholdData();
                     ElteBex.RssProcessData rssMax = mllde.getRssMaxData();
@@ -259,12 +260,12 @@ namespace AWGViewer
 
                     switch (e.ColumnIndex)
                     {
-                        case 2: e.CellStyle.ForeColor = getValueColor(rssData.smokeConcentration, thresData.SmokeConcentrationLevel1, thresData.SmokeConcentrationLevel2); break;
-                        case 3: e.CellStyle.ForeColor = getValueColor(rssMax.smokeConcentration, thresData.SmokeConcentrationLevel1, thresData.SmokeConcentrationLevel2); break;
-                        case 4: e.CellStyle.ForeColor = getValueColor(rssData.temperature, thresData.TemperatureLevel1, thresData.TemperatureLevel2); break;
-                        case 5: e.CellStyle.ForeColor = getValueColor(rssMax.temperature, thresData.TemperatureLevel1, thresData.TemperatureLevel2); break;
-                        case 6: e.CellStyle.ForeColor = getValueColor(rssData.contamination, thresData.ContaminationLevel1, 101); break;
-                        case 7: e.CellStyle.ForeColor = getValueColor(rssMax.contamination, thresData.ContaminationLevel1, 101); break;
+                        case 1: e.CellStyle.ForeColor = getValueColor(rssData.smokeConcentration, thresData.SmokeConcentrationLevel1, thresData.SmokeConcentrationLevel2); break;
+                        case 2: e.CellStyle.ForeColor = getValueColor(rssMax.smokeConcentration, thresData.SmokeConcentrationLevel1, thresData.SmokeConcentrationLevel2); break;
+                        case 3: e.CellStyle.ForeColor = getValueColor(rssData.temperature, thresData.TemperatureLevel1, thresData.TemperatureLevel2); break;
+                        case 4: e.CellStyle.ForeColor = getValueColor(rssMax.temperature, thresData.TemperatureLevel1, thresData.TemperatureLevel2); break;
+                        case 5: e.CellStyle.ForeColor = getValueColor(rssData.contamination, thresData.ContaminationLevel1, 101); break;
+                        case 6: e.CellStyle.ForeColor = getValueColor(rssMax.contamination, thresData.ContaminationLevel1, 101); break;
                         default: break;
                     }
                     setColor(e.ColumnIndex, e.RowIndex, e.CellStyle.ForeColor);
@@ -449,6 +450,7 @@ namespace AWGViewer
             column.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCells;
             column.FlatStyle = FlatStyle.Flat;
             column.DisplayIndex = evtColumn;
+            column.Tag = evtColumn;
             column.Width = 200;
             column.HeaderCell.Style.Alignment = DataGridViewContentAlignment.BottomCenter;
             dataGridView.Columns.Add(column);
@@ -475,6 +477,7 @@ namespace AWGViewer
 
                 arrColumnLefts.Clear();
                 arrColumnWidths.Clear();
+                arrIsButton.Clear();
                 iCellHeight = 0;
                 iRow = 0;
                 bFirstPage = true;
@@ -657,7 +660,7 @@ namespace AWGViewer
             printDialog.UseEXDialog = true;
 
             //Get the Printer Dialog and said if the user click The Button Print or Cancel
-            if (DialogResult.OK == printDialog.ShowDialog())
+            if (!showPrintDialog || DialogResult.OK == printDialog.ShowDialog())
             {
                 printDoc.DocumentName = tableText;
                 printDoc.Print();
@@ -666,11 +669,13 @@ namespace AWGViewer
 
         public void PrintPreview()
         {
-            PrintPreviewDialog dlg = new PrintPreviewDialog();
-            dlg.Document = printDoc;
-            PrintController printController = printDoc.PrintController;
-            dlg.ShowDialog();
-            printDoc.PrintController = printController; // Mono's preview leaves its own controller set
+            using (PrintPreviewDialog dlg = new PrintPreviewDialog())
+            {
+                dlg.Document = printDoc;
+                PrintController printController = printDoc.PrintController;
+                dlg.ShowDialog();
+                printDoc.PrintController = printController; // Mono's preview leaves its own controller set
+            }
         }
 
         #endregion // printing

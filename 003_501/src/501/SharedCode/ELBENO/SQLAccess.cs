@@ -223,9 +223,9 @@ namespace ELBENO
         public static string buildCreateTypeStr(DBColumn column)
         {
             ColumnType type = column.columnType;
-            if ((type == ColumnType.String) && (column.columnTypeStr != null) && (column.columnTypeStr.Length > 0) && (column.charSize > 0))
+            if ((type == ColumnType.String) && (column.columnTypeStr != null) && (column.columnTypeStr.Length > 0) && (column.charSize > 0 || column.charSize == -1))
             {
-                return column.columnTypeStr + "(" + column.charSize + ")";
+                return column.columnTypeStr + "(" + (column.charSize > 0 ? column.charSize.ToString() : "max") + ")";
             }
             else
             {
@@ -244,7 +244,7 @@ namespace ELBENO
             switch (cmd)
             {
                 case SyncCmd.AddedDataSet:
-                    queryStr += " ADD " + column.columnName + " " + column.columnTypeStr;
+                    queryStr += " ADD " + column.columnName + " " + (column.columnType == ColumnType.String ? buildCreateTypeStr(column) : column.columnTypeStr);
                     break;
 
                 case SyncCmd.RemovedDataSet:
@@ -252,7 +252,7 @@ namespace ELBENO
                     break;
 
                 case SyncCmd.ModifiedDataSet:
-                    queryStr += " ALTER COLUMN " + column.columnName + " " + column.columnTypeStr;
+                    queryStr += " ALTER COLUMN " + column.columnName + " " + (column.columnType == ColumnType.String ? buildCreateTypeStr(column) : column.columnTypeStr);
                     break;
             }
 
@@ -269,9 +269,9 @@ namespace ELBENO
             return getTables(connection).Contains(table.tableName);
         }
 
-        public static ErrorCode createTable(DBTable table, SqlConnection connection)
+        public static ErrorCode createTable(DBTable table, SqlConnection connection, bool identityKey = true)
         {
-            string queryStr = "CREATE TABLE " + table.tableName + " (" + getCreateString(table) + ")";
+            string queryStr = "CREATE TABLE " + table.tableName + " (" + getCreateString(table, identityKey) + ")";
             return nonQueryRet(queryStr, connection, true, -1);
         }
 
@@ -361,12 +361,13 @@ namespace ELBENO
         {
             string [] restrictions = { null, null, tableName, null };
             DataTable schemaTable = connection.GetSchema("IndexColumns", restrictions);
-            if (schemaTable.Rows.Count == 1)
+            DataRow[] keyRows = schemaTable.Select("INDEX_NAME LIKE 'PK_%'");
+            if (keyRows.Length == 1)
             {
-                string tableIndexName = schemaTable.Rows[0]["INDEX_NAME"].ToString();
+                string tableIndexName = keyRows[0]["INDEX_NAME"].ToString();
                 if (tableIndexName.StartsWith("PK_"))
                 {
-                    string keyColumnName = schemaTable.Rows[0]["COLUMN_NAME"].ToString();
+                    string keyColumnName = keyRows[0]["COLUMN_NAME"].ToString();
                     return keyColumnName;
                 }
                 else
@@ -394,15 +395,17 @@ namespace ELBENO
                 {
                     command.CommandTimeout = timeout;
                 }
-                SqlDataReader sqlResult = command.ExecuteReader();
-                while (sqlResult.Read())
+                using (SqlDataReader sqlResult = command.ExecuteReader())
                 {
-                    if (sqlResult.FieldCount > 3)
+                    while (sqlResult.Read())
                     {
-                        primaryKeyColumn = sqlResult[3].ToString();
+                        if (sqlResult.FieldCount > 3)
+                        {
+                            primaryKeyColumn = sqlResult[3].ToString();
+                        }
                     }
+                    sqlResult.Close();
                 }
-                sqlResult.Close();
             }
             catch (Exception e)
             {
@@ -718,7 +721,7 @@ namespace ELBENO
                                 valStr += "[" + column.columnName + "] = ";
                             }
                             // here no date value is allocated, since the 126 format will be mangled with wrong time zones
-                            valStr += buildValStr(readerResult[cnt].ToString(), column);
+                            valStr += readerResult.IsDBNull(cnt) ? "NULL" : buildValStr(readerResult[cnt].ToString(), column);
                         }
                     }
                     cnt++;
@@ -897,7 +900,7 @@ namespace ELBENO
                 initColumns(table, extConnection);
                 if (!checkTableAvailable(table, localConnection))
                 {
-                    createTable(table, localConnection);
+                    createTable(table, localConnection, false);
                 }
                 compareWithConnectionColumns(table, localConnection);
 
@@ -917,7 +920,7 @@ namespace ELBENO
                         queryLocalSetStr += constraintStr;
                         constraintGreater = true;
                     }
-                    sqlCommand = new SqlCommand(querySetStr, extConnection);
+                    sqlCommand = new SqlCommand(querySetStr + " ORDER BY [" + table.keyColumn.columnName + "]", extConnection);
                     if (timeout >= 0)
                     {
                         sqlCommand.CommandTimeout = timeout;
@@ -971,7 +974,7 @@ namespace ELBENO
                     {
                         if (localDataSetKeyList.Contains(s))
                         {
-                            err = tableCmd(SyncCmd.ModifiedDataSet, extConnection, localConnection, table, s);
+                            err = tableCmd(SyncCmd.ModifiedDataSet, extConnection, localConnection, table, s, timeout);
                             localDataSetKeyList.Remove(s);
                             if (err != ErrorCode.SQL_OK)
                             {
@@ -980,7 +983,7 @@ namespace ELBENO
                         }
                         else
                         {
-                            err = tableCmd(SyncCmd.RemovedDataSet, extConnection, localConnection, table, s);
+                            err = tableCmd(SyncCmd.RemovedDataSet, extConnection, localConnection, table, s, timeout);
                             if (err != ErrorCode.SQL_OK)
                             {
                                 throw new InvalidSQLException("processing broken", err);
@@ -989,7 +992,7 @@ namespace ELBENO
                     }
                     foreach (string s in localDataSetKeyList)
                     {
-                        err = tableCmd(SyncCmd.AddedDataSet, extConnection, localConnection, table, s);
+                        err = tableCmd(SyncCmd.AddedDataSet, extConnection, localConnection, table, s, timeout);
                         if (err != ErrorCode.SQL_OK)
                         {
                             throw new InvalidSQLException("processing broken", err);
@@ -1000,7 +1003,7 @@ namespace ELBENO
             }
             catch (Exception e)
             {
-                err = getExceptionErrorCode(e, err);
+                err = getExceptionErrorCode(e, ErrorCode.SQL_ERROR);
                 Console.Out.WriteLine(DateTime.Now + " syncAll " + e);
             }
             finally
@@ -1063,7 +1066,7 @@ namespace ELBENO
             return resDBtableStruct;
         }
 
-        public static string getCreateString(DBTable table)
+        public static string getCreateString(DBTable table, bool identityKey = true)
         {
             string createStr = "";
             List<DBColumn> columnList = table.getColumnsList();
@@ -1077,7 +1080,7 @@ namespace ELBENO
                 createStr += " [" + column.columnName + "] " + buildCreateTypeStr(column);
                 if (column.isKeyColumn)
                 {
-                    createStr += " IDENTITY PRIMARY KEY";
+                    createStr += identityKey ? " IDENTITY PRIMARY KEY" : " PRIMARY KEY";
                 }
             }
 

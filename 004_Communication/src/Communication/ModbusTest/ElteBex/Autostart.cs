@@ -67,7 +67,10 @@ namespace ElteBex
             Object o = null;
             using (RegistryKey rkApp = getRegistrykey(regPathType).OpenSubKey(AUTOSTART_REGISTRY_KEY, false))
             {
-                o = rkApp.GetValue(applicationName);
+                if (rkApp != null)
+                {
+                    o = rkApp.GetValue(applicationName);
+                }
             }
             return o != null;
         }

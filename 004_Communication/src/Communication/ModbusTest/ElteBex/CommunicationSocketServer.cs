@@ -136,9 +136,12 @@ namespace ElteBex
 
         public void forceCloseClients()
         {
-            foreach (ClientValues val in clientValues)
+            lock (clientsLock)
             {
-                removeClient(val, null, null);
+                foreach (ClientValues val in clientValues)
+                {
+                    removeClient(val, null, null);
+                }
             }
             System.Console.Out.WriteLine(DateTime.Now + "  Client threads terminated");
         }
@@ -225,7 +228,8 @@ namespace ElteBex
                                 break;
                             default:
                                 System.Console.Out.WriteLine(DateTime.Now + " Interface type not supported by CommunicationSocketServer: " + conType);
-                                break;
+                                canClientSocket.Close();
+                                continue;
                         }
                         ci.setSendTimeout(6000);
 
@@ -248,6 +252,11 @@ namespace ElteBex
                     if (e is SocketException && !bCanServerSocket && portInterface != null)
                     {
                         portInterface.portAlreadyUsed();
+                    }
+                    Socket serverSock = canServerSock;
+                    if (serverSock != null)
+                    {
+                        serverSock.Close();
                     }
                 }
             }
