@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ElteBex;
 using Xunit;
@@ -114,5 +116,56 @@ public class AdapterTests : CommunicationDecoderInterface
             ac.stop();
             ci.Close();
         }
+    }
+    [Fact]
+    public void IxxatResetIsAnsweredAfterAFrameOnTheBus()
+    {
+        CommunicationIXXATCanNet ci = new CommunicationIXXATCanNet(7, new Connection("127.0.0.1"), 50);
+        Assert.Equal(ComErrCodes.ComOk, ci.Open());
+        gateway.WaitLine("ixxat open");
+        gateway.Give("785 00 00 01 00 00 00 00 00");  // arrives before the answer to the reset
+        Thread.Sleep(300);
+        ci.setReceiveTimeout(3000);
+        Assert.Equal(ComErrCodes.ComOk, ci.Reset());
+        ci.Close();
+    }
+
+    [Fact]
+    public void VscomLinkIsClosedWhenTheAdapterRefusesToOpen()
+    {
+        // an adapter that answers every command with a BELL (error)
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        CommunicationVScomNETCAN ci = new CommunicationVScomNETCAN(7, new Connection("127.0.0.1"), 50);
+        ci.setPort(((IPEndPoint)listener.LocalEndpoint).Port);
+        new Thread(() => ci.Open()) { IsBackground = true }.Start();
+        using (Socket peer = listener.AcceptSocket())
+        {
+            peer.ReceiveTimeout = 10000;
+            byte[] buf = new byte[100];
+            while (peer.Receive(buf) > 0)  // ends when the adapter class closes the link
+                peer.Send(new byte[] { CommunicationVScomNETCAN.BELL });
+        }
+        listener.Stop();
+    }
+
+    [Fact]
+    public void AdapterIsClosedAfterARequestOverABrokenLinkFailed()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        CommunicationSocket ci = new CommunicationSocket(7, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 207);
+        Assert.Equal(ComErrCodes.ComOk, ci.Open());
+        using (Socket peer = listener.AcceptSocket())
+        {
+            peer.LingerState = new LingerOption(true, 0);  // the link is reset
+        }
+        Thread.Sleep(300);
+        AdapterCommunication ac = new AdapterCommunication(ci, new CommunicationHandler(), this, 7, null);
+        ac.broadcastRequestData(CommunicationHandler.MuxPdoFrame.RequestAllData);
+        ac.broadcastRequestData(CommunicationHandler.MuxPdoFrame.RequestAllData);
+        ac.closeAll();
+        Assert.False(ci.IsOpen());
+        listener.Stop();
     }
 }

@@ -56,4 +56,27 @@ public class ConsoleTests
         List<uint> twice = (List<uint>)check.Invoke(f.console, new object[] { new ScanResult(ScanType.NewScan, "MMO", slaves) });
         Assert.Equal(new List<uint> { 5 }, twice);
     }
+    [Fact]
+    public void SaveHistoryWaitsForTheServiceToConnect()
+    {
+        // as before the service has sent its options
+        FieldInfo connected = typeof(Form1).GetField("connected", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo options = typeof(Form1).GetField("options", BindingFlags.NonPublic | BindingFlags.Instance);
+        Options sent = f.Field<Options>("options");
+        f.OnWindow(() =>
+        {
+            connected.SetValue(f.console, false);
+            options.SetValue(f.console, null);
+            try
+            {
+                typeof(Form1).GetMethod("saveHistoryClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.console, null);
+            }
+            finally
+            {
+                connected.SetValue(f.console, true);
+                options.SetValue(f.console, sent);
+            }
+            return 0;
+        });
+    }
 }

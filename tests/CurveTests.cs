@@ -105,11 +105,13 @@ public class CurveTests : IClassFixture<SqlServerStandIn>, SocketInterface, SqlC
     {
         CurveBuilder server = ServerSide();
         server.decodeMessage(Rss(12), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(12), 30, 20, 5), ComErrCodes.ComOk);
+        server.decodeMessage(Rss(12), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(12), 40, 30, 5), ComErrCodes.ComOk);
         server.decodeMessage(Rss(12), CommunicationHandler.MuxPdoFrame.RssProcessData, Values(Rss(12), 10, 25, 5), ComErrCodes.ComOk);
-        Assert.Equal(30, server.getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
-        Assert.Contains(toClients, m => m.DATA[1] == (byte)CommunicationHandler.MuxPdoFrame.RssMaxData && m.DATA[2] == 0 && m.DATA[3] == 30);
+        Assert.Equal(40, server.getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
+        Assert.Equal(30, server.getMaxValue(CurveBuilder.EntryType.MaxTemp, Rss(12)).val[1]);
+        Assert.Contains(toClients, m => m.DATA[1] == (byte)CommunicationHandler.MuxPdoFrame.RssMaxData && m.DATA[2] == 0 && m.DATA[3] == 40);
         // a restarted server loads the max values it stored
-        Assert.Equal(30, ServerSide().getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
+        Assert.Equal(40, ServerSide().getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
 
         server.resetMaxValues(DevAddrCmdType.ResetMaxValues, DeviceAddress.buildVirtualAddress(0, 12));
         Assert.Equal(10, server.getMaxValue(CurveBuilder.EntryType.MaxSmoke, Rss(12)).val[0]);
@@ -167,5 +169,54 @@ public class CurveTests : IClassFixture<SqlServerStandIn>, SocketInterface, SqlC
         curve.showCurve(Rss(14), false);
         Assert.Contains(chart.Series[0].Points, p => p.YValues[0] == 22);
         Assert.Contains(chart.Series[1].Points, p => p.YValues[0] == 19);
+    }
+}
+
+/// <summary>SQLAccess.syncAll: an external table copied into the local database.</summary>
+public class SqlSyncTests : IClassFixture<SqlServerStandIn>
+{
+    private readonly string localString;
+
+    public SqlSyncTests(SqlServerStandIn sql)
+    {
+        localString = sql.connectionString;
+    }
+
+    [Fact]
+    public void SyncCopiesTextKeysNullsAndTextSizes()
+    {
+        using (SqlServerStandIn ext = new SqlServerStandIn())
+        {
+            SqlConnection external = SQLAccess.openConnection(ext.connectionString);
+            SQLAccess.nonQuery("CREATE TABLE [Plant] ([Code] nchar(8) PRIMARY KEY, [Name] nchar(30), [Count] int, [Checked] datetime)", external, true);
+            SQLAccess.nonQuery("INSERT INTO [Plant] VALUES ('H1', 'Halle 1', 3, NULL)", external, true);
+            SQLAccess.nonQuery("INSERT INTO [Plant] VALUES ('H2', 'Halle 2', NULL, '2026-12-01T08:00:00.000')", external, true);
+            SqlConnection local = SQLAccess.openConnection(localString);
+            DBTable table = new DBTable();
+            table.tableName = "Plant";
+            Assert.Equal(ErrorCode.SQL_OK, SQLAccess.syncAll(ext.connectionString, localString, local, table, 1));
+            using (SqlDataReader rows = SQLAccess.answerQuery("SELECT [Code], [Count], [Checked] FROM [Plant] ORDER BY [Code]", local))
+            {
+                Assert.True(rows.Read());
+                Assert.Equal(3, Convert.ToInt32(rows[1]));
+                Assert.True(rows.IsDBNull(2));
+                Assert.True(rows.Read());
+                Assert.True(rows.IsDBNull(1));
+                Assert.False(rows.Read());
+            }
+            // a column added to the external table is added with its size
+            SQLAccess.nonQuery("ALTER TABLE [Plant] ADD [Remark] nchar(40)", external, true);
+            Assert.Equal(ErrorCode.SQL_OK, SQLAccess.syncAll(ext.connectionString, localString, local, table, 1));
+            Assert.Equal(40, SQLAccess.getColumnCharSize("Plant", "Remark", local));
+
+            // a row the local table refuses, after one that was copied
+            SQLAccess.nonQuery("CREATE TABLE [Hall] ([Nr] int PRIMARY KEY, [Name] nchar(20))", external, true);
+            SQLAccess.nonQuery("INSERT INTO [Hall] VALUES (1, 'A')", external, true);
+            SQLAccess.nonQuery("INSERT INTO [Hall] VALUES (2, NULL)", external, true);
+            SQLAccess.nonQuery("CREATE TABLE [Hall] ([Nr] int PRIMARY KEY, [Name] nchar(20) NOT NULL)", local, true);
+            table = new DBTable();
+            table.tableName = "Hall";
+            Assert.NotEqual(ErrorCode.SQL_OK, SQLAccess.syncAll(ext.connectionString, localString, local, table, 1));
+        }
     }
 }

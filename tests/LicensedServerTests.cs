@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using ElteBex;
 using QuabeNex;
 using Xunit;
@@ -19,6 +20,7 @@ public class LicensedServerTests : PortInterface, SocketInterface
     private readonly MessageCache cache;
     private readonly int viewerPort = TestPorts.Free();
     private readonly List<CanMsg> toAdapters = new List<CanMsg>();
+    private readonly SocketInterface css;
 
     public LicensedServerTests()
     {
@@ -35,7 +37,7 @@ public class LicensedServerTests : PortInterface, SocketInterface
         serverMaster = new ServerMaster(DeviceAddress.buildLogicalServerAddress(), "1.0.0.0", config, license.maxAwgInstances, 0);
         serverMaster.setDpSrcMacId(126);
         CommunicationSocketServer viewers = new CommunicationSocketServer(IPAddress.Loopback, viewerPort, "", this, null, ConnectionType.ConnectionSocket);
-        SocketInterface css = viewers.getSenderInterface();
+        css = viewers.getSenderInterface();
         serverMaster.setAdapterSender(this);
         cache = new MessageCache(css, css, this, new MailHandling(new Options(8)), serverMaster, false,
                                  license.showCurve, license.storeCurveData, 7, 5, 300, license.maxAwgInstances, "", config);
@@ -108,5 +110,23 @@ public class LicensedServerTests : PortInterface, SocketInterface
             Assert.Equal(5, register.DATA[0]);
             Assert.Equal((int)CommunicationHandler.DPFrame.PacketCmdMasterInitSlave, register.DATA[2] | register.DATA[3] << 8);
         }
+    }
+    [Fact]
+    public void ServerCommandFromAViewerRunsOnceWhateverTheAdapters()
+    {
+        // the receiver of the viewers' frames as MuxSrv builds it, with two adapters
+        AdapterCommunication[] adapters = { new AdapterCommunication(new CommunicationPeak(0), new CommunicationHandler(), cache, 0, null),
+                                            new AdapterCommunication(new CommunicationPeak(1), new CommunicationHandler(), cache, 1, null) };
+        SocketInterface fromViewers = (SocketInterface)Activator.CreateInstance(
+            typeof(MuxSrv).GetNestedType("ClientSocketReceiver", BindingFlags.NonPublic), adapters, serverMaster, null, css);
+        CanMsg ack = new CanMsg(254);
+        CommunicationHandler.buildMsgHeader(ack, serverMaster.getDeviceAddress(), CommunicationHandler.MuxPdoFrame.CmdEventAction);
+        ack.DATA[2] = CommunicationHandler.EventActionAcknowledge;
+        ack.DATA[3] = (byte)CommunicationHandler.eZENSANIAEvents.EventCommunicationMalfunction;
+        ack.LEN = 5;
+        fromViewers.CanMsgReceived(ack, 0, null);
+        string history = Path.GetTempFileName();
+        cache.storeHistory(history);
+        Assert.Single(File.ReadAllLines(history), l => l.Contains("Bestaetigt"));
     }
 }

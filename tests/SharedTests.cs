@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -55,44 +59,162 @@ public class SharedTests
 
     private class Receiver : SocketInterface
     {
-        public CanMsg received;
-        public readonly ManualResetEvent arrived = new ManualResetEvent(false);
+        public readonly BlockingCollection<CanMsg> frames = new BlockingCollection<CanMsg>();
         public void ConnectionInitialized(Socket socket, int instanceNr) { }
         public void CanMsgReceived(CanMsg canMsg, int instanceNr, CommunicationInterface sender)
         {
-            if (canMsg.err == ComErrCodes.ComOk) { received = canMsg; arrived.Set(); }
+            if (canMsg.err == ComErrCodes.ComOk) frames.Add(canMsg);
         }
     }
 
     private class Ports : PortInterface
     {
-        public void portConnected(CommunicationInterface cs) { }
-        public void portAlreadyUsed() { }
+        public int connected;
+        public bool failFirst, alreadyUsed;
+        public void portConnected(CommunicationInterface cs)
+        {
+            if (failFirst && connected++ == 0)
+                throw new InvalidOperationException("client set-up failed");
+        }
+        public void portAlreadyUsed() { alreadyUsed = true; }
+    }
+
+    /// <summary>The socket server of the viewer link, as the server starts it.</summary>
+    private static CommunicationSocketServer Started(int port, Ports ports, Receiver receiver)
+    {
+        CommunicationSocketServer server = new CommunicationSocketServer(IPAddress.Loopback, port, "test", ports, null, ConnectionType.ConnectionSocket);
+        server.startServer(receiver);
+        return server;
+    }
+
+    private static CommunicationSocket Connected(int port)
+    {
+        CommunicationSocket client = new CommunicationSocket(3, "127.0.0.1", port, 1);
+        for (int i = 0; i < 50 && client.Open() != ComErrCodes.ComOk; i++)
+            Thread.Sleep(100);
+        return client;
     }
 
     [Fact]
     public void FrameWrittenBySocketArrivesAtServerWithIdDataAndTime()
     {
         int port = TestPorts.Free();
-        CommunicationSocketServer server = new CommunicationSocketServer(IPAddress.Loopback, port, "test", new Ports(), null, ConnectionType.ConnectionSocket);
         Receiver receiver = new Receiver();
-        server.startServer(receiver);
-        CommunicationSocket client = new CommunicationSocket(3, "127.0.0.1", port, 1);
-        for (int i = 0; i < 50 && client.Open() != ComErrCodes.ComOk; i++)
-            Thread.Sleep(100);
+        CommunicationSocketServer server = Started(port, new Ports(), receiver);
+        CommunicationSocket client = Connected(port);
         CanMsg msg = new CanMsg(3);
         msg.ID = 0x785;
         msg.LEN = 3;
         msg.DATA[0] = 0x11; msg.DATA[1] = 0x22; msg.DATA[2] = 0x33;
         msg.dateTime = new DateTime(2026, 1, 2, 3, 4, 5);
         Assert.Equal(ComErrCodes.ComOk, client.Write(msg));
-        Assert.True(receiver.arrived.WaitOne(5000));
-        Assert.Equal(0x785u, receiver.received.ID);
-        Assert.Equal(3, receiver.received.LEN);
-        Assert.Equal(new byte[] { 0x11, 0x22, 0x33 }, new[] { receiver.received.DATA[0], receiver.received.DATA[1], receiver.received.DATA[2] });
-        Assert.Equal(msg.dateTime, receiver.received.dateTime);
+        CanMsg received;
+        Assert.True(receiver.frames.TryTake(out received, 5000));
+        Assert.Equal(0x785u, received.ID);
+        Assert.Equal(3, received.LEN);
+        Assert.Equal(new byte[] { 0x11, 0x22, 0x33 }, new[] { received.DATA[0], received.DATA[1], received.DATA[2] });
+        Assert.Equal(msg.dateTime, received.dateTime);
         client.Close();
         server.terminateServerThread();
+    }
+
+    /// <summary>A frame packet of the socket link: 17 header bytes (length, adapter, slave, time, command, id, flags), then the data.</summary>
+    private static byte[] Packet(uint id, int dataLength)
+    {
+        byte[] packet = new byte[(int)CommunicationSocket.PacketPositions.dataStartData + dataLength];
+        for (int i = 0; i < 4; i++)
+            packet[i] = (byte)(packet.Length >> (24 - 8 * i));
+        DateTimeShort.insertByteArray(packet, DateTime.Now);
+        packet[(int)CommunicationSocket.PacketPositions.command] = (byte)CommunicationSocket.CanCmds.CanPdo;
+        packet[(int)CommunicationSocket.PacketPositions.dataStart] = (byte)(id >> 8);
+        packet[(int)CommunicationSocket.PacketPositions.dataStart + 1] = (byte)id;
+        return packet;
+    }
+
+    /// <summary>A packet of 256 bytes and the first 3 bytes of the next one, then after a pause the rest of it.</summary>
+    private static void SendSplitInTheLength(Socket socket)
+    {
+        byte[] first = Packet(0x785, 239), second = Packet(0x786, 3);
+        socket.Send(first.Concat(second.Take(3)).ToArray());
+        Thread.Sleep(300);
+        socket.Send(second.Skip(3).ToArray());
+    }
+
+    [Fact]
+    public void PacketsSplitInTheirLengthArriveWhole()
+    {
+        // to the server side of the link
+        int port = TestPorts.Free();
+        Receiver receiver = new Receiver();
+        CommunicationSocketServer server = Started(port, new Ports(), receiver);
+        using (TcpClient peer = new TcpClient())
+        {
+            for (int i = 0; i < 50 && !peer.Connected; i++)
+                try { peer.Connect(IPAddress.Loopback, port); } catch (SocketException) { Thread.Sleep(100); }
+            SendSplitInTheLength(peer.Client);
+            CanMsg got;
+            Assert.True(receiver.frames.TryTake(out got, 5000));
+            Assert.Equal(239, got.LEN);
+            Assert.True(receiver.frames.TryTake(out got, 5000));
+            Assert.Equal(0x786u, got.ID);
+        }
+        server.terminateServerThread();
+
+        // to the client side
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        CommunicationSocket client = new CommunicationSocket(3, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1);
+        Assert.Equal(ComErrCodes.ComOk, client.Open());
+        using (Socket peer = listener.AcceptSocket())
+        {
+            SendSplitInTheLength(peer);
+            CanMsg first, second;
+            Assert.Equal(ComErrCodes.ComOk, client.Read(out first));
+            Assert.Equal(ComErrCodes.ComOk, client.Read(out second));
+            Assert.Equal(new[] { 0x785u, 0x786u }, new[] { first.ID, second.ID });
+        }
+        client.Close();
+        listener.Stop();
+    }
+
+    [Fact]
+    public void ServerAcceptsClientsAgainAfterAClientSetUpFailed()
+    {
+        int port = TestPorts.Free();
+        Ports ports = new Ports { failFirst = true };
+        Receiver receiver = new Receiver();
+        CommunicationSocketServer server = Started(port, ports, receiver);
+        CommunicationSocket first = Connected(port);
+        Assert.True(ServerFixture.WaitFor(() => ports.connected == 1));
+        CommunicationSocket second = Connected(port);
+        CanMsg msg = new CanMsg(3);
+        msg.ID = 0x785;
+        Assert.Equal(ComErrCodes.ComOk, second.Write(msg));
+        CanMsg got;
+        Assert.True(receiver.frames.TryTake(out got, 5000));
+        Assert.False(ports.alreadyUsed);
+        first.Close();
+        second.Close();
+        server.terminateServerThread();
+    }
+
+    [Fact]
+    public void LogFileNameStaysInTheLogFolderWhateverTheDateFormat()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");  // short date 12/11/2026
+        try
+        {
+            string logs = Path.Combine(Path.GetTempPath(), "logs_" + Guid.NewGuid()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(logs);
+            string name = UserManagement.getLogFileName(logs, "serverOut", 10);
+            Assert.Equal(logs, Path.GetDirectoryName(name) + Path.DirectorySeparatorChar);
+            File.WriteAllText(name, "");
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 }
 

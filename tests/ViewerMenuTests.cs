@@ -1,6 +1,7 @@
 extern alias viewer;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -75,22 +76,39 @@ public class ViewerMenuTests
         }
     }
 
-    /// <summary>AWG 12 with its first RSS as the server relays them; returns the AWG's tree node.</summary>
-    private TreeNode AwgInTree()
+    /// <summary>AWG 12 (or another) with its first RSS (or more) as the server relays them; returns the AWG's tree node.</summary>
+    private TreeNode AwgInTree(uint mac = 12, int sensors = 1)
     {
-        DeviceAddress awg = DeviceAddress.buildVirtualAddress(0, 12);
-        Location(awg, "Halle 12");
-        Location(new DeviceAddress(0, 12, CommunicationHandler.MuxDevId.RssDevId, 1), "Melder 12");
+        DeviceAddress awg = DeviceAddress.buildVirtualAddress(0, mac);
+        Location(awg, "Halle " + mac);
+        for (int sensor = 1; sensor <= sensors; sensor++)
+            Location(Rss(mac, sensor), "Melder " + mac + "." + sensor);
         TreeView tree = f.Field<TreeView>("treeViewDevices");
         TreeNode node = null;
         Assert.True(ServerFixture.WaitFor(() =>
         {
             f.Field<MuxCommunication>("communication").devicesChanged(MuxCommunication.DevicesChangdAction.Force);
             node = f.OnWindow(() => FindNode(tree, awg));
-            return node != null && f.OnWindow(() => node.Nodes.Count) == 1;
+            return node != null && f.OnWindow(() => node.Nodes.Count) == sensors;
         }));
-        Assert.Equal("[01] RSS: Melder 12", f.OnWindow(() => node.Nodes[0].Text));
+        Assert.Equal("[01] RSS: Melder " + mac + ".1", f.OnWindow(() => node.Nodes[0].Text));
         return node;
+    }
+
+    private static DeviceAddress Rss(uint mac, int sensor)
+    {
+        return new DeviceAddress(0, mac, CommunicationHandler.MuxDevId.RssDevId, sensor);
+    }
+
+    /// <summary>A frame of an RSS as the server relays it.</summary>
+    private void FromRss(DeviceAddress rss, CommunicationHandler.MuxPdoFrame muxId, params byte[] data)
+    {
+        CanMsg frame = new CanMsg(0);
+        CommunicationHandler.buildMsgHeader(frame, rss, muxId);
+        CommunicationHandler.setMsgDataHeader(frame);
+        data.CopyTo(frame.DATA, 2);
+        frame.LEN = 2 + data.Length;
+        f.FromServer(frame);
     }
 
     /// <summary>A page of the node under Eigenschaften, chosen as the user does.</summary>
@@ -120,13 +138,7 @@ public class ViewerMenuTests
         InitValues(false);
         InitValues(true);
         TreeNode node = AwgInTree();
-        CanMsg max = new CanMsg(0);
-        CommunicationHandler.buildMsgHeader(max, new DeviceAddress(0, 12, CommunicationHandler.MuxDevId.RssDevId, 1), CommunicationHandler.MuxPdoFrame.RssMaxData);
-        CommunicationHandler.setMsgDataHeader(max);
-        max.DATA[2] = 0;   // smoke
-        max.DATA[3] = 42;
-        max.LEN = 7;
-        f.FromServer(max);
+        FromRss(Rss(12, 1), CommunicationHandler.MuxPdoFrame.RssMaxData, 0, 42, 0, 0, 0);  // smoke 42
         Show(node, "tabPageExplorer");
         DataTable explorer = f.Field<DataTable>("dtExplorer");
         Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => explorer.Rows.Count == 1 && 42f.Equals(explorer.Rows[0][2]))));
@@ -217,5 +229,51 @@ public class ViewerMenuTests
         chart.Series[0].Points.AddXY(t.AddMinutes(1), 4);
         string[] lines = viewer::AWGViewer.CsvExport.toCsv(chart).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal(new[] { "Zeit;Rauchkonzentration;Temperatur", t.ToString("G") + ";3;21", t.AddMinutes(1).ToString("G") + ";4;" }, lines);
+    }
+    [Fact]
+    public void ExplorerColoursEachValueByItsThresholdsInTheSortedTable()
+    {
+        InitValues(false);
+        InitValues(true);
+        TreeNode node = AwgInTree(13, 2);
+        // smoke thresholds 10 and 20: RSS 1 reads 50 (over both), RSS 2 reads 0
+        foreach (int sensor in new[] { 1, 2 })
+            FromRss(Rss(13, sensor), CommunicationHandler.MuxPdoFrame.RssThresholdData, 10, 20, 40, 60, 30);
+        FromRss(Rss(13, 1), CommunicationHandler.MuxPdoFrame.RssProcessData, 50, 22, 0);
+        FromRss(Rss(13, 2), CommunicationHandler.MuxPdoFrame.RssProcessData, 0, 22, 0);
+        Show(node, "tabPageExplorer");
+        DataGridView view = f.Field<DataGridView>("dataGridViewExplorer");
+        Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => view.Rows.Count == 2)));
+        // sorted by the smoke value, RSS 2 comes first
+        Func<int, Color> smokeColour = row => f.OnWindow(() =>
+        {
+            DataGridViewCellFormattingEventArgs e = new DataGridViewCellFormattingEventArgs(1, row, view.Rows[row].Cells[1].Value, typeof(string), new DataGridViewCellStyle());
+            typeof(DataGridView).GetMethod("OnCellFormatting", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { e });
+            return e.CellStyle.ForeColor;
+        });
+        f.OnWindow(() => { view.Sort(view.Columns[1], ListSortDirection.Ascending); return 0; });
+        Assert.Equal(Color.Black, smokeColour(0));
+        Assert.Equal(Color.Red, smokeColour(1));
+    }
+
+    [Fact]
+    public void ClearedThresholdIsRefusedNotSent()
+    {
+        TreeNode node = AwgInTree(14);
+        // thresholds smoke 10/20, temperature 40/60, contamination 30; temperature range -20 to 80
+        FromRss(Rss(14, 1), CommunicationHandler.MuxPdoFrame.RssThresholdData, 10, 20, 40, 60, 30);
+        FromRss(Rss(14, 1), CommunicationHandler.MuxPdoFrame.RssConfigData3, 0xEC, 0xFF, 80, 0);
+        f.LogInOperator();
+        Show(f.OnWindow(() => node.Nodes[0]), "tabPageValues");
+        Assert.True(ServerFixture.WaitFor(() => f.OnWindow(() => f.Field<TextBox>("textBoxContaThreshold1").Text) == "30"));
+        ViewerTests.Recorder recorder = f.Record();
+        f.OnWindow(() => f.Field<TextBox>("textBoxContaThreshold1").Text = "");
+        f.viewer.BeginInvoke(new Action(() => typeof(viewer::AWGViewer.Form1).GetMethod("buttonOk_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(f.viewer, new object[] { null, EventArgs.Empty })));
+        Form message = null;
+        Assert.True(ServerFixture.WaitFor(() => (message = f.OnWindow(() => Application.OpenForms.Cast<Form>().FirstOrDefault(
+            form => form != f.viewer && form.Modal && form.Text == f.viewer.Text))) != null, 5000));
+        f.OnWindow(() => { message.Close(); return 0; });
+        Assert.Empty(recorder.written);
     }
 }

@@ -1,6 +1,8 @@
 extern alias viewer;
 using System;
+using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -50,6 +52,15 @@ public class ViewerFixture
                 .Invoke(view, new object[] { new DataGridViewCellEventArgs(cell.ColumnIndex, cell.RowIndex) });
             return 0;
         });
+    }
+
+    /// <summary>The server's passwords, in use: the operator logs in.</summary>
+    public void LogInOperator()
+    {
+        ViewerTests.Recorder passwords = new ViewerTests.Recorder();
+        new UserManagement(UserManagement.Useage.ServerSide, null, Path.GetTempPath() + Guid.NewGuid()).sendCachedMessages(passwords);
+        passwords.written.ForEach(FromServer);
+        Assert.True(Field<UserManagement>("userManagement").loginUser("123"));
     }
 
     /// <summary>What the viewer writes to the server, recorded in place of its link.</summary>
@@ -147,11 +158,24 @@ public class ViewerTests
         int row = -1;
         Assert.True(ServerFixture.WaitFor(() => (row = Array.FindIndex(Rows("dtEvent"), r => ((string)r[1]).Contains("Voralarm"))) >= 0));
         Recorder recorder = f.Record();
-        Recorder passwords = new Recorder();  // the server's passwords, in use: the operator logs in
-        new UserManagement(UserManagement.Useage.ServerSide, null, Path.GetTempPath() + Guid.NewGuid()).sendCachedMessages(passwords);
-        passwords.written.ForEach(f.FromServer);
-        Assert.True(f.Field<UserManagement>("userManagement").loginUser("123"));
-        f.ClickButton("dataGridViewEvent", row, "AcknowledgeButtons");
+        f.LogInOperator();
+        // the user sorts the table by time, so that the row stands apart from its place in the data, and moves the column
+        DataGridView view = f.Field<DataGridView>("dataGridViewEvent");
+        f.OnWindow(() =>
+        {
+            view.Sort(view.Columns[3], row == 0 ? ListSortDirection.Ascending : ListSortDirection.Descending);
+            view.Columns["AcknowledgeButtons"].DisplayIndex = 0;
+            return 0;
+        });
+        int gridRow = f.OnWindow(() => view.Rows.Cast<DataGridViewRow>().First(r => ((string)((DataRowView)r.DataBoundItem).Row[1]).Contains("Voralarm")).Index);
+        Assert.NotEqual(row, gridRow);
+        f.ClickButton("dataGridViewEvent", gridRow, "AcknowledgeButtons");
+        f.OnWindow(() =>
+        {
+            ((BindingSource)view.DataSource).RemoveSort();
+            view.Columns["AcknowledgeButtons"].DisplayIndex = (int)viewer::AWGViewer.EventTable.DataIndexes.acknowledge;
+            return 0;
+        });
         CanMsg ack = Assert.Single(recorder.written);
         Assert.Equal(CommunicationHandler.MUX_CMD_START_ID + 6, ack.ID);
         Assert.Equal(new byte[] { 0x10, (byte)CommunicationHandler.MuxPdoFrame.CmdEventAction, CommunicationHandler.EventActionAcknowledge, 1, 0 },
