@@ -241,10 +241,11 @@ namespace ELBENO
         )
         {
             string queryStr = "ALTER TABLE " + tableName;
+            string typeStr = column.columnType == ColumnType.String ? buildCreateTypeStr(column) : column.columnTypeStr;  // text with its size
             switch (cmd)
             {
                 case SyncCmd.AddedDataSet:
-                    queryStr += " ADD " + column.columnName + " " + (column.columnType == ColumnType.String ? buildCreateTypeStr(column) : column.columnTypeStr);
+                    queryStr += " ADD " + column.columnName + " " + typeStr;
                     break;
 
                 case SyncCmd.RemovedDataSet:
@@ -252,7 +253,7 @@ namespace ELBENO
                     break;
 
                 case SyncCmd.ModifiedDataSet:
-                    queryStr += " ALTER COLUMN " + column.columnName + " " + (column.columnType == ColumnType.String ? buildCreateTypeStr(column) : column.columnTypeStr);
+                    queryStr += " ALTER COLUMN " + column.columnName + " " + typeStr;
                     break;
             }
 
