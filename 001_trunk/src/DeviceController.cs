@@ -305,7 +305,7 @@ namespace QuabeNex
         public string getLocationString(DeviceAddress devAddr)
         {
             MacDevice macDevice = null;
-            for (byte i = 0; i < 8; i++)
+            for (byte i = 0; i < MuxServerConst.MAX_NR_ADAPTER; i++)
             {
                 devAddr.adapterId = i;
                 String adapterMacString = DeviceAddress.buildAdapterMacString(devAddr);

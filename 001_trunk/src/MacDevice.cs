@@ -12,7 +12,7 @@ namespace QuabeNex
 
         private Dictionary<String, MuxDevice> devices = new Dictionary<string, MuxDevice>();
         private Object devLock = new Object();
-        private DateTime lastHearbeatTime = DateTime.MinValue;
+        private DateTime lastHeartbeatTime = DateTime.MinValue;
 
         private bool registeredMaster;
         private bool slaveAnswered;
@@ -56,13 +56,13 @@ namespace QuabeNex
 	 */
         public MuxDevice getMuxDevice(DeviceAddress devAddr)
         {
-            MuxDevice muxDeice = null;
+            MuxDevice muxDevice = null;
             String logicalAddress = DeviceAddress.buildLogicalAddress(devAddr);
-            if (!devices.TryGetValue(logicalAddress, out muxDeice))
+            if (!devices.TryGetValue(logicalAddress, out muxDevice))
             {
-                muxDeice = null;
+                muxDevice = null;
             }
-            return muxDeice;
+            return muxDevice;
         }
 
         /**
@@ -72,21 +72,21 @@ namespace QuabeNex
          */
         public MuxDevice getLocationDevice(DeviceAddress devAddr) 
         {
-            MuxDevice muxDeice = getMuxDevice(devAddr);
-            if (muxDeice == null) 
+            MuxDevice muxDevice = getMuxDevice(devAddr);
+            if (muxDevice == null) 
             {
                 DeviceAddress da = new DeviceAddress(devAddr);
                 // try the other device
                 if (da.devId == CommunicationHandler.MuxDevId.LocalDevId) 
                 {
                     da.devId = CommunicationHandler.MuxDevId.VirtualDevId;
-                    muxDeice = getMuxDevice(da);
+                    muxDevice = getMuxDevice(da);
                 } else if (da.devId == CommunicationHandler.MuxDevId.VirtualDevId) {
                     da.devId = CommunicationHandler.MuxDevId.LocalDevId;
-                    muxDeice = getMuxDevice(da);
+                    muxDevice = getMuxDevice(da);
                 }
             }
-            return muxDeice;
+            return muxDevice;
         }
 
         public int getDevicesCount() 
@@ -166,7 +166,7 @@ namespace QuabeNex
                                 }
                         break;
                     case CommunicationHandler.MuxPdoFrame.VirtualHeartBeat:
-                        lastHearbeatTime = DateTime.Now;
+                        lastHeartbeatTime = DateTime.Now;
                         break;
                     default:
                         switch (devAddr.devId)
@@ -265,7 +265,7 @@ namespace QuabeNex
                         && device.wasTargetFlagsReceived() == false)
                         || (device.getHasSlaves() && device.getLastMasterMalfunctionReceived() == false)
                         || (device.getDeviceAddress().devId == CommunicationHandler.MuxDevId.RssDevId
-                        && device.getVirtDev() != null && device.getVirtDev().isVersionGreaterEqual((byte)2, (byte)1)
+                        && device.getVirtDev() != null && device.getVirtDev().isVersionGreaterEqual(2, 1)
                         && device.getLastRssReceived() == false))
                     {
                         result = false;
@@ -331,11 +331,11 @@ namespace QuabeNex
         public bool isHeartbeatOk() {
             lock(devLock) {
                 DateTime currTime = DateTime.Now;
-                if(lastHearbeatTime == DateTime.MinValue) 
+                if(lastHeartbeatTime == DateTime.MinValue) 
                 {
-                    lastHearbeatTime = currTime;
+                    lastHeartbeatTime = currTime;
                 }
-                if((currTime - lastHearbeatTime).TotalSeconds > deviceController.getHeartBeatTimeout()) {
+                if((currTime - lastHeartbeatTime).TotalSeconds > deviceController.getHeartBeatTimeout()) {
                     return false;
                 }
                 return true;

@@ -34,11 +34,11 @@ namespace QuabeNex
         private ServerMaster serverMaster;
         private CommunicationHandler ch;
 
-        private Thread[] comThread = new Thread[8];
-        private AdapterCommunication[] ac = new AdapterCommunication[8];
+        private Thread[] comThread = new Thread[MuxServerConst.MAX_NR_ADAPTER];
+        private AdapterCommunication[] ac = new AdapterCommunication[MuxServerConst.MAX_NR_ADAPTER];
 
-        private bool[] connectionIsOk = new bool[8];
-        private AdapterProperties[] adapterProps = new AdapterProperties[8];
+        private bool[] connectionIsOk = new bool[MuxServerConst.MAX_NR_ADAPTER];
+        private AdapterProperties[] adapterProps = new AdapterProperties[MuxServerConst.MAX_NR_ADAPTER];
 
         private object fileLock = new object();
         private MessageCache msgCache;
@@ -46,7 +46,7 @@ namespace QuabeNex
         private CommunicationSocketServer guiServer;
 
 
-        Options options = new Options(8);
+        Options options = new Options(MuxServerConst.MAX_NR_ADAPTER);
 
         private License license;
         private MailHandling mailHandling;
@@ -123,7 +123,7 @@ namespace QuabeNex
 
                 bool ok = loadOptionsFile(optionsFileName, options);
                 if (!ok)
-                    options = new Options(8);
+                    options = new Options(MuxServerConst.MAX_NR_ADAPTER);
                 buildInitValuesCmd();
 
                 int i = assemblyVersion.LastIndexOf('.');
@@ -139,7 +139,7 @@ namespace QuabeNex
 
                 int serverPort = options.mmoServerBasePort;
                 if (serverPort == 0)
-                    serverPort = 8327;
+                    serverPort = CommunicationSocket.MUX_SERVER_PORT;
                 socketServer = new CommunicationSocketServer(acceptIp, serverPort, "", this, this, ConnectionType.ConnectionSocket);
                 css = socketServer.getSenderInterface();
                 ClientSocketReceiver csr = new ClientSocketReceiver(ac, serverMaster, this, css);
@@ -151,10 +151,9 @@ namespace QuabeNex
                 gss = guiServer.getSenderInterface();
                 ClientGuiReceiver cgr = new ClientGuiReceiver(gss, this, css);
                 mailHandling = new MailHandling(options);
-                int storeDays = options.storeDays;
                 msgCache = new MessageCache(css, gss, csr, mailHandling, serverMaster,
                                             options.logCanActive, license.showCurve, license.storeCurveData,
-                                            storeDays,
+                                            options.storeDays,
                                             options.dbTimeout,
                                             options.dbDelTimeout,
                                             license.maxAwgInstances,
@@ -579,8 +578,7 @@ namespace QuabeNex
 
         public ScanResult getActiveConfiguration()
         {
-            ScanResult scanResult = new ScanResult(ScanType.ActiveConfig, serverMaster.getDeviceName(), serverMaster.getSlaveList());
-            return scanResult;
+            return new ScanResult(ScanType.ActiveConfig, serverMaster.getDeviceName(), serverMaster.getSlaveList());
         }
 
         public void sendSlaveValuesCmd()
@@ -599,7 +597,7 @@ namespace QuabeNex
             bool valid = IPHandling.IsValidIpString(options.connections[idx].ip) && 
                 !IPHandling.IsZeroIpString(options.connections[idx].ip);
             CommunicationInterface communication = null;
-            setConntionOk(idx, false);
+            setConnectionOk(idx, false);
 
             switch (options.connections[idx].type)
             {
@@ -713,7 +711,7 @@ namespace QuabeNex
 
         public void terminateConnectionsAndThreads()
         {
-                        Console.Out.WriteLine(System.DateTime.Now + " terminateConnectionsAndThreads");
+            Console.Out.WriteLine(System.DateTime.Now + " terminateConnectionsAndThreads");
             logFlush();
         }
 
@@ -744,7 +742,7 @@ namespace QuabeNex
             guiActions.portAlreadyUsed();
         }
 
-        public void setConntionOk(int nr, bool isOk)
+        public void setConnectionOk(int nr, bool isOk)
         {
             if (gss != null)
             {
@@ -756,7 +754,7 @@ namespace QuabeNex
         public void initConnectionOk()
         {
             for (int i = 0; i < connectionIsOk.Length; i++)
-                setConntionOk(i, connectionIsOk[i]);
+                setConnectionOk(i, connectionIsOk[i]);
         }
 
         public void sendCachedMessages(CommunicationInterface ci)
@@ -835,25 +833,24 @@ namespace QuabeNex
                 bool scanDevices = false;
                 bool scanLocation = false;
                 CommunicationInterface sender = (CommunicationInterface)scanObject;
-                byte scanMethod = options.scanMethod;
-                switch (scanMethod)
+                switch ((ScanMethod)options.scanMethod)
                 {
-                    case 0:
+                    case ScanMethod.Normal:
                         scanDevices = true;
                         break;
-                    case 1:
+                    case ScanMethod.NormalLong:
                         scanDevices = true;
                         maxScanLoop = 3;
                         break;
-                    case 2:
+                    case ScanMethod.Single:
                         scanLocation = true;
                         maxScanLoop = 2;
                         break;
-                    case 3:
+                    case ScanMethod.SingleLong:
                         scanLocation = true;
                         maxScanLoop = 4;
                         break;
-                    case 4:
+                    case ScanMethod.CombiLong:
                         scanLocation = true;
                         scanDevices = true;
                         maxScanLoop = 3;
@@ -862,7 +859,7 @@ namespace QuabeNex
 
                 Console.Out.WriteLine(System.DateTime.Now + " Start scan method " + options.scanMethod);
                 serverMaster.setScanActive(true, css);
-                if (options.scanMethod == 0)
+                if ((ScanMethod)options.scanMethod == ScanMethod.Normal)
                 {
                     msgCache.deleteStoredData();
                 }
@@ -872,7 +869,7 @@ namespace QuabeNex
                 {
                     for (int i = 0; i < maxScanLoop; i++)
                     {
-                        for (uint n = 1; n < 127; n++)
+                        for (uint n = 1; n < CommunicationHandler.MUX_PDO_MAX_MAC; n++)
                         {
                             if (getLocationString(n, CommunicationHandler.MuxDevId.VirtualDevId, 0) == null)
                             {
@@ -985,7 +982,7 @@ namespace QuabeNex
                         serverMaster.storeDevicesFile(serverMaster.getDevFileName(),
                           scanResult.serverName, scanResult.slaveList);
                     serverMaster.setScanActive(false, css);
-                    if (options.scanMethod == 0)
+                    if ((ScanMethod)options.scanMethod == ScanMethod.Normal)
                     {
                         clearStoredData();
                     }
@@ -998,7 +995,7 @@ namespace QuabeNex
 
         void clearStoredData()
         {
-                        msgCache.deleteStoredData();
+            msgCache.deleteStoredData();
             broadcastRequestData(CommunicationHandler.MuxPdoFrame.RequestAllData);
             sendClearDisplay();
         }
@@ -1181,8 +1178,8 @@ namespace QuabeNex
                         options.planPath = MuxDevice.getStringFormZeroedBytes(content, ref idx);
                         options.historyPath = MuxDevice.getStringFormZeroedBytes(content, ref idx);
                         options.storeDays = UserManagement.bytesToInt(content, ref idx);
-                        if (options.storeDays > 60)
-                            options.storeDays = 60;
+                        if (options.storeDays > MAX_STORE_DAYS)
+                            options.storeDays = MAX_STORE_DAYS;
 
 
                         byte conSize = content[idx++];
@@ -1252,19 +1249,19 @@ namespace QuabeNex
             while (str.Length > key.Length)
                 key += key;
 
-            char[] keyHug = key.ToCharArray();
-            char[] pwHug = str.ToCharArray();
-            char[] mailHug = new char[str.Length];
+            char[] keyChars = key.ToCharArray();
+            char[] inChars = str.ToCharArray();
+            char[] outChars = new char[str.Length];
 
             for (int i = 0; i < str.Length; i++)
             {
-                if (pwHug[i] == 0xff)
-                    pwHug[i] = (char)0;
-                mailHug[i] = (char)(pwHug[i] ^ keyHug[i]);
-                if (mailHug[i] == 0)
-                    mailHug[i] = (char)0xff;
+                if (inChars[i] == 0xff)
+                    inChars[i] = (char)0;
+                outChars[i] = (char)(inChars[i] ^ keyChars[i]);
+                if (outChars[i] == 0)
+                    outChars[i] = (char)0xff;
             }
-            return new string(mailHug);
+            return new string(outChars);
         }
 
         public void storeOptionsFile(Options options)

@@ -244,7 +244,7 @@ namespace QuabeNex
                         for (int i = 0; i < numSlaves && i < maxAwgInstances; i++)
                         {
                             DeviceAddress devAddr = new DeviceAddress(fileReadBuffer, idx);
-                            idx += 4;
+                            idx += DeviceAddress.DEVICE_ADDRESS_BIN_SIZE;
                             String devName = MuxDevice.getStringFormZeroedBytes(fileReadBuffer, ref idx);
                             bool notChecked = UserManagement.byteToBool(fileReadBuffer, ref idx);
 
@@ -278,7 +278,7 @@ namespace QuabeNex
                         fs.Write(convBuff, 0, convBuff.Length);
                         convBuff = MuxDevice.getZeroedBytesFromString(serverName);
                         fs.Write(convBuff, 0, convBuff.Length);
-                        Byte[] tempConvBuff = new Byte[4];
+                        Byte[] tempConvBuff = new Byte[DeviceAddress.DEVICE_ADDRESS_BIN_SIZE];
                         Byte[] reservedBuffer = new Byte[SLAVE_PROP_RESERVED_SIZE];
                         foreach (SlaveProps slaveProps in slaveList)
                         {
@@ -327,7 +327,7 @@ namespace QuabeNex
                         for (int i = 0; i < numSlaves && i < maxAwgInstances+1; i++)
                         {
                             DeviceAddress devAddr = new DeviceAddress(fileReadBuffer, idx);
-                            idx += 4;
+                            idx += DeviceAddress.DEVICE_ADDRESS_BIN_SIZE;
                             int posX = UserManagement.bytesToInt(fileReadBuffer, ref idx);
                             int posY = UserManagement.bytesToInt(fileReadBuffer, ref idx);
 
@@ -359,7 +359,7 @@ namespace QuabeNex
                         convBuff[0] = (Byte)((len & 0xff00) >> 8);
                         convBuff[1] = (Byte)(len & 0xff);
                         fs.Write(convBuff, 0, convBuff.Length);
-                        Byte[] addrBuff = new Byte[4];
+                        Byte[] addrBuff = new Byte[DeviceAddress.DEVICE_ADDRESS_BIN_SIZE];
                         Byte[] reservedBuffer = new Byte[SLAVE_POS_RESERVED_SIZE];
                         foreach (SlavePositions slavePositions in slavePosList)
                         {

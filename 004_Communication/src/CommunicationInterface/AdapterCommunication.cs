@@ -9,7 +9,7 @@ namespace ElteBex
 
         public interface ConnectionStateChange
         {
-            void setConntionOk(int nr, bool isOk);
+            void setConnectionOk(int nr, bool isOk);
         }
 
         //******** public constants **************
@@ -91,7 +91,7 @@ namespace ElteBex
 
             if (csc != null)
             {
-                csc.setConntionOk(instance, (openrc == ComErrCodes.ComOk));
+                csc.setConnectionOk(instance, (openrc == ComErrCodes.ComOk));
             }
 
 
@@ -151,7 +151,7 @@ namespace ElteBex
                                               rc, ci, cdi, null);
                             if (rc == ComErrCodes.ComConnectionClosed && csc != null)
                             {
-                                csc.setConntionOk(instance, false);
+                                csc.setConnectionOk(instance, false);
                             }
                         }
                     }

@@ -357,7 +357,7 @@ namespace QuabeNex
             }
         }
 
-        public void setConntionOk(int nr, bool isOk)
+        public void setConnectionOk(int nr, bool isOk)
         {
             if (!clientConnected.HasValue || clientConnected.Value != isOk)
             {
