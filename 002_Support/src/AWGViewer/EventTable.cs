@@ -41,7 +41,7 @@ namespace AWGViewer
             string name = property.Name;
             if (dt.Columns.Contains(EventTable.symbolStr) && dt.Columns[EventTable.symbolStr].ColumnName.Equals(property.Name))
             {
-                int evtColumn = 8;
+                int evtColumn = (int)EventTable.DataIndexes.typeIdx;
                 if (nr++ % 2 == 0)
                 {
                     Sort = dt.Columns[evtColumn].ColumnName + " DESC";
@@ -212,7 +212,7 @@ namespace AWGViewer
 
         private int getColInt(int column, int row)
         {
-            return 100 * row + column; ;
+            return 100 * row + column;
         }
 
         private void setColor(int column, int row, Color col)
@@ -246,17 +246,17 @@ namespace AWGViewer
             DataRow dataRow = ((DataRowView)dataGridView.Rows[e.RowIndex].DataBoundItem).Row;
             if (dataGridView.Columns[e.ColumnIndex].Name.Equals(symbolStr))
             {
-                EventListData eld = (EventListData)dataRow[11];
+                EventListData eld = (EventListData)dataRow[(int)DataIndexes.data];
                 eld.getSuppressed();
             }
             if (getTableType() == TableType.Explorer)
             {
-                MuxPdoData mllde = (MuxPdoData)dataRow[8];
+                MuxPdoData muxPdoData = (MuxPdoData)dataRow[(int)DataIndexes.explorerMux];
                 if (e.ColumnIndex >= 1 && e.ColumnIndex <= 6)
                 {
-                    ElteBex.RssThresholdData thresData = mllde.getRssThresholdData();
-                    ElteBex.RssProcessData rssMax = mllde.getRssMaxData();
-                    ElteBex.RssProcessData rssData = mllde.getRssProcessData();
+                    ElteBex.RssThresholdData thresData = muxPdoData.getRssThresholdData();
+                    ElteBex.RssProcessData rssMax = muxPdoData.getRssMaxData();
+                    ElteBex.RssProcessData rssData = muxPdoData.getRssProcessData();
 
                     switch (e.ColumnIndex)
                     {
@@ -338,10 +338,10 @@ namespace AWGViewer
 
         public void Remove(DataRow dataRow)
         {
-            EventListData eld = (EventListData)dataRow[11];
+            EventListData eld = (EventListData)dataRow[(int)DataIndexes.data];
             foreach (DataRow dr in dataTable.Rows)
             {
-                EventListData l = (EventListData)dr[11];
+                EventListData l = (EventListData)dr[(int)DataIndexes.data];
                 if (eld.getIdentifier().Equals(l.getIdentifier()))
                 {
                     dataTable.Rows.Remove(dr);
@@ -355,10 +355,10 @@ namespace AWGViewer
         public int addPerEventBit(DataRow dataRow)
         {
             int index = 0;
-            int evtBit = (int)dataRow[7];
+            int evtBit = (int)dataRow[(int)DataIndexes.bit];
             foreach (DataRow dr in dataTable.Rows)
             {
-                int test = (int)dr[7];
+                int test = (int)dr[(int)DataIndexes.bit];
                 if (evtBit < test)
                 {
                     break;
@@ -376,10 +376,10 @@ namespace AWGViewer
         public int addPerTime(DataRow dataRow)
         {
             int index = 0;
-            DateTime evtTime = ((EventListData)dataRow[11]).getDateTime();
+            DateTime evtTime = ((EventListData)dataRow[(int)DataIndexes.data]).getDateTime();
             foreach (DataRow dr in dataTable.Rows)
             {
-                DateTime test = ((EventListData)dr[11]).getDateTime();
+                DateTime test = ((EventListData)dr[(int)DataIndexes.data]).getDateTime();
                 if (evtTime < test)
                 {
                     index++;
@@ -397,10 +397,10 @@ namespace AWGViewer
         public int addPerSensor(DataRow dataRow)
         {
             int index = 0;
-            int sensId = ((MuxPdoData)dataRow[8]).getDeviceAddress().sensorId;
+            int sensId = ((MuxPdoData)dataRow[(int)DataIndexes.explorerMux]).getDeviceAddress().sensorId;
             foreach (DataRow dr in dataTable.Rows)
             {
-                int test = ((MuxPdoData)dr[8]).getDeviceAddress().sensorId;
+                int test = ((MuxPdoData)dr[(int)DataIndexes.explorerMux]).getDeviceAddress().sensorId;
                 if (sensId > test)
                 {
                     index++;
@@ -417,17 +417,17 @@ namespace AWGViewer
         public int replacePerSensor(DataRow dataRow)
         {
             int index = 0;
-            int sensId = ((MuxPdoData)dataRow[8]).getDeviceAddress().sensorId;
+            int sensId = ((MuxPdoData)dataRow[(int)DataIndexes.explorerMux]).getDeviceAddress().sensorId;
             foreach (DataRow dr in dataTable.Rows)
             {
-                int test = ((MuxPdoData)dr[8]).getDeviceAddress().sensorId;
+                int test = ((MuxPdoData)dr[(int)DataIndexes.explorerMux]).getDeviceAddress().sensorId;
                 if (sensId == test)
                 {
                     foreach (DataColumn dc in dataTable.Columns)
                     {
                         if (!dc.ReadOnly)
                         {
-                            dataTable.Rows[index][dc.ColumnName] = (dataRow)[dc.ColumnName];
+                            dataTable.Rows[index][dc.ColumnName] = dataRow[dc.ColumnName];
                         }
                     }
                     break;
@@ -519,9 +519,9 @@ namespace AWGViewer
                     {
                         if (isPrintableColumn(dgvGridCol))
                         {
-                            iTmpWidth = (int)(Math.Floor((double)((double)dgvGridCol.Width /
-                                           (double)iTotalWidth * (double)iTotalWidth *
-                                            ((double)e.MarginBounds.Width / (double)iTotalWidth))));
+                            iTmpWidth = (int)Math.Floor((double)dgvGridCol.Width /
+                                           iTotalWidth * iTotalWidth *
+                                            ((double)e.MarginBounds.Width / iTotalWidth));
 
                             iHeaderHeight = (int)(e.Graphics.MeasureString(dgvGridCol.HeaderText,
                                         dgvGridCol.InheritedStyle.Font ?? dataGridView.Font, iTmpWidth).Height) + 11;

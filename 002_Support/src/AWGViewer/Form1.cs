@@ -59,13 +59,13 @@ namespace AWGViewer
         private bool valuesInitialized;
         private ToolTip toolTip;
         private Dictionary<DeviceAddress, Button> overviewAWGs = new Dictionary<DeviceAddress, Button>();
-        private int unknowOverviewAWGIdx;
+        private int unknownOverviewAWGIdx;
         private PictureBoxUtil pbu = new PictureBoxUtil();
         private bool flashOn;
         private CurveBuilder curveBuilder;
         private CurveHelper curveHelper;
         private System.IO.StreamWriter writer;
-        private Point strt;
+        private Point dragStart;
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.DataGridView dataGridViewEvent;
@@ -249,7 +249,7 @@ namespace AWGViewer
         }
         private void Button_MouseDown(System.Object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            strt = e.Location;
+            dragStart = e.Location;
         }
 
         private void Button_MouseMove(System.Object sender, System.Windows.Forms.MouseEventArgs e)
@@ -257,7 +257,7 @@ namespace AWGViewer
             Button b = (Button)sender;
             if (((e.Button & MouseButtons.Left) != 0) & initValuesCmd.ArrangeOverview)
             {
-                b.Location = new Point(b.Location.X + e.X - strt.X, b.Location.Y + e.Y - strt.Y);
+                b.Location = new Point(b.Location.X + e.X - dragStart.X, b.Location.Y + e.Y - dragStart.Y);
             }
         }
 
@@ -301,7 +301,7 @@ namespace AWGViewer
             checkOverviewPlan();
         }
 
-        private void setControlsVisable(List<Control> controls, bool visible)
+        private void setControlsVisible(List<Control> controls, bool visible)
         {
             foreach (Control c in controls)
             {
@@ -339,10 +339,10 @@ namespace AWGViewer
             switch (type)
             {
                 case DeviceControlsType.None:
-                    setControlsVisable(rssControlsBase, false);
-                    setControlsVisable(rssControlsTemp, false);
-                    setControlsVisable(rssControlsSmoke, false);
-                    setControlsVisable(awgRksControls, false);
+                    setControlsVisible(rssControlsBase, false);
+                    setControlsVisible(rssControlsTemp, false);
+                    setControlsVisible(rssControlsSmoke, false);
+                    setControlsVisible(awgRksControls, false);
 
                     setTabState(tabControlNodeProperties.Controls, tabPageExplorer, TabState.inactive);
                     setTabState(tabControlNodeProperties.Controls, tabPageValues, TabState.inactive);
@@ -352,23 +352,23 @@ namespace AWGViewer
                 case DeviceControlsType.RssSmokeTemp:
                 case DeviceControlsType.RssSmoke:
                 case DeviceControlsType.RssTemp:
-                    setControlsVisable(rssControlsBase, true);
+                    setControlsVisible(rssControlsBase, true);
                     switch (type)
                     {
                         case DeviceControlsType.RssSmokeTemp:
-                            setControlsVisable(rssControlsSmoke, true);
-                            setControlsVisable(rssControlsTemp, true);
+                            setControlsVisible(rssControlsSmoke, true);
+                            setControlsVisible(rssControlsTemp, true);
                             break;
                         case DeviceControlsType.RssSmoke:
-                            setControlsVisable(rssControlsSmoke, true);
-                            setControlsVisable(rssControlsTemp, false);
+                            setControlsVisible(rssControlsSmoke, true);
+                            setControlsVisible(rssControlsTemp, false);
                             break;
                         case DeviceControlsType.RssTemp:
-                            setControlsVisable(rssControlsSmoke, false);
-                            setControlsVisable(rssControlsTemp, true);
+                            setControlsVisible(rssControlsSmoke, false);
+                            setControlsVisible(rssControlsTemp, true);
                             break;
                     }
-                    setControlsVisable(awgRksControls, false);
+                    setControlsVisible(awgRksControls, false);
 
                     setTabState(tabControlNodeProperties.Controls, tabPageExplorer, TabState.inactive);
                     setTabState(tabControlNodeProperties.Controls, tabPageValues, TabState.active);
@@ -383,10 +383,10 @@ namespace AWGViewer
                     }
                     break;
                 case DeviceControlsType.RssRsa:
-                    setControlsVisable(rssControlsBase, false);
-                    setControlsVisable(rssControlsTemp, false);
-                    setControlsVisable(rssControlsSmoke, false);
-                    setControlsVisable(awgRksControls, false);
+                    setControlsVisible(rssControlsBase, false);
+                    setControlsVisible(rssControlsTemp, false);
+                    setControlsVisible(rssControlsSmoke, false);
+                    setControlsVisible(awgRksControls, false);
 
                     setTabState(tabControlNodeProperties.Controls, tabPageCurve, TabState.inactive);
                     setTabState(tabControlNodeProperties.Controls, tabPageExplorer, TabState.inactive);
@@ -394,10 +394,10 @@ namespace AWGViewer
                     setTabState(tabControlNodeProperties.Controls, tabPagePlan, TabState.active);
                     break;
                 case DeviceControlsType.AwgRks:
-                    setControlsVisable(rssControlsBase, false);
-                    setControlsVisable(rssControlsTemp, false);
-                    setControlsVisable(rssControlsSmoke, false);
-                    setControlsVisable(awgRksControls, true);
+                    setControlsVisible(rssControlsBase, false);
+                    setControlsVisible(rssControlsTemp, false);
+                    setControlsVisible(rssControlsSmoke, false);
+                    setControlsVisible(awgRksControls, true);
 
                     setTabState(tabControlNodeProperties.Controls, tabPageCurve, TabState.inactive);
                     if (initValuesCmd.ShowCurve)
@@ -821,7 +821,7 @@ namespace AWGViewer
                     }
                 }
                 int actSelectRow = -1;
-                bool[] eventTypes = new bool[7];
+                bool[] eventTypes = new bool[(int)MuxDevice.EventType.NrEventTypes];
                 for (int i = 0; i < dtEvent.Rows.Count; i++)
                 {
                     EventListData elem = (EventListData)dtEvent.Rows[i][(int)EventTable.DataIndexes.data];
@@ -967,8 +967,8 @@ namespace AWGViewer
                                 string rssTypeStr = muxData.getHardwareString();
                                 if (!muxData.isOnlyHistoryData())
                                 {
-                                    string rrsName = "[" + String.Format("{0,2:D2}", rssDevAddr.sensorId) + "] " + rssTypeStr;
-                                    TreeNode rssTreeNode = awgTreeNode.Nodes.Insert(Math.Min(rssDevAddr.sensorId, awgTreeNode.Nodes.Count), rrsName + awgLoc + muxData.getLocation());
+                                    string rssName = "[" + String.Format("{0,2:D2}", rssDevAddr.sensorId) + "] " + rssTypeStr;
+                                    TreeNode rssTreeNode = awgTreeNode.Nodes.Insert(Math.Min(rssDevAddr.sensorId, awgTreeNode.Nodes.Count), rssName + awgLoc + muxData.getLocation());
                                     rssTreeNode.Tag = muxData;
                                     rssTreeNode.ImageKey = rssTypeStr;
                                     rssTreeNode.SelectedImageKey = rssTypeStr;
@@ -1065,14 +1065,14 @@ namespace AWGViewer
                         Console.Out.WriteLine(DateTime.Now + " " + row[(int)EventTable.DataIndexes.text]);
                         if (LoginDialog.isUserLoggedIn(UserManagement.UserLevel.UserOperator, userManagement, this, Properties.Settings.Default.Touch))
                         {
-                            MuxPdoData avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
+                            MuxPdoData availableMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
                             EventListData eventData = (EventListData)row[(int)EventTable.DataIndexes.data];
                             bool ackAndSuppr = false;
                             if (index == (int)EventTable.DataIndexes.suppress)
                             {
                                 ackAndSuppr = true;
                             }
-                            communication.sendEventAction(ackAndSuppr, eventData, avalaibleMuxPdoData);
+                            communication.sendEventAction(ackAndSuppr, eventData, availableMuxPdoData);
                         }
                     }
                 }
@@ -1080,20 +1080,20 @@ namespace AWGViewer
                     (dataGridView.Equals(dataGridViewEvent) && (index == (int)EventTable.DataIndexes.device)) ||
                     (dataGridView.Equals(dataGridViewExplorer) && (index == (int)EventTable.DataIndexes.explorerDevice)))
                 {
-                    MuxPdoData avalaibleMuxPdoData = null;
+                    MuxPdoData availableMuxPdoData = null;
                     if (dataGridView.Equals(dataGridViewEvent))
                     {
-                        avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
+                        availableMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
                     }
                     if (dataGridView.Equals(dataGridViewHistory))
                     {
-                        avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
+                        availableMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.mux];
                     }
                     if (dataGridView.Equals(dataGridViewExplorer))
                     {
-                        avalaibleMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.explorerMux];
+                        availableMuxPdoData = (MuxPdoData)row[(int)EventTable.DataIndexes.explorerMux];
                     }
-                    DeviceAddress devAddr = avalaibleMuxPdoData.getDeviceAddress();
+                    DeviceAddress devAddr = availableMuxPdoData.getDeviceAddress();
                     if (devAddr.devId == MuxDevId.RssDevId)
                     {
                         if ((dataGridView.Equals(dataGridViewEvent) && Properties.Settings.Default.EventTargetCurve) ||
@@ -1148,16 +1148,16 @@ namespace AWGViewer
         }
         private string getLocationNamePath()
         {
-            MuxPdoData avalaibleMuxPdoData = getActTreeMuxPdoData();
+            MuxPdoData availableMuxPdoData = getActTreeMuxPdoData();
             if ((tabControlMain.SelectedTab == tabPageProperties))
             {
                 if ((tabControlNodeProperties.SelectedTab == tabPagePlan) ||
                     (tabControlNodeProperties.SelectedTab == tabPageValues))
                 {
                     {
-                        if ((avalaibleMuxPdoData != null) && Directory.Exists(getPlanPath()))
+                        if ((availableMuxPdoData != null) && Directory.Exists(getPlanPath()))
                         {
-                            return getPlanPath() + avalaibleMuxPdoData.getLocation();
+                            return getPlanPath() + availableMuxPdoData.getLocation();
                         }
                     }
                 }
@@ -1257,19 +1257,19 @@ namespace AWGViewer
         private void checkOverviewPlan()
         {
             string[] overviewPaths = {"BaseOverviewAreaPicture.jpg", "BaseOverviewAreaPicture.bmp", "Overview.jpg", "Overview.bmp" };
-            string[] imguPaths = new string[overviewPaths.Length];
+            string[] imgPaths = new string[overviewPaths.Length];
             for(int i = 0; i < overviewPaths.Length; i++)
             {
-                imguPaths[i] = getPlanPath() + overviewPaths[i];
+                imgPaths[i] = getPlanPath() + overviewPaths[i];
             }
             pictureBoxOverview.Visible = false;
             try
             {
                 for (int i = 0; i < overviewPaths.Length; i++)
                 {
-                    if (File.Exists(imguPaths[i]))
+                    if (File.Exists(imgPaths[i]))
                     {
-                        pictureBoxOverview.Load(imguPaths[i]);
+                        pictureBoxOverview.Load(imgPaths[i]);
                         pictureBoxOverview.Visible = true;
                         break;
                     }
@@ -1280,7 +1280,7 @@ namespace AWGViewer
             {
                 if (e is System.IO.IOException)
                 {
-                    Console.Out.WriteLine(DateTime.Now + " file " + imguPaths[0] + " / " + imguPaths[1] + " / " + imguPaths[2] + " / " + imguPaths[3] + " not found");
+                    Console.Out.WriteLine(DateTime.Now + " file " + imgPaths[0] + " / " + imgPaths[1] + " / " + imgPaths[2] + " / " + imgPaths[3] + " not found");
                     pictureBoxOverview.Visible = false;
                 }
                 else
@@ -1411,8 +1411,8 @@ namespace AWGViewer
                     return "PT100:    " + muxPdoData.getTempThresholdMin() + "°C.." +
                             muxPdoData.getTempThresholdMax() + "°C";
                 case HardwareType.RSS:
-                    DeviceAddress avaliableMacAddr = DeviceAddress.buildVirtualAddress(muxPdoData.getDeviceAddress());
-                    if (!communication.getAvailableMuxPdoData(avaliableMacAddr).isVersionGreaterEqual(2, 1))
+                    DeviceAddress availableMacAddr = DeviceAddress.buildVirtualAddress(muxPdoData.getDeviceAddress());
+                    if (!communication.getAvailableMuxPdoData(availableMacAddr).isVersionGreaterEqual(2, 1))
                     {
                         return "RSS";
                     }
@@ -1856,10 +1856,10 @@ namespace AWGViewer
             {
                 for (int i = 0; i < dtEvent.Rows.Count; i++)
                 {
-                    MuxPdoData avalaibleMuxPdoData = (MuxPdoData)dtEvent.Rows[i][(int)EventTable.DataIndexes.mux];
+                    MuxPdoData availableMuxPdoData = (MuxPdoData)dtEvent.Rows[i][(int)EventTable.DataIndexes.mux];
                     EventListData eventData = (EventListData)dtEvent.Rows[i][(int)EventTable.DataIndexes.data];
-                    Console.Out.WriteLine("Ack " + ((DeviceAddress)avalaibleMuxPdoData.getDeviceAddress()).ToString() + " " + eventData.getEventText());
-                    communication.sendEventAction(false, eventData, avalaibleMuxPdoData);
+                    Console.Out.WriteLine("Ack " + ((DeviceAddress)availableMuxPdoData.getDeviceAddress()).ToString() + " " + eventData.getEventText());
+                    communication.sendEventAction(false, eventData, availableMuxPdoData);
                     Thread.Sleep(50);
                 }
             }
@@ -1937,15 +1937,15 @@ namespace AWGViewer
             if (pictureBoxOverview.Visible)
             {
                 // positions on the picture are kept relative to its centre and scaled by scale/100
-                x = (int)((20 + unknowOverviewAWGIdx / 8 * 140 - pictureBoxOverview.ClientSize.Width / 2) * 100 / scale);
-                y = (int)((20 + unknowOverviewAWGIdx % 8 * 50 - pictureBoxOverview.ClientSize.Height / 2) * 100 / scale);
+                x = (int)((20 + unknownOverviewAWGIdx / 8 * 140 - pictureBoxOverview.ClientSize.Width / 2) * 100 / scale);
+                y = (int)((20 + unknownOverviewAWGIdx % 8 * 50 - pictureBoxOverview.ClientSize.Height / 2) * 100 / scale);
             }
             else
             {
-                x = 20 + unknowOverviewAWGIdx / 8 * 140;
-                y = 20 + unknowOverviewAWGIdx % 8 * 50;
+                x = 20 + unknownOverviewAWGIdx / 8 * 140;
+                y = 20 + unknownOverviewAWGIdx % 8 * 50;
             }
-            unknowOverviewAWGIdx++;
+            unknownOverviewAWGIdx++;
         }
 
         private void setOverviewMaster(DeviceAddress devAddr, bool isMaster)
@@ -1963,7 +1963,7 @@ namespace AWGViewer
         {
             if ((slaveValuesCmd != null) && (initValuesCmd != null) && initValuesCmd.ShowOverview)
             {
-                unknowOverviewAWGIdx = 0;
+                unknownOverviewAWGIdx = 0;
                 int x, y;
                 double scale = 1;
                 Rectangle r = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
@@ -2195,12 +2195,12 @@ namespace AWGViewer
                 flashOn = !flashOn;
                 foreach (KeyValuePair<DeviceAddress, Button> kv in overviewAWGs)
                 {
-                    MuxPdoData avalaibleMuxPdoData = communication.getAvailableMuxPdoData(kv.Key);
-                    if (avalaibleMuxPdoData != null)
+                    MuxPdoData availableMuxPdoData = communication.getAvailableMuxPdoData(kv.Key);
+                    if (availableMuxPdoData != null)
                     {
-                        int imageIdx = MuxPdoData.getAwgImgIdx(avalaibleMuxPdoData, flashOn);
+                        int imageIdx = MuxPdoData.getAwgImgIdx(availableMuxPdoData, flashOn);
                         kv.Value.BackgroundImage = imageListAwg.Images[imageIdx];
-                        if (avalaibleMuxPdoData.isMaster())
+                        if (availableMuxPdoData.isMaster())
                         {
                             kv.Value.BackColor = Color.OrangeRed;
                         }

@@ -11,7 +11,7 @@ namespace AWGViewer
         private Led ledWarning;
         private Led ledAlarm;
         private Timer timer;
-        private bool[] actEventTypes = new bool[7];
+        private bool[] actEventTypes = new bool[(int)MuxDevice.EventType.NrEventTypes];
 
         public LedHandler(Led ledOperation, Led ledMalfunction, Led ledWarning, Led ledAlarm)
         {

@@ -54,7 +54,7 @@ namespace AWGViewer
             ci = new CommunicationSocket(
                 255, // messages to server ADAPTER
                 AWGViewer.Properties.Settings.Default.IpGateway1, // configured address of ethernet-can adapter
-                8327,
+                CommunicationSocket.MUX_SERVER_PORT,
                 130);
             CommunicationHandler ch = new CommunicationHandler();
             ac = new AdapterCommunication(ci, ch, this, 0, null);
@@ -1124,10 +1124,10 @@ namespace AWGViewer
                 lmret = CommunicationHandler.LocalManagedRemoteEventTypes.VirtualUncontrolledDeviceMalfunctionSuppressed;
             }
 
-            byte[] lmFdalData = pdoData.getLocalManagedRemoteEvents(lmret, slaveAdapterId);
-            for (uint slaveMac = 0; slaveMac <= 127; slaveMac++)
+            byte[] lmEventData = pdoData.getLocalManagedRemoteEvents(lmret, slaveAdapterId);
+            for (uint slaveMac = 0; slaveMac <= CommunicationHandler.MUX_PDO_MAX_MAC; slaveMac++)
             {
-                if (MuxDevice.isBitSet(slaveMac, lmFdalData))
+                if (MuxDevice.isBitSet(slaveMac, lmEventData))
                 {
                     MuxPdoData slaveData = 
                         getMuxPdoData(MuxPdoData.MuxPdoDataType.MuxPdoData, 
@@ -1199,7 +1199,7 @@ namespace AWGViewer
                         {
                             MuxPdoData pdoDataInTable = pair.Value;
 
-                            String ka = DeviceAddress.buildLogicalAddress(pdoDataInTable.getDeviceAddress());
+                            String rssLogicalAddress = DeviceAddress.buildLogicalAddress(pdoDataInTable.getDeviceAddress());
 
                             // check associated rss    
                             if (pdoDataInTable.getDeviceAddress().adapterId == pdoData.getDeviceAddress().adapterId &&
@@ -1207,9 +1207,9 @@ namespace AWGViewer
                                 pdoDataInTable.getDeviceAddress().macId == pdoData.getDeviceAddress().macId)
                             {
                                 MuxPdoData rssFromTable;
-                                if (!pdoData.rssDevices.TryGetValue(ka, out rssFromTable))
+                                if (!pdoData.rssDevices.TryGetValue(rssLogicalAddress, out rssFromTable))
                                 {
-                                    pdoData.rssDevices.Add(ka, pdoDataInTable);
+                                    pdoData.rssDevices.Add(rssLogicalAddress, pdoDataInTable);
                                 }
                                 pdoDataInTable.virtAwgRksDev = pdoData;
                             }
@@ -1229,7 +1229,7 @@ namespace AWGViewer
                     byte[] slaveAdapterIds = pdoData.getSlaveAdapterIds();
                     for (int idx = 0; idx < slaveAdapterIds.Length; idx++)
                     {
-                        for (uint i = 1; i <= 127; i++)
+                        for (uint i = 1; i <= CommunicationHandler.MUX_PDO_MAX_MAC; i++)
                         {
                             if (pdoData.isSlaveMac(i, slaveAdapterIds[idx]))
                             {

@@ -7,7 +7,7 @@ namespace AWGViewer
 {
     public class MuxPdoData : ICloneable
     {
-        private bool[] actEventsTypes = new bool[7];
+        private bool[] actEventsTypes = new bool[(int)MuxDevice.EventType.NrEventTypes];
 
         public enum MuxPdoDataType
         {

@@ -278,7 +278,7 @@ namespace AWGViewer
                 return;
             }
 
-            ElteBex.CommunicationSocket commSocket = new ElteBex.CommunicationSocket(0xFF, this.ipTextBox1.Text, 8327, 200);
+            ElteBex.CommunicationSocket commSocket = new ElteBex.CommunicationSocket(0xFF, this.ipTextBox1.Text, ElteBex.CommunicationSocket.MUX_SERVER_PORT, 200);
             ElteBex.ComErrCodes errCode = commSocket.Open();
             if (errCode != ElteBex.ComErrCodes.ComOk)
             {
