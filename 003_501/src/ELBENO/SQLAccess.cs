@@ -43,8 +43,7 @@ namespace ELBENO
 
         public static SqlConnection openConnectionWithException(string connectionString)
         {
-            SqlConnection sqlConnection = null;
-            sqlConnection = new SqlConnection(connectionString);
+            SqlConnection sqlConnection = new SqlConnection(connectionString);
             sqlConnection.Open();
             return sqlConnection;
         }
@@ -262,7 +261,7 @@ namespace ELBENO
             {
                 sqlCommand.CommandTimeout = timeout;
             }
-            Int32 retVal = sqlCommand.ExecuteNonQuery();
+            sqlCommand.ExecuteNonQuery();
         }
 
         public static bool checkTableAvailable(DBTable table, SqlConnection connection)
@@ -388,8 +387,7 @@ namespace ELBENO
             string primaryKeyColumn = "";
             try
             {
-                SqlCommand command = new SqlCommand();
-                command = new SqlCommand("sp_pkeys", connection);
+                SqlCommand command = new SqlCommand("sp_pkeys", connection);
                 command.CommandType = CommandType.StoredProcedure;
                 command.Parameters.Add("@table_name", SqlDbType.NVarChar).Value = tableName;
                 if (timeout >= 0)
@@ -541,7 +539,7 @@ namespace ELBENO
 
             if (millis.Length > 1)
             {
-                dt = dt.AddMilliseconds((double)Int32.Parse(millis[1]));
+                dt = dt.AddMilliseconds(Int32.Parse(millis[1]));
             }
 
             return dt;
@@ -646,11 +644,9 @@ namespace ELBENO
             }
             finally
             {
+                if (extConnection != null)
                 {
-                    if (extConnection != null)
-                    {
-                        extConnection.Close();
-                    }
+                    extConnection.Close();
                 }
             }
             return err;
