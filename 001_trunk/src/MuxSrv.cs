@@ -1159,7 +1159,7 @@ namespace QuabeNex
                         options.valuesPlan = UserManagement.byteToBool(content, ref idx);
                         options.scanMethod = UserManagement.byteToByte(content, ref idx);
 
-                        options.connectionString = MuxDevice.getStringFormZeroedBytes(content, ref idx);
+                        options.connectionString = MuxDevice.getStringFromZeroedBytes(content, ref idx);
 
                         options.suppressAWGRegister = UserManagement.byteToBool(content, ref idx);
                         options.dpSrcMacId = UserManagement.byteToByte(content, ref idx);
@@ -1175,8 +1175,8 @@ namespace QuabeNex
                         options.modbusBasePort = UserManagement.bytesToUShort(content, ref idx);
                         options.logCanActive = UserManagement.byteToBool(content, ref idx);
                         options.planPathType = (PlanPathType)content[idx++];
-                        options.planPath = MuxDevice.getStringFormZeroedBytes(content, ref idx);
-                        options.historyPath = MuxDevice.getStringFormZeroedBytes(content, ref idx);
+                        options.planPath = MuxDevice.getStringFromZeroedBytes(content, ref idx);
+                        options.historyPath = MuxDevice.getStringFromZeroedBytes(content, ref idx);
                         options.storeDays = UserManagement.bytesToInt(content, ref idx);
                         if (options.storeDays > MAX_STORE_DAYS)
                             options.storeDays = MAX_STORE_DAYS;
@@ -1194,7 +1194,7 @@ namespace QuabeNex
                             con.termination = ((flags & CONNECTION_TERMINATION) != 0);
                             con.highSpeed = ((flags & CONNECTION_HIGH_SPEED) != 0);
                             con.initialized = ((flags & CONNECTION_INITIALIZED) != 0);
-                            con.ip = MuxDevice.getStringFormZeroedBytes(content, ref idx);
+                            con.ip = MuxDevice.getStringFromZeroedBytes(content, ref idx);
                             options.connections[i] = con;
                             if (idx > rd)
                             {
@@ -1208,13 +1208,13 @@ namespace QuabeNex
                             options.mail.mailActive = false;
                         if (options.mail.mailActive)
                         {
-                            options.mail.ownMail = MuxDevice.getStringFormZeroedBytes(content, ref idx);
-                            options.mail.smtpServer = MuxDevice.getStringFormZeroedBytes(content, ref idx);
-                            options.mail.serverUserName = MuxDevice.getStringFormZeroedBytes(content, ref idx);
-                            options.mail.serverPassword = getXorString(MuxDevice.getStringFormZeroedBytes(content, ref idx));
+                            options.mail.ownMail = MuxDevice.getStringFromZeroedBytes(content, ref idx);
+                            options.mail.smtpServer = MuxDevice.getStringFromZeroedBytes(content, ref idx);
+                            options.mail.serverUserName = MuxDevice.getStringFromZeroedBytes(content, ref idx);
+                            options.mail.serverPassword = getXorString(MuxDevice.getStringFromZeroedBytes(content, ref idx));
                             options.mail.sslMail = UserManagement.byteToBool(content, ref idx);
                             options.mail.sendAttachment = UserManagement.byteToBool(content, ref idx);
-                            options.mail.receiverMail = MuxDevice.getStringFormZeroedBytes(content, ref idx);
+                            options.mail.receiverMail = MuxDevice.getStringFromZeroedBytes(content, ref idx);
                         }
                         else
                         {

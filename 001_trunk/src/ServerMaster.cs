@@ -238,14 +238,14 @@ namespace QuabeNex
                         int idx = 0;
                         int numSlaves = fileReadBuffer[idx++] * 256;
                         numSlaves += fileReadBuffer[idx++];
-                        devName = MuxDevice.getStringFormZeroedBytes(fileReadBuffer, ref idx);
+                        devName = MuxDevice.getStringFromZeroedBytes(fileReadBuffer, ref idx);
                         // read device names:
                         slaveList.Clear();
                         for (int i = 0; i < numSlaves && i < maxAwgInstances; i++)
                         {
                             DeviceAddress devAddr = new DeviceAddress(fileReadBuffer, idx);
                             idx += DeviceAddress.DEVICE_ADDRESS_BIN_SIZE;
-                            String devName = MuxDevice.getStringFormZeroedBytes(fileReadBuffer, ref idx);
+                            String devName = MuxDevice.getStringFromZeroedBytes(fileReadBuffer, ref idx);
                             bool notChecked = UserManagement.byteToBool(fileReadBuffer, ref idx);
 
                             idx += SLAVE_PROP_RESERVED_SIZE;

@@ -546,7 +546,7 @@ namespace AWGViewer
         public string getLocation()
         {
             if (!isLocationComplete(locationCompleteOnce)) return devAddr.ToLogAddrString();
-            return MuxDevice.getStringFormZeroedChars(location);
+            return MuxDevice.getStringFromZeroedChars(location);
         }
         private byte[] events = new byte[8];
         public byte[] getEvents()

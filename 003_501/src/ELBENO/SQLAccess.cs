@@ -1020,7 +1020,7 @@ namespace ELBENO
         /// <param name="columnNames">Liste der Namen für die Spalten</param>
         /// <param name="columnTypes">Liste der Datentypen für die Spalten</param>
         /// <returns></returns>
-        public static DBColumn[] buildTableColums(String[] columnNames, ColumnType[] columnTypes)
+        public static DBColumn[] buildTableColumns(String[] columnNames, ColumnType[] columnTypes)
         {
             if (columnNames.Length != columnTypes.Length)
             {

@@ -193,11 +193,11 @@ namespace ElteBex
             }
 
 
-            int max_attemps = 10;
+            int maxAttempts = 10;
             int attempt = 0;
             try
             {
-                while (attempt++ < max_attemps)
+                while (attempt++ < maxAttempts)
                 {
 
                     ComErrCodes rc = ci.Write(canMsg);

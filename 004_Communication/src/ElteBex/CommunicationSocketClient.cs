@@ -11,7 +11,7 @@ namespace ElteBex
 
         public CommunicationSocketClient(CommunicationDecoderInterface cdi, AdapterCommunication.ConnectionStateChange csc)
         {
-			cs = new CommunicationSocket((byte) 0xFF , "127.0.0.1" , 8326 ,  130);	
+			cs = new CommunicationSocket(0xFF , "127.0.0.1" , 8326 ,  130);	
 			CommunicationHandler comHandler = new CommunicationHandler ();
 			AdapterCommunication com = new AdapterCommunication (cs, comHandler, cdi, 0, csc);
         	com.requestDataWhenOpened(false);

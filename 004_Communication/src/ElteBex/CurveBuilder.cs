@@ -99,7 +99,7 @@ namespace ElteBex
             columnNames = Enum.GetNames(typeof(ReqElement));
             columnTypes = new ColumnType[] { ColumnType.Int, ColumnType.DateTime, ColumnType.Int, ColumnType.Int, ColumnType.Int,
                                              ColumnType.Int, ColumnType.Real, ColumnType.Real, ColumnType.Real };
-            columns = SQLAccess.buildTableColums(columnNames, columnTypes);
+            columns = SQLAccess.buildTableColumns(columnNames, columnTypes);
             columnVals = new string[columns.Length];
             string idName = columnNames[(int)ReqElement.ID];
             storeTable = SQLAccess.buildTableStructure(processTableName, columnNames, columnTypes, idName);

@@ -1040,7 +1040,7 @@ namespace ElteBex
             canMsg.LEN = (byte)(2 + len);
         }
 
-        private void builDictValues(CanMsg canMsg, CommunicationHandler.MuxPdoFrame muxId, byte slaveAdapterId)
+        private void buildDictValues(CanMsg canMsg, CommunicationHandler.MuxPdoFrame muxId, byte slaveAdapterId)
         {
             setMuxLen(canMsg, 6);
             int dataOffset = 6 * (((int)muxId - 20) % 3);
@@ -1259,7 +1259,7 @@ namespace ElteBex
                 case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed0:
                 case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed1:
                 case CommunicationHandler.MuxPdoFrame.VirtualUncontrolledDeviceMalfunctionSuppressed2:
-                    builDictValues(canMsg, muxId, slaveAdapterId);
+                    buildDictValues(canMsg, muxId, slaveAdapterId);
                     break;
                 default:
 

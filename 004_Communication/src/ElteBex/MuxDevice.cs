@@ -156,7 +156,7 @@ namespace ElteBex
             return requestSuccessful;
         }
 
-        public static string getStringFormZeroedBytes(byte[] bytes, ref int startIdx)
+        public static string getStringFromZeroedBytes(byte[] bytes, ref int startIdx)
         {
             List<char> chars = new List<char>();
             int idx = startIdx;
@@ -166,10 +166,10 @@ namespace ElteBex
             }
             startIdx += (chars.Count + 1); // remaining null-chars
 
-            return getStringFormZeroedChars(chars.ToArray());
+            return getStringFromZeroedChars(chars.ToArray());
         }
 
-        public static string getStringFormZeroedChars(char[] chars)
+        public static string getStringFromZeroedChars(char[] chars)
         {
             int idx = 0;
             for (; ((idx < chars.Length) && (chars[idx] != (char)0)); idx++)
@@ -223,7 +223,7 @@ namespace ElteBex
 
         public string getLocationString()
         {
-            return (wasLocationReceived() ? getStringFormZeroedChars(location) : null);
+            return (wasLocationReceived() ? getStringFromZeroedChars(location) : null);
         }
 
         public DateTime getLocationTime()
