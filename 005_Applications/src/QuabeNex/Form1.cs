@@ -24,10 +24,10 @@ namespace QuabeNex
         private MuxSrv guiOptions;
         private GuiCommunication guiCom;
         private UserManagement userManagement;
-        IPTextBox[] ipTextBox = new IPTextBox[8];
-        Label[] ipLabel = new Label[8];
-        Button[] ipButton = new Button[8];
-        ComboBox[] ipType = new ComboBox[8];
+        IPTextBox[] ipTextBox = new IPTextBox[MuxServerConst.MAX_NR_ADAPTER];
+        Label[] ipLabel = new Label[MuxServerConst.MAX_NR_ADAPTER];
+        Button[] ipButton = new Button[MuxServerConst.MAX_NR_ADAPTER];
+        ComboBox[] ipType = new ComboBox[MuxServerConst.MAX_NR_ADAPTER];
 
         private Options options = null;
         private License license = null;
@@ -91,7 +91,7 @@ namespace QuabeNex
             ipType[5] = comboBoxAdapterType6;
             ipType[6] = comboBoxAdapterType7;
             ipType[7] = comboBoxAdapterType8;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MuxServerConst.MAX_NR_ADAPTER; i++)
             {
                 ipTextBox[i].Enabled = false;
                 ipType[i].Enabled = false;
@@ -101,7 +101,7 @@ namespace QuabeNex
                 }
             }
             UpdatePanel = new ChangePanelValuesDelegate(ChangePanelValues);
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MuxServerConst.MAX_NR_ADAPTER; i++)
             {
                 setIpVisible(i, false);
             }
@@ -139,7 +139,7 @@ namespace QuabeNex
                 {
                     options = op;
 
-                    for (int i = 0; i < 8 && i < license.maxAdapterInstances; i++)
+                    for (int i = 0; i < MuxServerConst.MAX_NR_ADAPTER && i < license.maxAdapterInstances; i++)
                     {
                         ipTextBox[i].Text = op.connections[i].ip;
                         ipType[i].SelectedIndex = (int)op.connections[i].type;
@@ -150,13 +150,13 @@ namespace QuabeNex
                 {
                     license = li;
                     int num = li.maxAdapterInstances;
-                    if (num > 8)
-                        num = 8;
+                    if (num > MuxServerConst.MAX_NR_ADAPTER)
+                        num = MuxServerConst.MAX_NR_ADAPTER;
                     for (int i = 0;i < num; i++)
                     {
                         setIpVisible(i, true);
                     }
-                    for (int i = num; i < 8; i++)
+                    for (int i = num; i < MuxServerConst.MAX_NR_ADAPTER; i++)
                     {
                         setIpVisible(i, false);
                     }
@@ -457,20 +457,14 @@ namespace QuabeNex
                     || options.connections[idx].termination != ipd.getTermination()
                     || options.connections[idx].highSpeed!= ipd.getHighSpeed())
                 {
-                    if (!options.connections[idx].ip.Equals(ipd.getIpAddress())
-                        || options.connections[idx].type != ipd.getConnectionType()
-                        || options.connections[idx].termination != ipd.getTermination()
-                        || options.connections[idx].highSpeed != ipd.getHighSpeed())
-                    {
-                        options.connections[idx].ip = ipd.getIpAddress();
-                        options.connections[idx].type = ipd.getConnectionType();
-                        options.connections[idx].initialized = !IPHandling.IsZeroIpString(options.connections[idx].ip);
-                        options.connections[idx].termination = ipd.getTermination();
-                        options.connections[idx].highSpeed = ipd.getHighSpeed();
-                        ipTextBox[idx].Text = options.connections[idx].ip;
-                        ConnectionCmd cmd = new ConnectionCmd(options.connections[idx], idx);
-                        guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(cmd));
-                    }
+                    options.connections[idx].ip = ipd.getIpAddress();
+                    options.connections[idx].type = ipd.getConnectionType();
+                    options.connections[idx].initialized = !IPHandling.IsZeroIpString(options.connections[idx].ip);
+                    options.connections[idx].termination = ipd.getTermination();
+                    options.connections[idx].highSpeed = ipd.getHighSpeed();
+                    ipTextBox[idx].Text = options.connections[idx].ip;
+                    ConnectionCmd cmd = new ConnectionCmd(options.connections[idx], idx);
+                    guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(cmd));
                 }
             }
         }
@@ -592,7 +586,7 @@ namespace QuabeNex
                 if (od.getEasBusTimeout() != options.easBusTimeout)
                 {
                     options.easBusTimeout = od.getEasBusTimeout();
-                    IntCmd ic = new IntCmd(IntCmdType.CmdEasBusTimeout, (int)od.getEasBusTimeout());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdEasBusTimeout, od.getEasBusTimeout());
                     guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getStoreDays() != options.storeDays)
@@ -604,19 +598,19 @@ namespace QuabeNex
                 if (od.getDBTimeout() != options.dbTimeout)
                 {
                     options.dbTimeout = od.getDBTimeout();
-                    IntCmd ic = new IntCmd(IntCmdType.CmdDBTimeout, (int)od.getDBTimeout());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdDBTimeout, od.getDBTimeout());
                     guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getDBDelTimeout() != options.dbDelTimeout)
                 {
                     options.dbDelTimeout = od.getDBDelTimeout();
-                    IntCmd ic = new IntCmd(IntCmdType.CmdDBDelTimeout, (int)od.getDBDelTimeout());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdDBDelTimeout, od.getDBDelTimeout());
                     guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getScanMethod() != options.scanMethod)
                 {
                     options.scanMethod = od.getScanMethod();
-                    IntCmd ic = new IntCmd(IntCmdType.CmdScanMethod, (int)od.getScanMethod());
+                    IntCmd ic = new IntCmd(IntCmdType.CmdScanMethod, od.getScanMethod());
                     guiCom.sendCanMsg(MuxServerCmd.buildClassMsg(ic));
                 }
                 if (od.getLogCanActive() != options.logCanActive)
@@ -673,7 +667,7 @@ namespace QuabeNex
         {
             if (!isServiceLoggedIn())
                 return;
-            if (options.scanMethod == 0)
+            if ((ScanMethod)options.scanMethod == ScanMethod.Normal)
             {
                 String str = "";
                 if (license.storeCurveData)
@@ -750,12 +744,9 @@ namespace QuabeNex
         {
             if (!isConnected())
                 return;
-            string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             object[] copyRight = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
 
-            int idx = version.LastIndexOf('.');
-            version = version.Substring(0, idx);
-            MessageBox.Show(this.Text + "   Version "+ this.version +"\n"+((AssemblyCopyrightAttribute)copyRight[0]).Copyright, "Info über " + this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(this.Text + "   Version "+ version +"\n"+((AssemblyCopyrightAttribute)copyRight[0]).Copyright, "Info über " + this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         private void buttonPassword_Click(object sender, EventArgs e)
@@ -898,8 +889,8 @@ namespace QuabeNex
                 }
                 if (license.storeCurveData)
                 {
-                    SqlConnection SQLconPtr = SQLAccess.openConnection(options.connectionString, out errMsg);
-                    if (SQLconPtr != null)
+                    SqlConnection sqlConnection = SQLAccess.openConnection(options.connectionString, out errMsg);
+                    if (sqlConnection != null)
                     {
                         sqlStatus = "Verbindung zur SQL Datenbank: Ok\n";
                     }
@@ -907,7 +898,7 @@ namespace QuabeNex
                     {
                         sqlStatus = "Verbindung zur SQL Datenbank: Fehler !!!\n";
                     }
-                    SQLAccess.closeConnection(SQLconPtr);
+                    SQLAccess.closeConnection(sqlConnection);
                 }
             }
             MessageBox.Show(this, licenseStatus + serviceStatus + adapterStatus +sqlStatus, "Verbindungsprüfung", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -54,7 +54,7 @@ namespace QuabeNex
             checkBoxValuesPlan.Checked = options.valuesPlan;
             checkBoxLogCanActive.Checked = options.logCanActive;
 
-            for (int i = 1; i < 61; i++)
+            for (int i = 1; i <= MuxServerCmd.MAX_STORE_DAYS; i++)
             {
                 comboBoxStoreDays.Items.Add("" + i);
             }
