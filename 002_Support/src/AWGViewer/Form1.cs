@@ -655,7 +655,7 @@ namespace AWGViewer
                         labelEasBusTimeoutVal.Visible = actDisplayMuxPdoData.isMaster();
                         if (actDisplayMuxPdoData.getEasBusTimeout() == 0)
                         {
-                            labelEasBusTimeoutVal.Text = ((ushort)13) + "";
+                            labelEasBusTimeoutVal.Text = CommunicationHandler.HEART_BEAT_DEFAULT_TIMEOUT + "";
 
                         }
                         else
