@@ -473,7 +473,7 @@ namespace ElteBex
             if (canMsg.ID < startMac ||
                  canMsg.ID > startMac + MUX_PDO_MAX_MAC ||
                  canMsg.LEN < MUX_HEADER_SIZE ||
-                 (canMsg.MSGTYPE & 0x02) != 0)
+                 (canMsg.MSGTYPE & MsgType.MSGTYPE_EXTENDED) != 0)
                 return null;
 
             ushort headerRaw = (ushort) ((canMsg.DATA[0] << 8) | canMsg.DATA[1]);

@@ -708,7 +708,7 @@ namespace ElteBex
                 System.Console.Out.WriteLine(System.DateTime.Now + " Received server command");
 
                 CommunicationHandler.MuxPdoFrame muxId = CommunicationHandler.MuxPdoFrame.StateOutput0;
-                DeviceAddress msgDevAddr = CommunicationHandler.getMuxId(canMsg, ref muxId, 1664);
+                DeviceAddress msgDevAddr = CommunicationHandler.getMuxId(canMsg, ref muxId, CommunicationHandler.MUX_CMD_START_ID);
 
                 if (msgDevAddr == null)
                 {
